@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TraceApp.Style
+{
+    [XamlFilePath("Style/DarkThemeTraceApp.xaml")]
+    public partial class DarkThemeTraceApp : ResourceDictionary
+    {
+        public DarkThemeTraceApp()
+        {
+            // Loads the resources declared in Style/DarkThemeTraceApp.xaml into this dictionary.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TraceApp.Style
+{
+    [XamlFilePath("Style/LightThemeTraceApp.xaml")]
+    public partial class LightThemeTraceApp : ResourceDictionary
+    {
+        public LightThemeTraceApp()
+        {
+            // Loads the resources declared in Style/LightThemeTraceApp.xaml into this dictionary.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using TraceApp.Abstract;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TraceApp.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ABDSearchResultView : ContentPageBase
+    {
+    }
+}

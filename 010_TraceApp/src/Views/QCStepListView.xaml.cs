@@ -1,0 +1,22 @@
+using TraceApp.Util;
+using TraceApp.Abstract;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using TraceApp.Model;
+using TraceApp.DAL;
+using TraceApp.Controller;
+
+namespace TraceApp.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class QCStepListView : ContentPageBase
+    {
+        public QCStepListView()
+        {
+            // Builds the XAML controls; this constructor sets no BindingContext for their
+            // bindings.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace TraceApp.Model
+{
+    public class BusinessException : Exception
+    {
+        public BusinessException()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TraceApp.Model
+{
+    public class ProductRef : ProductBase
+    {
+        public ProductRef()
+        {
+            Manufacturer = "Vendor";
+        }
+    }
+}
