@@ -16,6 +16,7 @@ namespace BRIRETO.TT.ABD.Common.DTO.Data
         Computed = 1 << 3,
         FailedToSync = 1 << 4,
         Deleted = 1 << 5,
+        NoSynced = 1 << 6,
     }
 
     public class Data
