@@ -1,5 +1,5 @@
 // Stand-in for PCLStorage (not served here): real files and folders on disk; LocalStorage is the app data folder
-// (Environment.SpecialFolder.Personal).
+// (Environment.SpecialFolder.Personal: $HOME/Documents on Linux, made if missing).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +20,7 @@ namespace PCLStorage
         {
             get
             {
-                var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
                 Directory.CreateDirectory(path);
                 return new DiskFolder(path, true);
             }

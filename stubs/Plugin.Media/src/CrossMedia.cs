@@ -24,7 +24,7 @@ namespace Plugin.Media
             {
                 throw new ArgumentNullException(nameof(options));
             }
-            var appData = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            var appData = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             var source = Path.Combine(appData, "device", "photo.jpg");
             if (!File.Exists(source))
             {

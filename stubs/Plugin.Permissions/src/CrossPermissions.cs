@@ -30,7 +30,7 @@ namespace Plugin.Permissions
 
         private static PermissionStatus StatusOf(Permission permission)
         {
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "device", "permissions.txt");
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "device", "permissions.txt");
             var refused = File.Exists(path) && File.ReadAllLines(path)
                 .Any(l => string.Equals(l.Trim(), permission.ToString(), StringComparison.OrdinalIgnoreCase));
             return refused ? PermissionStatus.Denied : PermissionStatus.Granted;

@@ -11,7 +11,8 @@ namespace Xamarin.Essentials
     {
         private static readonly object _logLock = new object();
 
-        internal static string AppData => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        /// <summary>The app data folder, as the app's own code names it; on Linux that is $HOME/Documents, made if missing.</summary>
+        internal static string AppData => Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
 
         internal static string PathOf(string name) => Path.Combine(AppData, "device", name);
 
