@@ -11,13 +11,14 @@ namespace NmeaParser.Gnss
 
         public GnssMonitor(NmeaDevice device)
         {
-            Device = device ?? throw new ArgumentNullException(nameof(device));
-            Device.MessageReceived += OnMessageReceived;
+            if (device == null)
+            {
+                throw new ArgumentNullException(nameof(device));
+            }
+            device.MessageReceived += OnMessageReceived;
         }
 
         public event EventHandler LocationChanged;
-
-        public NmeaDevice Device { get; }
 
         public bool IsFixValid { get; private set; }
 
@@ -33,21 +34,11 @@ namespace NmeaParser.Gnss
         /// <summary>Meters, from GST's latitude and longitude errors: sqrt(σlat² + σlon²); NaN until a GST arrives.</summary>
         public double HorizontalError { get; private set; } = double.NaN;
 
-        /// <summary>Meters, GST's height error; NaN until a GST arrives.</summary>
-        public double VerticalError { get; private set; } = double.NaN;
-
         public double Hdop { get; private set; } = double.NaN;
 
         public double Pdop { get; private set; } = double.NaN;
 
         public double Vdop { get; private set; } = double.NaN;
-
-        /// <summary>Knots, from RMC.</summary>
-        public double Speed { get; private set; } = double.NaN;
-
-        public double Course { get; private set; } = double.NaN;
-
-        public TimeSpan? FixTime { get; private set; }
 
         private void OnMessageReceived(object sender, NmeaMessageReceivedEventArgs e)
         {
@@ -57,14 +48,12 @@ namespace NmeaParser.Gnss
                 switch (e.Message)
                 {
                     case Gga gga:
-                        positionChanged = SetFix(gga.Quality > 0, gga.Latitude, gga.Longitude, gga.FixTime);
+                        positionChanged = SetFix(gga.Quality > 0, gga.Latitude, gga.Longitude);
                         Altitude = gga.Quality > 0 ? gga.Altitude : double.NaN;
                         Hdop = gga.Hdop;
                         break;
                     case Rmc rmc:
-                        positionChanged = SetFix(rmc.Active, rmc.Latitude, rmc.Longitude, rmc.FixTime);
-                        Speed = rmc.Speed;
-                        Course = rmc.Course;
+                        positionChanged = SetFix(rmc.Active, rmc.Latitude, rmc.Longitude);
                         break;
                     case Gsa gsa:
                         Pdop = gsa.Pdop;
@@ -73,7 +62,6 @@ namespace NmeaParser.Gnss
                         break;
                     case Gst gst:
                         HorizontalError = Math.Sqrt(gst.SigmaLatitudeError * gst.SigmaLatitudeError + gst.SigmaLongitudeError * gst.SigmaLongitudeError);
-                        VerticalError = gst.SigmaHeightError;
                         break;
                 }
             }
@@ -83,11 +71,10 @@ namespace NmeaParser.Gnss
             }
         }
 
-        private bool SetFix(bool valid, double latitude, double longitude, TimeSpan? fixTime)
+        private bool SetFix(bool valid, double latitude, double longitude)
         {
             valid = valid && !double.IsNaN(latitude) && !double.IsNaN(longitude);
             IsFixValid = valid;
-            FixTime = fixTime;
             Latitude = valid ? latitude : double.NaN;
             Longitude = valid ? longitude : double.NaN;
             return valid;
