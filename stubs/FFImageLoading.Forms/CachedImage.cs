@@ -46,7 +46,7 @@ namespace FFImageLoading.Forms
 
     public class CachedImage : View
     {
-        static readonly HttpClient s_http = new HttpClient();
+        static readonly HttpClient _http = new HttpClient();
 
         public static readonly BindableProperty SourceProperty =
             BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(CachedImage), null,
@@ -239,7 +239,7 @@ namespace FFImageLoading.Forms
             {
                 return File.ReadAllBytes(cachePath);
             }
-            var data = s_http.GetByteArrayAsync(uri).GetAwaiter().GetResult();
+            var data = _http.GetByteArrayAsync(uri).GetAwaiter().GetResult();
             if (useDiskCache)
             {
                 Directory.CreateDirectory(ImageService.DiskCacheFolder);

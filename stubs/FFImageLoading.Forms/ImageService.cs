@@ -11,11 +11,11 @@ namespace FFImageLoading
 {
     public class ImageService
     {
-        static readonly Lazy<ImageService> s_instance = new Lazy<ImageService>(() => new ImageService());
+        static readonly Lazy<ImageService> _instance = new Lazy<ImageService>(() => new ImageService());
 
         readonly ConcurrentDictionary<string, byte[]> _memoryCache = new ConcurrentDictionary<string, byte[]>();
 
-        public static ImageService Instance => s_instance.Value;
+        public static ImageService Instance => _instance.Value;
 
         public void InvalidateMemoryCache()
         {
@@ -34,7 +34,7 @@ namespace FFImageLoading
         }
 
         internal static string DiskCacheFolder =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".cache", "ffimageloading");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify), ".cache", "ffimageloading");
 
         internal bool TryGetMemory(string key, out byte[] data) => _memoryCache.TryGetValue(key, out data);
 

@@ -30,11 +30,11 @@ namespace Rg.Plugins.Popup.Services
 
     public class PopupNavigation : IPopupNavigation
     {
-        static readonly Lazy<PopupNavigation> s_instance = new Lazy<PopupNavigation>(() => new PopupNavigation());
+        static readonly Lazy<PopupNavigation> _instance = new Lazy<PopupNavigation>(() => new PopupNavigation());
 
         readonly List<PopupPage> _popupStack = new List<PopupPage>();
 
-        public static IPopupNavigation Instance => s_instance.Value;
+        public static IPopupNavigation Instance => _instance.Value;
 
         public IReadOnlyList<PopupPage> PopupStack => _popupStack;
 

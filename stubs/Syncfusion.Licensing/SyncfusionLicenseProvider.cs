@@ -9,17 +9,17 @@ namespace Syncfusion.Licensing
 
     public static class SyncfusionLicenseProvider
     {
-        static string s_licenseKey;
+        static string _licenseKey;
 
         public static void RegisterLicense(string licenseKey)
         {
-            s_licenseKey = licenseKey;
+            _licenseKey = licenseKey;
         }
 
         /// <summary>Always false: no Syncfusion licence can be validated by this stand-in.</summary>
         public static bool ValidateLicense(Platform platform, out string message)
         {
-            message = string.IsNullOrEmpty(s_licenseKey)
+            message = string.IsNullOrEmpty(_licenseKey)
                 ? $"Syncfusion licence check failed for {platform}: no licence key was registered."
                 : $"Syncfusion licence check failed for {platform}: the registered key is not a valid licence.";
             return false;

@@ -20,12 +20,12 @@ namespace ZXing.Net.Mobile.Forms
 
     public class ZXingScannerView : View
     {
-        static readonly string[] s_imageExtensions = { ".png", ".jpg", ".jpeg", ".bmp", ".gif", ".webp" };
+        static readonly string[] _imageExtensions = { ".png", ".jpg", ".jpeg", ".bmp", ".gif", ".webp" };
 
         // Frames already shown, by path, time and length: a file rewritten later is a new frame.
-        static readonly HashSet<string> s_shownFrames = new HashSet<string>();
+        static readonly HashSet<string> _shownFrames = new HashSet<string>();
 
-        static readonly object s_cameraLock = new object();
+        static readonly object _cameraLock = new object();
 
         public static readonly BindableProperty IsScanningProperty =
             BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ZXingScannerView), false,
@@ -54,8 +54,11 @@ namespace ZXing.Net.Mobile.Forms
         /// <summary>Time between two frames of the background camera; zero or less: no background frames.</summary>
         public static TimeSpan FrameInterval { get; set; } = TimeSpan.FromMilliseconds(250);
 
-        public static string CameraFolder =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "device", "camera");
+        /// <summary>The app data folder's device/ (Personal: $XDG_DOCUMENTS_DIR or $HOME/Documents on Linux).</summary>
+        public static string DeviceFolder =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify), "device");
+
+        public static string CameraFolder => Path.Combine(DeviceFolder, "camera");
 
         public bool IsScanning
         {
@@ -106,7 +109,7 @@ namespace ZXing.Net.Mobile.Forms
         public IList<Result> ScanNow()
         {
             var found = new List<Result>();
-            lock (s_cameraLock)
+            lock (_cameraLock)
             {
                 while (IsScanning && IsAnalyzing)
                 {
@@ -143,13 +146,13 @@ namespace ZXing.Net.Mobile.Forms
                 }
                 var reader = new BarcodeReaderGeneric
                 {
-                    AutoRotate = true,
-                    TryInverted = options?.TryInverted ?? false,
                     Options = new DecodingOptions
                     {
                         TryHarder = options?.TryHarder ?? false,
+                        TryInverted = options?.TryInverted ?? false,
                         PossibleFormats = options?.PossibleFormats?.Count > 0 ? options.PossibleFormats : null,
                     },
+                    AutoRotate = true,
                 };
                 return reader.Decode(ToLuminance(bitmap));
             }
@@ -181,12 +184,12 @@ namespace ZXing.Net.Mobile.Forms
                 return null;
             }
             var files = Directory.GetFiles(CameraFolder)
-                .Where(f => s_imageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
+                .Where(f => _imageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
                 .OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal);
             foreach (var file in files)
             {
                 var info = new FileInfo(file);
-                if (s_shownFrames.Add($"{info.FullName}|{info.LastWriteTimeUtc.Ticks}|{info.Length}"))
+                if (_shownFrames.Add($"{info.FullName}|{info.LastWriteTimeUtc.Ticks}|{info.Length}"))
                 {
                     return file;
                 }
@@ -222,9 +225,8 @@ namespace ZXing.Net.Mobile.Forms
 
         static void LogDevice(string name, string line)
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "device");
-            Directory.CreateDirectory(folder);
-            File.AppendAllText(Path.Combine(folder, name), line + Environment.NewLine);
+            Directory.CreateDirectory(DeviceFolder);
+            File.AppendAllText(Path.Combine(DeviceFolder, name), line + Environment.NewLine);
         }
     }
 }
