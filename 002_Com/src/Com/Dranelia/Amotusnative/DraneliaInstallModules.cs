@@ -37,7 +37,7 @@ namespace Com.Dranelia.Amotusnative {
 			return global::Android.Runtime.JavaList<string>.ToLocalJniHandle (__this.InstalledLanguages);
 		}
 
-		public virtual global::System.Collections.Generic.IList<string> InstalledLanguages
+		public virtual unsafe global::System.Collections.Generic.IList<string> InstalledLanguages
 		{
 			[global::Android.Runtime.Register ("GetInstalledLanguages", "()Ljava/util/List;", "GetGetInstalledLanguagesHandler")]
 			get {
