@@ -27,6 +27,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             _application = application ?? throw new ArgumentNullException(nameof(application));
             Application.SetCurrentApplication(application);
+            application.PropertyChanging += OnApplicationPropertyChanging;
             application.PropertyChanged += OnApplicationPropertyChanged;
             application.ModalPushed += (s, e) => Refresh();
             application.ModalPopped += (s, e) => Refresh();
@@ -63,7 +64,18 @@ namespace Xamarin.Forms.Platform.Android
             _shown?.SendDisappearing();
             if (_application != null)
             {
+                _application.PropertyChanging -= OnApplicationPropertyChanging;
                 _application.PropertyChanged -= OnApplicationPropertyChanged;
+            }
+        }
+
+        // The pages leaving go while they still belong to the application.
+        private void OnApplicationPropertyChanging(object sender, Xamarin.Forms.PropertyChangingEventArgs e)
+        {
+            if (e.PropertyName == nameof(Application.MainPage))
+            {
+                _shown?.SendDisappearing();
+                _root?.SendDisappearing();
             }
         }
 
