@@ -114,9 +114,19 @@ namespace AndroidHost
         }
 
         // A: pause; B: create, start, resume; A: stop, and destroy when it has no history or finished.
+        // A single-top activity already on top gets the intent instead.
         private void Start(Type type, Intent intent)
         {
             var previous = CurrentActivity;
+            if (previous?.GetType() == type
+                && (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.LaunchMode == Android.Content.PM.LaunchMode.SingleTop
+                    || intent.Flags.HasFlag(ActivityFlags.SingleTop)))
+            {
+                _instrumentation.CallActivityOnPause(previous);
+                _instrumentation.CallActivityOnNewIntent(previous, intent);
+                _instrumentation.CallActivityOnResume(previous);
+                return;
+            }
             if (previous != null)
             {
                 _instrumentation.CallActivityOnPause(previous);

@@ -264,7 +264,6 @@ namespace Android.App
 
         public void CallActivityOnNewIntent(Activity activity, Intent intent)
         {
-            activity.Intent = intent;
             activity.PerformNewIntent(intent);
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for Google Play services' Android.Gms.Maps(.Model): a map with no tiles that keeps its camera
 // and markers; with MyLocationEnabled it follows the device's GPS (device/gps.txt) and raises
-// MyLocationChange; Click(point) is the user tapping the map.
+// MyLocationChange; Click(point) and ClickInfoWindow(marker) are the user tapping.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -34,6 +34,26 @@ namespace Android.Gms.Maps
         public static CameraUpdate NewCameraPosition(CameraPosition cameraPosition)
         {
             return new CameraUpdate(cameraPosition);
+        }
+    }
+
+    public interface IOnMapReadyCallback : Runtime.IJavaObject
+    {
+        void OnMapReady(GoogleMap googleMap);
+    }
+
+    // The map's view: its map is ready at once.
+    public class MapView : Views.ViewGroup
+    {
+        private readonly GoogleMap _map = new GoogleMap();
+
+        public MapView(Context context) : base(context)
+        {
+        }
+
+        public void GetMapAsync(IOnMapReadyCallback callback)
+        {
+            callback.OnMapReady(_map);
         }
     }
 
