@@ -124,11 +124,12 @@ namespace Android.Runtime
             return handle;
         }
 
+        // A managed peer is held weakly: its handle does not keep it alive.
         internal static void Bind(IntPtr handle, object value)
         {
             lock (s_refs)
             {
-                s_refs[handle] = value;
+                s_refs[handle] = new WeakReference(value);
             }
         }
 
@@ -136,7 +137,8 @@ namespace Android.Runtime
         {
             lock (s_refs)
             {
-                return s_refs.TryGetValue(handle, out var value) ? value : null;
+                var value = s_refs.TryGetValue(handle, out var found) ? found : null;
+                return value is WeakReference peer ? peer.Target : value;
             }
         }
 
