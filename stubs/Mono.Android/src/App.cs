@@ -190,7 +190,7 @@ namespace Android.App
     // What the system does to activities: the host calls these in lifecycle order.
     public class Instrumentation
     {
-        private static readonly List<Activity> s_resumed = new List<Activity>();
+        private static readonly List<Activity> s_live = new List<Activity>();
 
         // Set by the host: asked first for every StartActivity; true when the intent named an
         // activity of this app, which the host starts.
@@ -199,14 +199,26 @@ namespace Android.App
         // Set by the host: an activity called Finish().
         public static Action<Activity> FinishHook { get; set; }
 
-        // The activity last resumed and not yet paused.
+        // The activity last created or resumed and not yet destroyed.
         public static Activity CurrentActivity
         {
             get
             {
-                lock (s_resumed)
+                lock (s_live)
                 {
-                    return s_resumed.LastOrDefault();
+                    return s_live.LastOrDefault();
+                }
+            }
+        }
+
+        internal static void MakeCurrent(Activity activity, bool live)
+        {
+            lock (s_live)
+            {
+                s_live.Remove(activity);
+                if (live)
+                {
+                    s_live.Add(activity);
                 }
             }
         }
@@ -220,6 +232,7 @@ namespace Android.App
 
         public void CallActivityOnCreate(Activity activity, Bundle icicle)
         {
+            MakeCurrent(activity, true);
             activity.PerformCreate(icicle);
         }
 
@@ -235,21 +248,13 @@ namespace Android.App
 
         public void CallActivityOnResume(Activity activity)
         {
-            lock (s_resumed)
-            {
-                s_resumed.Remove(activity);
-                s_resumed.Add(activity);
-            }
+            MakeCurrent(activity, true);
             activity.PerformResume();
         }
 
         public void CallActivityOnPause(Activity activity)
         {
             activity.PerformPause();
-            lock (s_resumed)
-            {
-                s_resumed.Remove(activity);
-            }
         }
 
         public void CallActivityOnStop(Activity activity)
@@ -259,6 +264,7 @@ namespace Android.App
 
         public void CallActivityOnDestroy(Activity activity)
         {
+            MakeCurrent(activity, false);
             activity.PerformDestroy();
         }
 
@@ -299,6 +305,7 @@ namespace Xamarin.Essentials
 
         public static void Init(Android.App.Activity activity, Bundle bundle)
         {
+            Android.App.Instrumentation.MakeCurrent(activity, true);
         }
 
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
