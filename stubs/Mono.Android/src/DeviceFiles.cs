@@ -1,5 +1,5 @@
 // Stand-in for the device itself: its inputs are files under <app data>/device/ (app data = the Personal
-// folder, $HOME here), its "screens" are logs there, one line per event.
+// folder, $HOME/Documents here), its "screens" are logs there, one line per event.
 using System;
 using System.IO;
 using System.Linq;
@@ -12,7 +12,7 @@ namespace Android
 
         public static string PathOf(string name)
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "device", name);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "device", name);
         }
 
         public static bool Exists(string name)

@@ -191,7 +191,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static string ReadDeviceFile(string name)
         {
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "device", name);
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "device", name);
             return File.Exists(path) ? File.ReadAllText(path) : null;
         }
 
@@ -214,7 +214,7 @@ namespace Xamarin.Forms.Platform.Android
         // The app's files folder.
         private sealed class AppFolderStorage : IIsolatedStorageFile
         {
-            private static string Full(string path) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), path);
+            private static string Full(string path) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), path);
 
             public Task CreateDirectoryAsync(string path)
             {
