@@ -236,7 +236,7 @@ namespace TraceApp.Model
         {
             public const string ClientId = "YOUR_CLIENT_ID";
             public const string ClientSecret = "YOUR_CLIENT_SECRET";
-            public const string host = "https://oauth-tts.vendor.example";
+            public static readonly string host = Environment.GetEnvironmentVariable("TRACEAPP_OAUTH_HOST") ?? "https://oauth-tts.vendor.example";
             public const string RedirectUrl = "com.vendor.traceapp:/oauth2redirect";
 
             public const string AuthorizeUrl = "/oauth/authorize";
