@@ -25,9 +25,15 @@ namespace TraceApp.DAL
 		WARNING = 2,
 		[Description("Error")]
 		ERROR = 3,
+		[Description("Error")]
+		Error = ERROR,
 		[Description("Fatal")]
 		FATAL = 4,
+		[Description("Fatal")]
+		Critical = FATAL,
 		[Description("Exception")]
-		EXCEPTION = 5
+		EXCEPTION = 5,
+		[Description("Exception")]
+		Exception = EXCEPTION
 	}
 }

@@ -57,7 +57,7 @@ namespace TraceApp.DAL
 			Expression<Func<T, TField>> field,
 			TField newValue,
 			Expression<Func<T, bool>> predicate,
-			TransactionObject transactionObject);
+			TransactionObject transactionObject = null);
 		/// <summary>
 		/// Replaces oldValue substrings in one text column with newValue; returns rows changed.
 		/// </summary>
@@ -66,7 +66,7 @@ namespace TraceApp.DAL
 			string newValue,
 			string oldValue,
 			Expression<Func<T, bool>> predicate,
-			TransactionObject transactionObject);
+			TransactionObject transactionObject = null);
 		/// <summary>
 		/// Returns false both when nothing matched and when deletion failed.
 		/// </summary>
