@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using InterApp.DI;
 using TraceApp.Model.Attributes;
-using TraceApp.Model.Decoder;
 
 namespace TraceApp.Factory
 {
