@@ -10,7 +10,8 @@ namespace TraceApp.Model
             Gasket,
             Flange,
             Adaptor,
-            WAGA
+            WAGA,
+            WeldingAdapter = WAGA
         }
 
         public const string Side1 = "1";

@@ -213,7 +213,7 @@ namespace TraceApp.Model.SQLTableModel
         public double? Latitude { get; set; }
         public double? Longitude { get; set; }
         public double? High { get; set; }
-        public double Accuracy { get; set; }
+        public double? Accuracy { get; set; }
         public double? HighAccuracy { get; set; }
         public DateTime Date { get; set; }
         public int? UserId { get; set; }
@@ -298,6 +298,9 @@ namespace TraceApp.Model.SQLTableModel
 
         [JsonIgnore]
         public bool Sent { get; set; }
+
+        [JsonIgnore]
+        public bool HasPicture { get; set; }
     }
 
     /// <summary>
