@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Amotus_XamarinDatabase.Interfaces;
+using Dranelia_XamarinDatabase.Interfaces;
 using BRIRETO.TT.ABD.Common.DTO.Data;
 using BRIRETO.TT.ABD.Common.ImportExportServices;
 using BRIRETO.TT.ABD.Common.ImportExportServices.Interface;
@@ -13,13 +13,19 @@ using TraceApp.Business.Common;
 using TraceApp.Business.Converters;
 using TraceApp.Business.Services;
 using TraceApp.DAL;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 using TraceApp.Model;
 using TraceApp.Model.DTO;
 using TraceApp.Model.Models;
 using TraceApp.Model.RestModel;
 using TraceApp.Model.SQLTableModel;
 using Data = BRIRETO.TT.ABD.Common.DTO.Data.Data;
+using ConstructionSite = BRIRETO.TT.ABD.Common.DTO.Data.ConstructionSite;
+using Installer = BRIRETO.TT.ABD.Common.DTO.Data.Installer;
+using Job = BRIRETO.TT.ABD.Common.DTO.Data.Job;
+using GFProduct = TraceApp.Model.GFProduct;
+using OtherProduct = TraceApp.Model.OtherProduct;
+using ProductBase = TraceApp.Model.ProductBase;
 
 namespace TraceApp.Business
 {
@@ -96,7 +102,7 @@ namespace TraceApp.Business
                     }
                     catch (Exception)
                     {
-                        _loggerService.Trace(LoggerLevel.Error, "Cannot import ABD file: " + file);
+                        _loggerService.Trace(LoggerLevel.ERROR, "Cannot import ABD file: " + file);
                     }
                 });
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using TraceApp.Business.Abstract;
 using TraceApp.DAL;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
 
@@ -86,7 +86,7 @@ namespace TraceApp.Business
             //Get All job in DB
             var tempJobs = await SQLiteService.GetAllWithChildrenAsync<Job>().ConfigureAwait(false);
             //get SelectedLoginData to check if jobs in db corresponds to the installer Id
-            var tempLogin = await cmb.GetSelectedLoginDataAsync().ConfigureAwait(false);
+            var tempLogin = await LoginService.GetSelectedLoginDataAsync().ConfigureAwait(false);
 
             System.Collections.Generic.List<JobModel> jobs = new System.Collections.Generic.List<JobModel>();
             foreach (var job in tempJobs)
@@ -147,7 +147,7 @@ namespace TraceApp.Business
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
             // The selected login supplies the region URL plus licence and installer ids used in
             // both requests.
-            var loginData = await cmb.GetSelectedLoginDataAsync();
+            var loginData = await LoginService.GetSelectedLoginDataAsync();
 
             // Retieve chosen installer informations
             System.Collections.Generic.IEnumerable<Job> jobs = await _restHttpRequest.SetServiceBaseUri(new Uri(loginData.Region.tracking_url))

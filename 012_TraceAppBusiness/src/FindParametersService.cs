@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using TraceApp.Business.Abstract;
 using TraceApp.DAL;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
 using Xamarin.Essentials;
@@ -63,7 +63,7 @@ namespace TraceApp.Business
         {
             //Get info about login
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginData = await cmb.GetSelectedLoginDataAsync();
+            var loginData = await LoginService.GetSelectedLoginDataAsync();
 
             //Get infos about findParameters
             FindParameters findParameters = await _restHttpRequest.SetServiceBaseUri(new Uri(loginData.Region.tracking_url))

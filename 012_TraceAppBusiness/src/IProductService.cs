@@ -41,7 +41,7 @@ namespace TraceApp.Business
         /// <param name="articleRef">article reference.</param>
         /// <param name="ean">ean code</param>
         /// <returns></returns>
-        Task<T> GetProductByArticleRefOrEANAsync<T>(string articleRef, string ean, Lang lang) where T : ProductBase;
+        Task<T> GetProductByArticleRefOrEANAsync<T>(string articleRef, string ean, Lang lang) where T : TraceApp.Model.ProductBase;
 
         /// <summary>
         /// Total number of locally stored products.

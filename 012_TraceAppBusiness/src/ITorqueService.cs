@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.Model;
-using TraceApp.Model.TorqueAssemblyInfo;
+using static TraceApp.Model.TorqueAssemblyInfo;
 using TraceApp.Model.RestModel;
 using TraceApp.Model.Models;
 

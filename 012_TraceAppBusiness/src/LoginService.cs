@@ -56,7 +56,7 @@ namespace TraceApp.Business
 
             using (HttpClient httpClient = new HttpClient())
             {
-                httpClient.BaseAddress = new Uri("https://oauth.tracking.example");
+                httpClient.BaseAddress = new Uri(Constant.OAuth.host);
                 var content = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string> ("grant_type", "refresh_token"),
@@ -109,7 +109,7 @@ namespace TraceApp.Business
             Credential credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
             try
             {
-                string loginDataResponse = await _restHttpRequest.SetServiceBaseUri(new Uri("https://oauth.tracking.example"))
+                string loginDataResponse = await _restHttpRequest.SetServiceBaseUri(new Uri(Constant.OAuth.host))
                 .SetOperationUri("/api/v1/login-related-data?group=0")
                 .AddAuthorizationHeader(credential.TokenValue)
                 .GetAsync();

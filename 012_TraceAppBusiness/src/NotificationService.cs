@@ -8,7 +8,7 @@ using TraceApp.Business.Abstract;
 using TraceApp.DAL;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 
 namespace TraceApp.Business
 {

@@ -9,7 +9,7 @@ using TraceApp.DAL;
 using TraceApp.Model;
 using TraceApp.Model.Models;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 
 namespace TraceApp.Business
 {
@@ -130,7 +130,7 @@ namespace TraceApp.Business
         {
             await SQLiteService.UpdateFieldAsync<GenericData, bool>(
                 x => x.Synced, false,
-                x => x.ScanId == scanID && x.Type == DataModelTypeEnum.Picture).ConfigureAwait(false);
+                x => x.ScanId == scanID && x.Type == DataModelTypeEnum.Picture, null).ConfigureAwait(false);
         }
     }
 }

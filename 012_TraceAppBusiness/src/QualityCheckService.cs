@@ -72,7 +72,7 @@ namespace TraceApp.Business
         private async Task ProcessQualityCheckAsync(int? idList)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginToken = await cmb.GetSelectedLoginDataAsync();
+            var loginToken = await LoginService.GetSelectedLoginDataAsync();
             var qualityCheckList = await _restHttpRequest
                 .SetServiceBaseUri(new Uri(loginToken.Region.tracking_url))
                 .SetOperationUri(GetQcList(loginToken.LicenceId.ToString(), loginToken.InstallerId.ToString(), idList))
@@ -97,7 +97,7 @@ namespace TraceApp.Business
                 //Update Deleted List
                 foreach (var list in cList ?? Enumerable.Empty<QcList>())
                 {
-                    await SQLiteService.UpdateFieldAsync<QcList, DateTime?>(x => x.Deleted, DateTime.UtcNow, x => x.Id == list.Id).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<QcList, DateTime?>(x => x.Deleted, DateTime.UtcNow, x => x.Id == list.Id, null).ConfigureAwait(false);
                 }
                 //Add When New List
                 foreach (var item in addedList ?? Enumerable.Empty<QcList>())
@@ -190,7 +190,7 @@ namespace TraceApp.Business
         private async Task<bool> ProcessSyncStepQa(QualityStep qualityStep, string scanId)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginToken = await cmb.GetSelectedLoginDataAsync();
+            var loginToken = await LoginService.GetSelectedLoginDataAsync();
             var qcStepData = await _restHttpRequest
                   .SetServiceBaseUri(new Uri(loginToken.Region.tracking_url))
                   .SetOperationUri(GetStep(loginToken.LicenceId.ToString(), loginToken.InstallerId.ToString(), scanId))

@@ -9,7 +9,7 @@ using TraceApp.Business.Abstract;
 using TraceApp.DAL;
 using TraceApp.Business.Common;
 using TraceApp.Business.Common.Shared;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 using TraceApp.Model;
 using TraceApp.Model.RestModel;
 using TraceApp.Model.Models;
@@ -761,7 +761,7 @@ namespace TraceApp.Business
         private async Task ProcessTrackingAsync(IEnumerable<Tracking> trackingData)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var selectedLoginData = await GetSelectedLoginDataAsync().ConfigureAwait(false);
+            var selectedLoginData = await LoginService.GetSelectedLoginDataAsync().ConfigureAwait(false);
 
             // The endpoint is built from the selected login's region tracking_url, licence id and
             // installer id. A missing Region or tracking_url fails here, before any request is
@@ -778,15 +778,15 @@ namespace TraceApp.Business
             foreach (var tracking in trackingData)
             {
                 await Task.WhenAll(
-                          SQLiteService.UpdateFieldAsync<Scan, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<GenericData, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<LinkedProduct, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<Traceability, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<VirtualQR, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<Connection, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<Picture, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
-                          SQLiteService.UpdateFieldAsync<Geolocation, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id)).ConfigureAwait(false);
+                          SQLiteService.UpdateFieldAsync<Scan, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<GenericData, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<LinkedProduct, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<Traceability, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<VirtualQR, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<Connection, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<Picture, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
+                          SQLiteService.UpdateFieldAsync<Geolocation, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null)).ConfigureAwait(false);
             }
         }
 
@@ -810,7 +810,7 @@ namespace TraceApp.Business
         private async Task<bool> ProcessGetUpdatedScanDataAsync(string id, DateTime? lastUpdate)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginData = await GetSelectedLoginDataAsync();
+            var loginData = await LoginService.GetSelectedLoginDataAsync();
             var trackingData = await GetUpdatedScanDataAsync(id, default(DateTime?)).ConfigureAwait(false);
 
             if(trackingData?.Scan != null){
@@ -832,7 +832,7 @@ namespace TraceApp.Business
         public async Task<Tracking> GetUpdatedScanDataAsync(string id, DateTime? lastUpdate)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginData  = await GetSelectedLoginDataAsync();
+            var loginData  = await LoginService.GetSelectedLoginDataAsync();
 
             return await _restHttpRequest.SetServiceBaseUri(new Uri(loginData.Region.tracking_url))
                                 .SetOperationUri(ScanCaller.GetTrackingData(loginData.LicenceId.ToString(), loginData.InstallerId.ToString(), id, lastUpdate))
@@ -851,7 +851,7 @@ namespace TraceApp.Business
              if(string.IsNullOrWhiteSpace(scanId)){
                  return false;
              }
-             var result = await SQLiteService.UpdateFieldAsync<Scan, string>(x => x.ProductImageUrl, imageUrl, x => x.ScanId == scanId).ConfigureAwait(false);
+             var result = await SQLiteService.UpdateFieldAsync<Scan, string>(x => x.ProductImageUrl, imageUrl, x => x.ScanId == scanId, null).ConfigureAwait(false);
              if (result == 1) {
                  return true;
              }else if(result == 0) {
@@ -868,7 +868,7 @@ namespace TraceApp.Business
         private async Task<bool> ProcessGetUpdatedQualitiesDataAsync(QualityCheckRequest qualityChechRequest)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginData = await GetSelectedLoginDataAsync();
+            var loginData = await LoginService.GetSelectedLoginDataAsync();
 
             var qcData = await _restHttpRequest.SetServiceBaseUri(new Uri(loginData.Region.tracking_url))
                                 .SetOperationUri(QcListCaller.GetQualityPictureList(loginData.LicenceId.ToString(), loginData.InstallerId.ToString()))

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using TraceApp.Business.Abstract;
 using TraceApp.DAL;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;

@@ -6,8 +6,9 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Newtonsoft.Json;
+using TraceApp.Business.Abstract;
 using TraceApp.DAL;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 using TraceApp.Model;
 using TraceApp.Model.DTO;
 using TraceApp.Model.SQLTableModel;
@@ -136,7 +137,7 @@ namespace TraceApp.Business
         public async Task<TorqueAssemblyInfo.NMAssetType?> FindArticleType(string articleRef)
         {
             if (await SQLiteService.ExistAsync<WAGA>(r => r.ArticleRef == articleRef))
-                return TorqueAssemblyInfo.NMAssetType.WeldingAdapter;
+                return TorqueAssemblyInfo.NMAssetType.WAGA;
             if (await SQLiteService.ExistAsync<Flange>(r => r.ArticleRef == articleRef))
                 return TorqueAssemblyInfo.NMAssetType.Flange;
             if (await SQLiteService.ExistAsync<Adaptor>(r => r.ArticleRef == articleRef))

@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using TraceApp.DAL;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
 
@@ -92,7 +92,7 @@ namespace TraceApp.Business
 
             var user = await this._restHttpRequest.
                        // Set base address
-                       SetServiceBaseUri(new Uri("https://oauth.example"))
+                       SetServiceBaseUri(new Uri(Constant.OAuth.host))
                        // Set operation address
                        .SetOperationUri("/api/v1/me")
                        //Set header must have
@@ -116,7 +116,7 @@ namespace TraceApp.Business
             var token = await this._accountStoreService.GetCredential().ConfigureAwait(false);
             // The certificate endpoint depends on the selected login's region URL, licence and
             // installer ids, so no login data means no request can be built.
-            var loginData = await this.cmb.GetSelectedLoginDataAsync();
+            var loginData = await this.LoginService.GetSelectedLoginDataAsync();
 
             var certificates = await this._restHttpRequest
                 //Set base Address

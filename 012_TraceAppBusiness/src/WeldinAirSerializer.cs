@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using TraceApp.DAL;
-using TraceApp.Model.Constant;
+using static TraceApp.Model.Constant;
 using System.Text;
 using TraceApp.Model;
 
