@@ -8,6 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TraceApp.UserControl
 {
+    using Style = Xamarin.Forms.Style;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ButtonGrid : Grid
     {

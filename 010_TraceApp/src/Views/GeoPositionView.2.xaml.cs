@@ -7,8 +7,12 @@ using Xamarin.Forms;
 
 namespace TraceApp.Views
 {
+  using Style = Xamarin.Forms.Style;
+
   public partial class GeoPositionView : TypedContentPageBase<GeoPositionViewModel>
   {
+    private GeoPositionView GeoPositionPage;
+
     /// <summary>
     /// Builds the page in code; several bindings use Model paths with this page as source.
     /// </summary>

@@ -26,16 +26,5 @@ namespace TraceApp.Views
         {
             base.OnAppearing();
         }
-        /// <summary>
-        /// Only a transition to visible triggers a refresh. Becoming hidden does nothing, so the
-        /// view model keeps its last values while the page is off screen.
-        /// </summary>
-        public override void IsVisibleChanged(bool isVisible)
-        {
-            if (isVisible)
-            {
-                ViewModelChangeValue();
-            }
-        }
     }
 }

@@ -10,8 +10,8 @@ using TraceApp.UserControl;
 
 namespace TraceApp.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [FlowSequenceInfo(typeof(GpsMeasurementViewModel), typeof(GpsMeasurementView), FlowKey.GpsMeasurementKey, false)]
+    using Style = Xamarin.Forms.Style;
+
     public partial class GpsMeasurementView : TypedContentPageBase<GpsMeasurementViewModel>
     {
         private object GetResource(string key)

@@ -10,6 +10,8 @@ namespace TraceApp.Views
 {
     public partial class JobDataView : TypedContentPageBase<JobDataViewModel>
     {
+        private JobDataView JobDataViewPage;
+
         /// <summary>
         /// Builds the page in code; bindings use this page as Source, so JobDataViewPage is set
         /// first.
@@ -184,12 +186,7 @@ namespace TraceApp.Views
             listViewDoc.Triggers.Add(listViewDocTrigger);
 
             //Job Docs
-            listViewDoc.SetValue(BindableLayout.ItemTemplateProperty, new DataTemplate(() =>
-            {
-                View cell = new ButtonFileExtensionSetter();
-
-                return cell;
-            }));
+            listViewDoc.SetValue(BindableLayout.ItemTemplateProperty, CreateFirstDocumentTemplate());
 
             //Construction Docs
             var listViewConstructionDoc = new StackLayout()
@@ -208,12 +205,7 @@ namespace TraceApp.Views
             listViewConstructionDocTrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
             listViewConstructionDoc.Triggers.Add(listViewConstructionDocTrigger);
 
-            listViewConstructionDoc.SetValue(BindableLayout.ItemTemplateProperty, new DataTemplate(() =>
-            {
-                View cell = new ButtonFileExtensionSetter();
-
-                return cell;
-            }));
+            listViewConstructionDoc.SetValue(BindableLayout.ItemTemplateProperty, CreateSecondDocumentTemplate());
 
             docsLayout.Children.Add(listViewDoc);
             docsLayout.Children.Add(listViewConstructionDoc);

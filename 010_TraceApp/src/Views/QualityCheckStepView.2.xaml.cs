@@ -13,6 +13,8 @@ using TraceApp.ViewModels;
 
 namespace TraceApp.Views
 {
+	using Style = Xamarin.Forms.Style;
+
 	[FlowSequenceInfo( typeof(QualityCheckStepViewModel), typeof(QualityCheckStepView), FlowKey.LotCapsStep, false)]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class QualityCheckStepView : TypedContentPageBase<QualityCheckStepViewModel>
@@ -20,34 +22,6 @@ namespace TraceApp.Views
 		public QualityCheckStepView ()
 		{
 			InitializeComponent();
-
-			bool isWebLot = Context.Current.WebExecutionLine?.IsWeb ?? false;
-			if (isWebLot)
-			{
-				MyToolBarItems.Clear();
-			}
-		}
-
-		protected override void OnAppearing()
-		{
-			// The call is not awaited, so the page can appear before the QC status sync completes.
-			ViewModel.SyncQCStatusAsync();
-		}
-		
-		protected override void OnBindingContextChanged()
-		{
-			base.OnBindingContextChanged();
-
-			if (ViewModel is null)
-				return;
-
-			if (ViewModel.Model is null)
-				return;
-
-			// The measure index is cleared only when toolbar items remain, which is never for a
-			// web lot because the constructor empties them.
-			if(MyToolBarItems.Count>0)
-				ViewModel.Model.ClearMeasureIndex();
 		}
 
 		private void InitializeComponent()

@@ -2,6 +2,8 @@ using Xamarin.Forms;
 
 namespace TraceApp.Views
 {
+    using Style = Xamarin.Forms.Style;
+
     public partial class QualityCheckView
     {
         private DataTemplate CreateNameItemTemplate()

@@ -1,20 +1,27 @@
-using TraceApp.Abstract;
-using TraceApp.Utils;
-using TraceApp.ViewModels;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+
+using TraceApp.Abstract;
+using TraceApp.Model;
+using TraceApp.ViewModels;
+using TraceApp.Extensions;
+using TraceApp.Resx;
+using TraceApp.Utils;
 
 namespace TraceApp.Views
 {
+    [FlowSequenceInfo(typeof(WeldingManualSetupViewModel), typeof(WeldingManualSetupView), SQLTableModel.FlowKey.MANUAL_WELD, false)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [FlowSequenceInfo(typeof(WeldingAutoSetupViewModel), typeof(WeldingAutoSetupView), Model.SQLTableModel.FlowKey.WeldingBuserInit, false)]
-    public partial class WeldingAutoSetupView : TypedContentPageBase<WeldingAutoSetupViewModel>
+    public partial class WeldingManualSetupView : TypedContentPageBase<WeldingManualSetupViewModel>
     {
         /// <summary>
-        /// Code-behind only loads the XAML; the scan and launch actions bind through Model to the
-        /// view model's commands.
+        /// Page for the manual welding flow; the view model type comes from the generic base, and
+        /// the XAML binds to it through Model.
         /// </summary>
-        public WeldingAutoSetupView()
+        public WeldingManualSetupView()
         {
+            // Builds the XAML tree, so the bindings to Model.SelectedMachine and
+            // Model.LaunchCommand only resolve after this call.
             InitializeComponent();
         }
     }
