@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TraceApp.Views;
 using TraceApp.Business;
-using TraceApp.Helper;
 using TraceApp.Utils;
 using TraceApp.ViewModels;
 using TraceApp.Services.Interfaces;

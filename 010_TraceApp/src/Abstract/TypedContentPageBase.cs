@@ -7,6 +7,8 @@ namespace TraceApp.Abstract
         /// The cast throws InvalidCastException if the page's model is not a T.
         /// </summary>
         public new T Model => (T)base.Model;
+
+        protected override System.Type ModelType => typeof(T);
         #endregion
     }
 }

@@ -2,6 +2,7 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using TraceApp.DAL;
+using TraceApp.Factory;
 using TraceApp.Business;
 using System;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using LanriVex.Xamarin;
 
 namespace TraceApp.Model
 {

@@ -1,4 +1,3 @@
-using TraceApp.ViewModel;
 using Xamarin.Essentials;
 using TraceApp.Utils;
 

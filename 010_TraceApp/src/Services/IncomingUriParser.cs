@@ -1,6 +1,5 @@
 using LanriVex;
 using LanriVex.Extensions;
-using LanriVex.Types;
 using BRIRETO.TT.ABD.Common.DTO.Data;
 using BRIRETO.TT.ABD.Common.ImportExportServices;
 using ObdaRa.InterApp.Interface;

@@ -6,7 +6,7 @@ using Xamarin.Forms.Maps;
 
 namespace TraceApp.UserControl
 {
-    public class CustomMapABD : Map
+    public class CustomMapABD : Xamarin.Forms.Maps.Map
     {
         bool _forceRefresh;
         #region Fields

@@ -15,7 +15,6 @@ namespace TraceApp.ViewModels
     using Services.Interfaces;
     using UserControl;
     using Utils;
-    using Widget.ABD;
     using Xamarin.Forms;
 
     /// <summary>

@@ -9,7 +9,6 @@ using TraceApp.Business;
 using TraceApp.Model.RestModel;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.DAL;
-using System.Linq.Extensions;
 using TraceApp.Extensions;
 using TraceApp.Factory;
 using TraceApp.Utils;

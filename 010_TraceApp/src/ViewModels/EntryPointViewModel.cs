@@ -6,16 +6,13 @@ using TraceApp.Business;
 using TraceApp.Model.Models;
 using TraceApp.Model.Models.LPM_sharedFB;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.Models;
 using TraceApp.Resx;
 using TraceApp.Utils;
-using TraceApp.ViewModels.Popups;
 using Xamarin.Forms;
 using SkiaSharp;
 using TraceApp.Abstract;
 using TraceApp.Business.Services;
 using TraceApp.DAL;
-using TraceApp.Helper;
 using TraceApp.Model;
 using TraceApp.Services.Interfaces;
 

@@ -14,7 +14,6 @@ using TraceApp.Business;
 using TraceApp.DAL;
 using TraceApp.Extensions;
 using TraceApp.Factory;
-using TraceApp.Helper;
 using TraceApp.Model;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;

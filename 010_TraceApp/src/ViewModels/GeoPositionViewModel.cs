@@ -8,7 +8,6 @@ using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.DAL;
 using TraceApp.Factory;
-using TraceApp.Lib;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;

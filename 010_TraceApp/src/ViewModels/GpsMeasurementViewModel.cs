@@ -12,7 +12,6 @@ using System.Threading;
 using TraceApp.Business;
 using TraceApp.DAL;
 using TraceApp.StatiClass;
-using TraceApp.ViewModels.Base;
 using TraceApp.Services.Interfaces;
 using TraceApp.Factory;
 using NmeaParser.Gnss;

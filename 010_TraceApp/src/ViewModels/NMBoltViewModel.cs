@@ -7,7 +7,6 @@ using Plugin.Media.Abstractions;
 using Xamarin.Forms;
 using TraceApp.Abstract;
 using TraceApp.Model;
-using TraceApp.ViewModels.Popup;
 using TraceApp.DAL;
 using TraceApp.Business;
 using TraceApp.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
-using Dranelia_XamarinWidgets.DTO;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using TraceApp.Utils;
 using TraceApp.Factory;
 using TraceApp.Business;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.ViewModels.Bases.Specializations;
 using TraceApp.Resx;
 
 namespace TraceApp.ViewModels

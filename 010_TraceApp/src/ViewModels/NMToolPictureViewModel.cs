@@ -4,7 +4,6 @@ using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.DAL;
 using TraceApp.Model;
-using TraceApp.Model.Exceptions;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using TraceApp.Resx;

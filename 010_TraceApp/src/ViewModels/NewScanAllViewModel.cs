@@ -15,7 +15,6 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
-using TraceApp.Utils.Helpers;
 using Xamarin.Forms;
 using ZXing;
 using Command = Xamarin.Forms.Command;

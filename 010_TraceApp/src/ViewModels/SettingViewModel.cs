@@ -8,7 +8,6 @@ using TinyMessenger;
 using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.DAL;
-using TraceApp.Helper;
 using TraceApp.Messages;
 using TraceApp.Model;
 using TraceApp.Resx;

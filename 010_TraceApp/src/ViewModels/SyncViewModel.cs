@@ -14,7 +14,6 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
-using TraceApp.ViewModels.Cards;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 

@@ -15,8 +15,6 @@ using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.StatiClass;
 using TraceApp.Utils;
-using TraceApp.Views.Launch;
-using TraceApp.Views.Settings;
 using Xamarin.Forms;
 
 

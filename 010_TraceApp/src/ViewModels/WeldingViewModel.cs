@@ -10,7 +10,6 @@ using TraceApp.Business;
 using TraceApp.DAL;
 using TraceApp.Factory;
 using TraceApp.Model;
-using TraceApp.Model.CommonModel;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
