@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TraceApp.Style
 {
-    [XamlFilePath("Style/DarkThemeTraceApp.xaml")]
     public partial class DarkThemeTraceApp : ResourceDictionary
     {
         public DarkThemeTraceApp()

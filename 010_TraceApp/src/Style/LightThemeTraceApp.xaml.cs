@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TraceApp.Style
 {
-    [XamlFilePath("Style/LightThemeTraceApp.xaml")]
     public partial class LightThemeTraceApp : ResourceDictionary
     {
         public LightThemeTraceApp()

@@ -3,8 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using BRIRETO.TT.ABD.Common.DTO.Data;
 using TraceApp.Abstract;
-using TraceApp.Forms;
-using TraceApp.Routing;
 using TraceApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using Rg.Plugins.Popup.Extensions;
 using TraceApp.Abstract;
 using TraceApp.ViewModels;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Threading;
-using LanriVex.Math;
 using TraceApp.Abstract;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.UserControl;
@@ -18,8 +17,7 @@ using Pin = Xamarin.Forms.Maps.Pin;
 
 namespace TraceApp.Views
 {
-    [FlowSequenceInfo(typeof(FindGeoPositionViewModel), typeof(GeoPositionView), FlowKey.ArrivalManualUrl,
-        noTabBack: false)]
+    [FlowSequenceInfo(typeof(FindGeoPositionViewModel), typeof(GeoPositionView), FlowKey.ArrivalManualUrl)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FindGeoPositionView : TypedContentPageBase<FindGeoPositionViewModel>
     {

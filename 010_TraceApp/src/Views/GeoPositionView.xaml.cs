@@ -1,10 +1,7 @@
 using TraceApp.Abstract;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.Utilities;
 using TraceApp.Utils;
-using TraceApp.Utils.NMEA;
 using TraceApp.ViewModels;
-using TraceStatus;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

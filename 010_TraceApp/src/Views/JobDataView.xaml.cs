@@ -7,11 +7,12 @@ using Xamarin.Forms.Xaml;
 using TraceApp.Utils;
 using Syncfusion.XForms.ComboBox;
 using TraceApp.Model;
+using SelectionChangedEventArgs = Syncfusion.XForms.ComboBox.SelectionChangedEventArgs;
 
 namespace TraceApp.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [FlowSequenceInfo(typeof(JobDataViewModel), typeof(JobDataView), SQLTableModel.FlowKey.Job, true)]
+    [FlowSequenceInfo(typeof(JobDataViewModel), typeof(JobDataView), TraceApp.Model.SQLTableModel.FlowKey.Job, true)]
     public partial class JobDataView : TypedContentPageBase<JobDataViewModel>
     {
         string _CurrentTab;

@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 
 namespace TraceApp.Views
 {
-    [FlowSequenceInfo(typeof(LinkProductViewModel), typeof(LinkProductView), SQLTableModel.FlowKey.LinkProduct)]
+    [FlowSequenceInfo(typeof(LinkProductViewModel), typeof(LinkProductView), TraceApp.Model.SQLTableModel.FlowKey.LinkProduct)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LinkProductView : TypedContentPageBase<LinkProductViewModel>
     {

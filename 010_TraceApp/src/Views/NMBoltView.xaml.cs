@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using TraceApp.StatiClass;
 using TraceApp.Utils;
-using TraceApp.Utils.DeviceCom;
 using TraceApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

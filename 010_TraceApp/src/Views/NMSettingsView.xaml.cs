@@ -7,7 +7,7 @@ using TraceApp.ViewModels;
 
 namespace TraceApp.Views
 {
-    [FlowSequenceInfo(typeof(NMSettingsViewModel), typeof(NMSettingsView), Model.SQLTableModel.FlowKey.Unknown, false)]
+    [FlowSequenceInfo(typeof(NMSettingsViewModel), typeof(NMSettingsView), TraceApp.Model.SQLTableModel.FlowKey.Unknown, false)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NMSettingsView : TypedContentPageBase<NMSettingsViewModel>
     {

@@ -1,4 +1,3 @@
-using LanriVex.Response;
 using TraceApp.Abstract;
 using TraceApp.Factory;
 using Xamarin.Forms;

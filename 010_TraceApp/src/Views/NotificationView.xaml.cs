@@ -2,21 +2,14 @@
 
 using TraceApp.Abstract;
 using TraceApp.DAL;
-using TraceApp.DAL.NotificationClasses;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.ViewModels;
 using TraceApp.Utils;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using TraceApp.Configuration;
-using Dranelia_XamarinWidgets.DataList;
 using GF_Ui;
-using GF_Ui.Controls;
-using Dranelia_XamarinWidgets.Menu;
-using TraceApp.Utils.Log;
 
 #endregion
 

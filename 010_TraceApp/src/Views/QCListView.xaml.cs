@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 using TraceApp.Abstract;
 using TraceApp.ViewModels;
-using TraceApp.Model.EntityModel;
 using TraceApp.Utils;
 
 namespace TraceApp.Views

@@ -1,11 +1,9 @@
-using TraceApp.Util;
 using TraceApp.Abstract;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TraceApp.Model;
 using TraceApp.DAL;
-using TraceApp.Controller;
 
 namespace TraceApp.Views
 {

@@ -8,7 +8,6 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.UserControl;
 using TraceApp.Utils;
-using TraceApp.Utils.Constant;
 using TraceApp.ViewModels;
 
 namespace TraceApp.Views

@@ -1,9 +1,7 @@
 using TraceApp.Abstract;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.MsAuthentication;
 using TraceApp.Resx;
-using TraceApp.Sql_Communication;
 using TraceApp.UserControl;
 using TraceApp.Utils;
 using TraceApp.ViewModels;
@@ -13,7 +11,6 @@ using Xamarin.Forms.Xaml;
 namespace TraceApp.Views
 {
     [FlowSequenceInfo(typeof(QualityCheckViewModel), typeof(QualityCheckView), FlowKey.Cmm, true)]
-    [XamlFilePath("Views/QualityCheckView.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class QualityCheckView : TypedContentPageBase<QualityCheckViewModel>
     {

@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace TraceApp.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [FlowSequenceInfo(typeof(WeldingAutoInProgressViewModel), typeof(WeldingAutoInProgressView), Model.SQLTableModel.FlowKey.WELDING_JOURNEY, false)]
+    [FlowSequenceInfo(typeof(WeldingAutoInProgressViewModel), typeof(WeldingAutoInProgressView), TraceApp.Model.SQLTableModel.FlowKey.WELDING_JOURNEY, false)]
     public partial class WeldingAutoInProgressView : TypedContentPageBase<WeldingAutoInProgressViewModel>
     {
         /// <summary>

@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace TraceApp.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [FlowSequenceInfo(typeof(WeldingAutoSetupViewModel), typeof(WeldingAutoSetupView), Model.SQLTableModel.FlowKey.WeldingBuserInit, false)]
+    [FlowSequenceInfo(typeof(WeldingAutoSetupViewModel), typeof(WeldingAutoSetupView), TraceApp.Model.SQLTableModel.FlowKey.WeldingBuserInit, false)]
     public partial class WeldingAutoSetupView : TypedContentPageBase<WeldingAutoSetupViewModel>
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace TraceApp.Views
     /// <summary>
     /// View werden für Fusion Schweißen benutzt
     /// </summary>
-    [FlowSequenceInfo(typeof(WeldingButtFusionViewModel), typeof(WeldingButtFusionView), Model.SQLTableModel.FlowKey.WeldingButtFusion, false)]
+    [FlowSequenceInfo(typeof(WeldingButtFusionViewModel), typeof(WeldingButtFusionView), TraceApp.Model.SQLTableModel.FlowKey.WeldingButtFusion, false)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WeldingButtFusionView : ContentPageBase
     {

@@ -10,7 +10,7 @@ using TraceApp.Utils;
 
 namespace TraceApp.Views
 {
-    [FlowSequenceInfo(typeof(WeldingManualSetupViewModel), typeof(WeldingManualSetupView), SQLTableModel.FlowKey.MANUAL_WELD, false)]
+    [FlowSequenceInfo(typeof(WeldingManualSetupViewModel), typeof(WeldingManualSetupView), TraceApp.Model.SQLTableModel.FlowKey.MANUAL_WELD, false)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WeldingManualSetupView : TypedContentPageBase<WeldingManualSetupViewModel>
     {

@@ -1,5 +1,4 @@
 using TraceApp.Abstract;
-using TraceApp.DTO;
 using TraceApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
