@@ -102,7 +102,7 @@ namespace TraceApp.Business
                     }
                     catch (Exception)
                     {
-                        _loggerService.Trace(LoggerLevel.ERROR, "Cannot import ABD file: " + file);
+                        _loggerService.Trace(LoggerLevel.Error, "Cannot import ABD file: " + file);
                     }
                 });
 

@@ -125,7 +125,7 @@ namespace TraceApp.Business
             {
                 // Only a fixed message is logged; the gathered table names were already logged one
                 // by one.
-                _loggerService.Trace(LoggerLevel.ERROR, "Unable to DeleteLicenseData");
+                _loggerService.Trace(LoggerLevel.Error, "Unable to DeleteLicenseData");
                 throw ex;
             }
         }

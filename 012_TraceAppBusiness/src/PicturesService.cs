@@ -130,7 +130,7 @@ namespace TraceApp.Business
         {
             await SQLiteService.UpdateFieldAsync<GenericData, bool>(
                 x => x.Synced, false,
-                x => x.ScanId == scanID && x.Type == DataModelTypeEnum.Picture, null).ConfigureAwait(false);
+                x => x.ScanId == scanID && x.Type == DataModelTypeEnum.Picture).ConfigureAwait(false);
         }
     }
 }

@@ -584,25 +584,25 @@ namespace TraceApp.Business
                     }
                     // Every table keyed by the scan is moved to the new id. A table missed here
                     // would be left pointing at an id that no longer exists in VirtualQR or Scan.
-                    await SQLiteService.UpdateFieldAsync<VirtualQR, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<Traceability, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<Scan, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<VirtualQR, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<Traceability, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<Scan, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
                     // Pk is rewritten before ScanId because both updates select rows by the old
                     // ScanId. The other way round, the Pk step would match no rows.
-                    await SQLiteService.ReplaceFieldAsync<LinkedProduct, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<LinkedProduct, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
+                    await SQLiteService.ReplaceFieldAsync<LinkedProduct, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<LinkedProduct, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
                     // GenericData needs its own step because a pin-location value can embed the
                     // scan id inside its text.
                     await this.UpdateGenericData(newScanId, oldScanId).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<Connection, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.ReplaceFieldAsync<Geolocation, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<Geolocation, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.ReplaceFieldAsync<Picture, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<Picture, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.ReplaceFieldAsync<Notification, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<Notification, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.ReplaceFieldAsync<AssetDocuments, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-                    await SQLiteService.UpdateFieldAsync<AssetDocuments, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<Connection, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.ReplaceFieldAsync<Geolocation, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<Geolocation, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.ReplaceFieldAsync<Picture, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<Picture, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.ReplaceFieldAsync<Notification, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<Notification, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.ReplaceFieldAsync<AssetDocuments, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<AssetDocuments, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
                     // Picture files are stored by scan id and slot 1 to 5 in the name, for example
                     // "<scanId>_picture_3.jpg". Each file that exists is renamed to the new id.
                     // FailIfExists means an existing target file stops the renumbering with an
@@ -1084,12 +1084,12 @@ namespace TraceApp.Business
             if (genericData.Any())
             {
                 var newData = genericData.Single().Value.Replace(oldScanId, newScanId);
-                await SQLiteService.UpdateFieldAsync<GenericData, string>(x => x.Value, newData, x => x.ScanId == oldScanId && x.Type == GenericDataType.PinLocation, null).ConfigureAwait(false);
+                await SQLiteService.UpdateFieldAsync<GenericData, string>(x => x.Value, newData, x => x.ScanId == oldScanId && x.Type == GenericDataType.PinLocation).ConfigureAwait(false);
             }
             // As with the other tables, Pk is rewritten while rows are still selectable by the old
             // ScanId.
-            await SQLiteService.ReplaceFieldAsync<GenericData, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
-            await SQLiteService.UpdateFieldAsync<GenericData, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId, null).ConfigureAwait(false);
+            await SQLiteService.ReplaceFieldAsync<GenericData, string>(x => x.Pk, newScanId, oldScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
+            await SQLiteService.UpdateFieldAsync<GenericData, string>(x => x.ScanId, newScanId, x => x.ScanId == oldScanId).ConfigureAwait(false);
         }
     }
 }

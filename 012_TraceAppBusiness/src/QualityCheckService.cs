@@ -97,7 +97,7 @@ namespace TraceApp.Business
                 //Update Deleted List
                 foreach (var list in cList ?? Enumerable.Empty<QcList>())
                 {
-                    await SQLiteService.UpdateFieldAsync<QcList, DateTime?>(x => x.Deleted, DateTime.UtcNow, x => x.Id == list.Id, null).ConfigureAwait(false);
+                    await SQLiteService.UpdateFieldAsync<QcList, DateTime?>(x => x.Deleted, DateTime.UtcNow, x => x.Id == list.Id).ConfigureAwait(false);
                 }
                 //Add When New List
                 foreach (var item in addedList ?? Enumerable.Empty<QcList>())

@@ -778,15 +778,15 @@ namespace TraceApp.Business
             foreach (var tracking in trackingData)
             {
                 await Task.WhenAll(
-                          SQLiteService.UpdateFieldAsync<Scan, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<GenericData, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<LinkedProduct, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<Traceability, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<VirtualQR, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<Connection, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<Picture, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null),
-                          SQLiteService.UpdateFieldAsync<Geolocation, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id, null)).ConfigureAwait(false);
+                          SQLiteService.UpdateFieldAsync<Scan, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<GenericData, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<LinkedProduct, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<Traceability, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<VirtualQR, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<Connection, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<Picture, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id),
+                          SQLiteService.UpdateFieldAsync<Geolocation, bool>(x => x.Synced, true, x => x.ScanId == tracking.Id)).ConfigureAwait(false);
             }
         }
 
@@ -851,7 +851,7 @@ namespace TraceApp.Business
              if(string.IsNullOrWhiteSpace(scanId)){
                  return false;
              }
-             var result = await SQLiteService.UpdateFieldAsync<Scan, string>(x => x.ProductImageUrl, imageUrl, x => x.ScanId == scanId, null).ConfigureAwait(false);
+             var result = await SQLiteService.UpdateFieldAsync<Scan, string>(x => x.ProductImageUrl, imageUrl, x => x.ScanId == scanId).ConfigureAwait(false);
              if (result == 1) {
                  return true;
              }else if(result == 0) {

@@ -74,7 +74,7 @@ namespace TraceApp.Business
 
             // Sent is set only after both uploads return. If an upload throws, the flag stays
             // false and the picture is picked up on the next sync.
-            await SQLiteService.UpdateFieldAsync<Picture, bool>(x => x.Sent, true, x => x.ScanId == picture.ScanId && x.Rank == picture.Rank, null).ConfigureAwait(false);
+            await SQLiteService.UpdateFieldAsync<Picture, bool>(x => x.Sent, true, x => x.ScanId == picture.ScanId && x.Rank == picture.Rank).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace TraceApp.Business
 
             // Sent is set even when no local file exists. Such a notification is never uploaded
             // later.
-            await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Sent, true, x => x.ScanId == notification.ScanId, null).ConfigureAwait(false);
+            await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Sent, true, x => x.ScanId == notification.ScanId).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -234,8 +234,8 @@ namespace TraceApp.Business
 
                 // Both flags are set whichever direction the sync went, including after an upload
                 // that overwrote the blob.
-                await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Sent, true, x => x.ScanId == notification.ScanId, null).ConfigureAwait(false);
-                await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.HasPicture, true, x => x.ScanId == notification.ScanId, null).ConfigureAwait(false);
+                await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Sent, true, x => x.ScanId == notification.ScanId).ConfigureAwait(false);
+                await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.HasPicture, true, x => x.ScanId == notification.ScanId).ConfigureAwait(false);
             }
             else
             {
@@ -272,8 +272,8 @@ namespace TraceApp.Business
                             stream.Write(blobBytes, 0, blobBytes.Length);
                         }
 
-                        await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Sent, true, x => x.ScanId == notification.ScanId, null).ConfigureAwait(false);
-                        await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.HasPicture, true, x => x.ScanId == notification.ScanId, null).ConfigureAwait(false);
+                        await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.Sent, true, x => x.ScanId == notification.ScanId).ConfigureAwait(false);
+                        await SQLiteService.UpdateFieldAsync<Notification, bool>(x => x.HasPicture, true, x => x.ScanId == notification.ScanId).ConfigureAwait(false);
                     }
                 }
             }

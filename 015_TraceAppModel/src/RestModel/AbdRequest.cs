@@ -1,19 +1,21 @@
 using System;
+using TraceApp.Model.SQLTableModel;
 
 namespace TraceApp.Model.RestModel
 {
     /// <summary>
-    /// Body of sketches/search; the criteria left null are not sent.
+    /// Body of sketches/search: the criteria picked on the search screen (installer, site and job as
+    /// the picker items); the ones left null are not sent.
     /// </summary>
     public class AbdRequest
     {
         public string Name { get; set; }
 
-        public string Installer { get; set; }
+        public Installer Installer { get; set; }
 
-        public string ConstructionSite { get; set; }
+        public ConstructionSite ConstructionSite { get; set; }
 
-        public string Job { get; set; }
+        public JobModel Job { get; set; }
 
         public string SketchNumber { get; set; }
     }
