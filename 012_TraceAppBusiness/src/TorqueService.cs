@@ -137,7 +137,7 @@ namespace TraceApp.Business
         public async Task<TorqueAssemblyInfo.NMAssetType?> FindArticleType(string articleRef)
         {
             if (await SQLiteService.ExistAsync<WAGA>(r => r.ArticleRef == articleRef))
-                return TorqueAssemblyInfo.NMAssetType.WAGA;
+                return TorqueAssemblyInfo.NMAssetType.WeldingAdapter;
             if (await SQLiteService.ExistAsync<Flange>(r => r.ArticleRef == articleRef))
                 return TorqueAssemblyInfo.NMAssetType.Flange;
             if (await SQLiteService.ExistAsync<Adaptor>(r => r.ArticleRef == articleRef))

@@ -20,7 +20,7 @@ namespace TraceApp.Business.Services
 
         private LiteDatabase _database;
 
-        public string DatabasePath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), DATABASE_NAME);
+        public string DatabasePath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), DATABASE_NAME);
 
         private LiteDatabase Database
         {
