@@ -9,7 +9,7 @@ using TraceApp.DAL;
 using TraceApp.Model;
 using TraceApp.Model.Models;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 
 namespace TraceApp.Business
 {

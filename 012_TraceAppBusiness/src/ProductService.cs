@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Threading.Tasks;
 using TraceApp.DAL;
-using TraceApp.DAL.ApiCaller;
+using static TraceApp.DAL.ApiCaller;
 using TraceApp.Model;
 using TraceApp.Model.RestModel;
 using TraceApp.Model.SQLTableModel;
