@@ -5,7 +5,6 @@ namespace TraceApp.Resources
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Resources/MainResources.xaml")]
     public partial class MainResources : ResourceDictionary
     {
          /// <summary>
