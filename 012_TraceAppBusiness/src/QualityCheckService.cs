@@ -72,7 +72,7 @@ namespace TraceApp.Business
         private async Task ProcessQualityCheckAsync(int? idList)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginToken = await cmb.GetSelectedLoginDataAsync();
+            var loginToken = await LoginService.GetSelectedLoginDataAsync();
             var qualityCheckList = await _restHttpRequest
                 .SetServiceBaseUri(new Uri(loginToken.Region.tracking_url))
                 .SetOperationUri(GetQcList(loginToken.LicenceId.ToString(), loginToken.InstallerId.ToString(), idList))
@@ -190,7 +190,7 @@ namespace TraceApp.Business
         private async Task<bool> ProcessSyncStepQa(QualityStep qualityStep, string scanId)
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var loginToken = await cmb.GetSelectedLoginDataAsync();
+            var loginToken = await LoginService.GetSelectedLoginDataAsync();
             var qcStepData = await _restHttpRequest
                   .SetServiceBaseUri(new Uri(loginToken.Region.tracking_url))
                   .SetOperationUri(GetStep(loginToken.LicenceId.ToString(), loginToken.InstallerId.ToString(), scanId))

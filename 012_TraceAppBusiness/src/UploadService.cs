@@ -754,7 +754,7 @@ namespace TraceApp.Business
         private async Task<CloudBlobContainer> ProcessGetUploadToken()
         {
             var credential = await _accountStoreService.GetCredential().ConfigureAwait(false);
-            var selectedLoginData = await _accountStoreService.GetSelectedLoginDataAsync();
+            var selectedLoginData = await LoginService.GetSelectedLoginDataAsync();
             // The upload token comes from the tracking service of the selected region and is
             // scoped to the licence and installer ids.
             var uploadToken = await _restHttpRequest.SetServiceBaseUri(new Uri(selectedLoginData.Region.tracking_url))
