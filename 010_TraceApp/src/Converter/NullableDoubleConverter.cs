@@ -31,6 +31,11 @@ namespace TraceApp.Converter
             return Convert.ToDecimal(reader.Value);
         }
 
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            writer.WriteValue(value);
+        }
+
         /// <summary>
         /// Only double and double? are claimed, because both reduce to the underlying type checked
         /// here.

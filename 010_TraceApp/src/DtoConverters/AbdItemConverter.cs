@@ -21,7 +21,7 @@ namespace TraceApp.DtoConverters
                 InstallerName = measurements?.Installer?.Name,
                 JobNumber = measurements?.Job?.Name,
                 ConstructionSite = measurements?.ConstructionSite?.Name,
-                NumberPointsInDrawingString = string.Format(AppResources.tv_numberOfPointsABDrawing ?? "{0}", measurements?.POIs?.Count ?? 0),
+                NumberPointsInDrawingString = $"{AppResources.tv_numberOfPointsABDrawing}: {measurements?.POIs?.Count ?? 0}",
                 CreatedDate = measurements?.CreationTime ?? default(DateTime),
                 IsComputedAndLocked = data.Status.HasFlag(AbdStatus.Computed) && data.Status.HasFlag(AbdStatus.Locked)
             };

@@ -1,7 +1,6 @@
 using System.Net.Http.Headers;
 using TraceApp.Model;
 using TraceApp.Style;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 
 namespace TraceApp.Templates

@@ -1,4 +1,3 @@
-using GF_Ui.FFimageLoading.Svg.Forms;
 using Xamarin.CommunityToolkit.Effects;
 using TraceApp.Converter;
 using TraceApp.Converter.ColorConverters;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using System.Windows.Markup;
-using Syncfusion.XForms.Editors;
 using TraceApp.Business;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 namespace TraceApp.UserControl
 {
     [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
-    [XamlFilePathAttribute("UserControl/ValidateEntry.xaml")]
     public partial class ValidateEntry : ContentView
     {
         /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using TraceApp.Business;
 using TraceApp.Model.Models;
-using TraceApp.Model.Models.LPM_sharedFB;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Utils;
@@ -15,6 +14,7 @@ using TraceApp.Business.Services;
 using TraceApp.DAL;
 using TraceApp.Model;
 using TraceApp.Services.Interfaces;
+using Region = TraceApp.Model.SQLTableModel.Region;
 
 
 namespace TraceApp.ViewModels

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Dranelia.InterApp.Core;
 using NmeaParser.Gnss;
-using Rg.Plugins.Popup.Events;
 using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.DAL;

@@ -16,6 +16,7 @@ using TraceApp.Services.Interfaces;
 using TraceApp.Factory;
 using NmeaParser.Gnss;
 using TraceApp.Utils;
+using Position = TraceApp.Model.Position;
 
 namespace TraceApp.ViewModels
 {

@@ -16,6 +16,7 @@ using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using Xamarin.Forms;
 using BRIRETO.TT.ABD.Common.DTO.Data;
+using ProductBase = TraceApp.Model.ProductBase;
 
 namespace TraceApp.ViewModels
 {

@@ -16,7 +16,6 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 
 namespace TraceApp.ViewModels

@@ -1,10 +1,11 @@
 using System;
 using System.Globalization;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 
 namespace TraceApp.Converter.StyleConverters
 {
+    using Style = Xamarin.Forms.Style;
+
     /// <summary>
     /// Chooses between two shadow styles from a bool binding value.
     /// </summary>
