@@ -5,7 +5,7 @@ using Xamarin.Forms.Internals;
 namespace TraceApp.Droid.AndroidPermissions
 {
     [Preserve(AllMembers = true)]
-    public class BluetoothPermission : Permissions.BasePlatformPermission, Utils.IBluetoothPermission
+    public class BluetoothPermission : Permissions.BasePlatformPermission, TraceApp.Utils.IBluetoothPermission
     {
 
 

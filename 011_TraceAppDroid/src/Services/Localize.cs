@@ -1,5 +1,4 @@
 using Android.Bluetooth;
-using LanriVex.InterApp;
 using Com.Dranelia.Amotusnative;
 using Com.Google.Android.Play.Core.Splitinstall;
 using Com.Google.Android.Play.Core.Splitinstall.Model;

@@ -12,6 +12,7 @@ using TraceApp.Model;
 using TraceApp.Services.Interfaces;
 using Android.Hardware;
 using Xamarin.Essentials;
+using Location = Android.Locations.Location;
 
 namespace TraceApp.Droid.Services
 {
@@ -45,7 +46,7 @@ namespace TraceApp.Droid.Services
             {
                 if (pos == null) return null;
 
-                return new PrecisePosition(pos.Longitude, pos.Latitude, pos.Altitude, pos.Accuracy);
+                return new PrecisePosition(pos.Longitude, pos.Latitude, pos.Altitude, pos.Accuracy, null);
             });
         }
 
