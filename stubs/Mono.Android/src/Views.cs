@@ -1,8 +1,10 @@
 // Stand-in for Android.Views, Android.Widget and Android.Text: a view tree of plain objects (nothing is
-// drawn); a shown toast is written to device/toasts.log as "Short|Long<TAB>text".
+// drawn; layouts inflate from the app's layout files); a shown toast is written to device/toasts.log as
+// "Short|Long<TAB>text".
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
@@ -224,11 +226,45 @@ namespace Android.Views
             _context = context;
         }
 
-        // The app ships no layout resources here: each layout inflates to an empty group.
+        // The app's layout file, carried in its assembly as "layout/<Name>.xml" and found by its id in the
+        // assembly's Resource.Layout; android:id names resolve through Resource.Id.
         public View Inflate(int resource, ViewGroup root)
         {
-            var view = new ViewGroup(_context);
-            root?.AddView(view);
+            var apps = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetManifestResourceNames().Any(n => n.StartsWith("layout/")));
+            foreach (var assembly in apps)
+            {
+                var constants = assembly.GetTypes().Where(t => t.DeclaringType?.Name == "Resource")
+                    .SelectMany(t => t.GetFields().Where(f => f.IsLiteral), (t, f) => (Kind: t.Name, f.Name, Value: (int)f.GetRawConstantValue()))
+                    .ToList();
+                var layout = constants.FirstOrDefault(c => c.Kind == "Layout" && c.Value == resource);
+                using var stream = layout.Name == null ? null : assembly.GetManifestResourceStream("layout/" + layout.Name + ".xml");
+                if (stream != null)
+                {
+                    var view = Create(XElement.Load(stream), constants.Where(c => c.Kind == "Id").ToDictionary(c => c.Name, c => c.Value));
+                    root?.AddView(view);
+                    return view;
+                }
+            }
+            throw new InvalidOperationException("No layout resource 0x" + resource.ToString("x8"));
+        }
+
+        // TextView and EditText are widgets, an element with children or named *Layout a group.
+        private View Create(XElement element, Dictionary<string, int> ids)
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            var name = element.Name.LocalName;
+            var view = name == "TextView" ? new Widget.TextView(_context) { Text = (string)element.Attribute(android + "text") }
+                : name == "EditText" ? new Widget.EditText(_context) { Text = (string)element.Attribute(android + "text") }
+                : element.HasElements || name.EndsWith("Layout") ? new ViewGroup(_context) : new View(_context);
+            var id = (string)element.Attribute(android + "id");
+            if (id != null && ids.TryGetValue(id.Substring(id.IndexOf('/') + 1), out var value))
+            {
+                view.Id = value;
+            }
+            foreach (var child in element.Elements())
+            {
+                ((ViewGroup)view).AddView(Create(child, ids));
+            }
             return view;
         }
     }

@@ -1,0 +1,125 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AndroidHost;
+using InterApp.DI;
+using Ninject;
+using TorviTra;
+using TorviTra.Interfaces;
+using TraceApp.Abstract;
+using TraceApp.Droid;
+using TraceApp.Droid.Services;
+using TraceApp.Services;
+using TraceApp.Services.Interfaces;
+using TraceApp.ViewModels;
+using TraceApp.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TraceApp.Tests.Start
+{
+    /// <summary>
+    /// The app started once as the launcher starts it, over a fresh app data folder, its console
+    /// output kept.
+    /// </summary>
+    public sealed class StartedApp : IDisposable
+    {
+        private readonly string _oldHome = Environment.GetEnvironmentVariable("HOME");
+        private readonly TextWriter _console = Console.Out;
+        private readonly StringWriter _log = new StringWriter();
+
+        public StartedApp()
+        {
+            var home = Directory.CreateTempSubdirectory("traceapp-start-").FullName;
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            Console.SetOut(TextWriter.Synchronized(_log));
+            Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
+        }
+
+        public AndroidDevice Device { get; }
+
+        public string Log => _log.ToString();
+
+        public void Dispose()
+        {
+            Device.Stop();
+            Console.SetOut(_console);
+            Environment.SetEnvironmentVariable("HOME", _oldHome);
+        }
+    }
+
+    [Collection(Business.AppDataFolder.Name)]
+    public class StartTests : IClassFixture<StartedApp>
+    {
+        private readonly StartedApp _started;
+
+        public StartTests(StartedApp started)
+        {
+            _started = started;
+        }
+
+        [Fact]
+        public void StartEndsOnEntryPointViewAndTheContainerResolvesEveryService()
+        {
+            // SplashActivity (no history) started MainActivity with an intent of its own.
+            var activity = Assert.Single(_started.Device.Activities);
+            Assert.Same(MainActivity.Current, activity);
+            Assert.Null(activity.Intent.Action);
+
+            var app = Assert.IsType<App>(Application.Current);
+            Assert.Same(App.CurrentApp, app);
+            Assert.IsType<ShellWelcome>(app.MainPage);
+            Assert.Contains("[NAV] Page appear: TraceApp.Views.EntryPointView", _started.Log);
+            var page = Assert.IsType<EntryPointView>(MainActivity.Current.ShownPage);
+            var model = Assert.IsType<EntryPointViewModel>(page.Model);
+            // No credential in a new app data folder: the view model offers the login.
+            Assert.True(SpinWait.SpinUntil(() => model.EnableLoginButton, TimeSpan.FromSeconds(10)));
+
+            var bindings = (IDictionary)typeof(StandardKernel).GetField("_bindings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app.Container);
+            var failures = new List<string>();
+            foreach (Type service in bindings.Keys)
+            {
+                try
+                {
+                    Assert.NotNull(typeof(DIContainer).GetMethod(nameof(DIContainer.Resolve), Type.EmptyTypes).MakeGenericMethod(service).Invoke(app.Container, null));
+                }
+                catch (TargetInvocationException e)
+                {
+                    failures.Add(service.Name + ": " + e.InnerException.Message);
+                }
+            }
+            Assert.Empty(failures);
+            Assert.IsType<UriHandlerXamarin>(app.Container.Resolve<IUriHandler>());
+            Assert.IsType<InterAppAndroid>(app.Container.Resolve<IInterApp>());
+            Assert.IsType<Localize>(app.Container.Resolve<ILocalize>());
+            Assert.IsType<NativeBrowser>(app.Container.Resolve<INativeBrowser>());
+        }
+
+        [Fact]
+        public void EachShellRoutesPageOpensWithItsViewModel()
+        {
+            var routes = (string[])typeof(Routing).GetMethod("GetRouteKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Assert.Contains("EntryPointViewModel", routes);
+            var failures = new List<string>();
+            foreach (var route in routes)
+            {
+                try
+                {
+                    var page = Assert.IsAssignableFrom<ContentPageBase>(Routing.GetOrCreateContent(route));
+                    Assert.Equal(route.TrimStart('/'), page.Model?.GetType().Name);
+                    Assert.Same(page.Model, page.BindingContext);
+                }
+                catch (Exception e)
+                {
+                    failures.Add(route + ": " + e.Message);
+                }
+            }
+            Assert.Empty(failures);
+        }
+    }
+}
