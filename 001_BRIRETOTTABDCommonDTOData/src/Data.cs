@@ -17,6 +17,8 @@ namespace BRIRETO.TT.ABD.Common.DTO.Data
         FailedToSync = 1 << 4,
         Deleted = 1 << 5,
         NoSynced = 1 << 6,
+        Signed = 1 << 7,
+        Pending = 1 << 8,
     }
 
     public class Data

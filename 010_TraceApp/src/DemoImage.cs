@@ -15,7 +15,7 @@ namespace TraceApp
 		/// </summary>
 		public DemoImage(string path)
 		{
-			this.Source =  ImageSource.FromResource (path, null);
+			this.Source =  ImageSource.FromResource (path, (System.Reflection.Assembly)null);
 		}
 	}
 }

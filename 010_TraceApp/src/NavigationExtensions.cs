@@ -30,10 +30,15 @@ namespace TraceApp
         /// </param>
         /// <param name="animated">
         /// </param>
+        /// <param name="forceReload">
+        /// Asks for the target to load its data again. Every navigation through NavigationService
+        /// already gives the target page a new navigation (and the root page its NavigatedToRoot),
+        /// so there is nothing more to do for it.
+        /// </param>
         /// <returns>
         /// The <see cref="Task"/>.
         /// </returns>
-        public static Task NavigateAsync<TViewModel>(this INavigationService navigationService, NavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true)
+        public static Task NavigateAsync<TViewModel>(this INavigationService navigationService, NavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true, bool forceReload = false)
         {
             // Only the view model's short type name is passed as the route. The call is marshalled
             // to the main thread so it can be made from any thread.

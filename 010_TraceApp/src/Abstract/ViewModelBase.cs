@@ -28,7 +28,7 @@ namespace TraceApp.Abstract
         /// <summary>
         /// Allow to exchange attributes values between view models
         /// </summary>
-        private readonly INavigationService _navigationService;
+        protected readonly INavigationService _navigationService;
         /// <summary>
         /// Service to show on application logs
         /// </summary>

@@ -201,13 +201,22 @@ namespace TraceApp.Converter
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (!(value is Certificate certificate))
-            {
-                return string.Empty;
-            }
+            return value is Certificate certificate ? CertificateConverter.CertificateTypeToString(certificate.Type, certificate.Name) : string.Empty;
+        }
+    }
 
-            var kind = string.IsNullOrEmpty(certificate.Type) ? null : AppResources.ResourceManager.GetString("certificate_" + certificate.Type.ToLowerInvariant(), AppResources.Culture);
-            return kind ?? certificate.Name;
+    /// <summary>
+    /// Names of welding certificates.
+    /// </summary>
+    public static class CertificateConverter
+    {
+        /// <summary>
+        /// The name of the certificate's kind in the app language; the given name when the kind has none.
+        /// </summary>
+        public static string CertificateTypeToString(string type, string name)
+        {
+            var kind = string.IsNullOrEmpty(type) ? null : AppResources.ResourceManager.GetString("certificate_" + type.ToLowerInvariant(), AppResources.Culture);
+            return kind ?? name;
         }
     }
 }

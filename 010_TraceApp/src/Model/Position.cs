@@ -16,7 +16,7 @@ namespace TraceApp.Model
 
         public Position() { }
 
-        public Position(double longitude, double latitude, double? accuracy)
+        public Position(double longitude, double latitude, double? accuracy = null)
         {
             _longitude = longitude;
             _latitude = latitude;

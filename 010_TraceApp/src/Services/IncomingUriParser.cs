@@ -17,6 +17,7 @@ using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using TraceApp.ViewModels;
 using Xamarin.Essentials;
+using WeldingStatus = TraceApp.Model.WeldingStatus;
 
 namespace TraceApp.Services
 {
@@ -213,7 +214,7 @@ namespace TraceApp.Services
                     }
                     string file = await AppLinkService.ReadFileAsync(AppLinkService.FormatFileNameIntentReceived(fileName));
                     Logger.TraceInfo(file);
-                    bool canParse = await CsvReader.Parse(file);
+                    bool canParse = await CsvReader.Parse(file, ';');
                     if (!canParse)
                     {
                         Logger.TraceError("Can not read file: {0}", fileName);
@@ -319,7 +320,7 @@ namespace TraceApp.Services
                     string fileCNC = await AppLinkService.ReadFileAsync(AppLinkService.FormatFileNameIntentReceived(fileNameCNC));
                     Logger.TraceInfo(fileCNC);
                     Logger.TraceInfo(fileNameCNC);
-                    bool canParseCNC = await CsvReader.Parse(fileCNC);
+                    bool canParseCNC = await CsvReader.Parse(fileCNC, ';');
                     if (!canParseCNC)
                     {
                         Logger.TraceError("Can not read file: {0}", fileNameCNC);
@@ -330,12 +331,12 @@ namespace TraceApp.Services
                     {
                         // CNC file names carry a "Bf" prefix on the id, e.g. "Bf123_x" gives
                         // "123". Replace removes every "Bf", not only a leading one.
-                        scanId = fileNameCNC.Split('_')[0].Replace("Bf", string.Empty);
+                        var scanId = fileNameCNC.Split('_')[0].Replace("Bf", string.Empty);
                         Logger.TraceInfo(scanId);
 
-                        errorCode = await CsvReader.GetValueAsync(12, 0);
-                        fusionNumber = await CsvReader.GetValueAsync(6, 0);
-                        serialNumber = await CsvReader.GetValueAsync(46, 0);
+                        var errorCode = await CsvReader.GetValueAsync(12, 0);
+                        var fusionNumber = await CsvReader.GetValueAsync(6, 0);
+                        var serialNumber = await CsvReader.GetValueAsync(46, 0);
                         var weldingCNC = await WeldingService.GetWeldingCNCInprogess();
                         if (weldingCNC != null && weldingCNC.ScanId == scanId)
                         {

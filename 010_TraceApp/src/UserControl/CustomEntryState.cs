@@ -18,7 +18,8 @@ namespace TraceApp.UserControl
         None,
         EntryWithComboBox,
         ComboBoxOnly,
-        DatePicker
+        DatePicker,
+        OnlyEntry
     }
     public enum CustomClearButtonVisibility
     {

@@ -15,10 +15,15 @@ namespace TraceApp.Utils
         private readonly List<StepWorkflow> _steps = new List<StepWorkflow>();
         private Func<Task> _action;
         private bool _done;
+        private bool _countsAsStep = true;
 
-        public StepWorkflow SetStepAction(Func<Task> action)
+        /// <summary>
+        /// countsAsStep false keeps the action out of GetEtapeCount (a step that moves no progress).
+        /// </summary>
+        public StepWorkflow SetStepAction(Func<Task> action, bool countsAsStep = true)
         {
             _action = action;
+            _countsAsStep = countsAsStep;
             return this;
         }
 
@@ -50,11 +55,11 @@ namespace TraceApp.Utils
         }
 
         /// <summary>
-        /// The number of actions in the tree.
+        /// The number of actions in the tree that count as steps.
         /// </summary>
         public int GetEtapeCount()
         {
-            return (_action != null ? 1 : 0) + _steps.Sum(step => step.GetEtapeCount());
+            return (_action != null && _countsAsStep ? 1 : 0) + _steps.Sum(step => step.GetEtapeCount());
         }
     }
 }

@@ -138,7 +138,7 @@ namespace TraceApp.ViewModels
             {
                 // Points with no world position or an invalid one are skipped, since a pin needs
                 // coordinates.
-                AddPins(data.Measurements.POIs.Where(x => x.WorldPosition?.IsValid == true));
+                AddPins(data.Measurements.POIs.Where(x => x.WorldPosition?.IsValid() == true));
                 // Takes the first point from the unfiltered list, so it can be one without a valid
                 // position.
                 var findParam = data.Measurements.POIs.FirstOrDefault();

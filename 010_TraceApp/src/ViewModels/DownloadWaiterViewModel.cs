@@ -15,6 +15,7 @@ using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using Xamarin.Forms;
+using GFProduct = TraceApp.Model.SQLTableModel.GFProduct;
 
 namespace TraceApp.ViewModels
 {

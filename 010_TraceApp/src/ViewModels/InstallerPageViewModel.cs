@@ -144,7 +144,7 @@ namespace TraceApp.ViewModels
             // navigation service passed to the base class.
             BackCommand = new Command(async () =>
             {
-                await navigationService.GoBackAsync(animate: true);
+                await navigationService.GoBackAsync(animated: true);
             });
             #endregion
 

@@ -14,6 +14,8 @@ using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using Xamarin.Forms;
 using static TraceApp.Factory.TraceabilityExtractor;
+using GFProduct = TraceApp.Model.GFProduct;
+using OtherProduct = TraceApp.Model.OtherProduct;
 
 namespace TraceApp.ViewModels
 {

@@ -254,7 +254,7 @@ namespace TraceApp.ViewModels
                 // Each bolt's slice size is 100 divided by the bolt count using integer division,
                 // so 3 bolts give 33 each and the slices add up to 99 rather than 100. A bolt
                 // count of zero throws here.
-                BoltData.Add(new BoltItem(name: torqueMeasurement.Name, size: 100 / TorqueMeasurements.Count));
+                BoltData.Add(new BoltItem(torqueMeasurement.Name, 100 / TorqueMeasurements.Count));
                 // A bolt counts as measured when it is flagged as torqued or holds a non-zero
                 // value. Only then is it checked against the valid range; otherwise it is shown as
                 // not yet torqued.
@@ -311,7 +311,7 @@ namespace TraceApp.ViewModels
                     torqueMeasurement.IsTorqued = false;
                     torqueMeasurement.IsLocked = false;
                 }
-                await UiService.SavePropertyAsync(nameof(NMMeasurements), TorqueMeasurements);
+                await UiService.SavePropertyAsync("NMMeasurements", TorqueMeasurements);
                 await NavigationService.NavigateAsync<NMBoltViewModel>();
             }
         }
@@ -335,7 +335,7 @@ namespace TraceApp.ViewModels
                     torqueMeasurement.IsTorqued = true;
                 }
 
-                await UiService.SavePropertyAsync(nameof(NMMeasurements), TorqueMeasurements);
+                await UiService.SavePropertyAsync("NMMeasurements", TorqueMeasurements);
                 TorqueLimit target = TorqueLimits[TorqueMeasurement.LimitLevel.VALID_LEVEL];
                 Model.SQLTableModel.Torque torque = await _torqueService.GetTorqueAsync(ScanProperty.Id);
 
@@ -396,7 +396,7 @@ namespace TraceApp.ViewModels
 
                 // The assembly info is replaced with an empty one only after a successful save,
                 // which prepares the next joint.
-                await UiService.SavePropertyAsync(nameof(NMTorqueAssembly), new TorqueAssemblyInfo());
+                await UiService.SavePropertyAsync("NMTorqueAssembly", new TorqueAssemblyInfo());
 
                 UiService.BeginInvokeOnMainThread(() => _messageService.ShortAlert(AppResources.torque_seq_saved));
                 // Goes to the next step of the flow when the flow allows it, and to WorkViewModel

@@ -17,6 +17,8 @@ using TraceApp.Utils;
 using Xamarin.Forms;
 using BRIRETO.TT.ABD.Common.DTO.Data;
 using ProductBase = TraceApp.Model.ProductBase;
+using GFProduct = TraceApp.Model.GFProduct;
+using OtherProduct = TraceApp.Model.OtherProduct;
 
 namespace TraceApp.ViewModels
 {

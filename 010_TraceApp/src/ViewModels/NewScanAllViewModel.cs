@@ -282,8 +282,8 @@ namespace TraceApp.ViewModels
         {
             bool shouldCreateANewScan = true;
             bool onError = false;
-            User user = UiService.GetProperty<User>(nameof(LoginViewModel.UserProperty));
-            bool offline = UiService.GetProperty<bool>(nameof(LoginViewModel.OFFLine));
+            User user = UiService.GetProperty<User>("UserProperty");
+            bool offline = UiService.GetProperty<bool>("OFFLine");
 
             bool scanAlreadyExistOnServer = false;
             string deviceId = _deviceIdentifierService.GetDeviceId();
@@ -377,7 +377,7 @@ namespace TraceApp.ViewModels
                 {
                     if (await UiService.YesNoAlert(AppResources.caution, AppResources.Wrong_auth))
                     {
-                        await UiService.SavePropertyAsync($"{nameof(LoginViewModel.OFFLine)}", true);
+                        await UiService.SavePropertyAsync("OFFLine", true);
                         shouldCreateANewScan = true;
                     }
                     else
@@ -491,11 +491,11 @@ namespace TraceApp.ViewModels
             string traceability = string.Empty;
             try
             {
-                traceability = scanProperty.TraceabilityCodeWithCheckDigit();
+                traceability = TraceabilityExtractor.TraceabilityCodeWithCheckDigit(scanProperty);
                 if (traceability != null)
                 {
                     string decoderType = CommonService.GetDecoderType(traceability);
-                    IDecoder decoder = _decoderFactory.CreateForType(decoderType, 1);
+                    IDecoderProvider decoder = _decoderFactory.CreateForType(decoderType, 1);
 
                     return decoder.DecodeWholeAsync(traceability);
                 }
@@ -589,7 +589,7 @@ namespace TraceApp.ViewModels
                 try
                 {
                     string decoderType = CommonService.GetDecoderType(_traceability.Value);
-                    IDecoder decoder = _decoderFactory.CreateForType(decoderType, 1);
+                    IDecoderProvider decoder = _decoderFactory.CreateForType(decoderType, 1);
                     TraceabilityModel traceabilityModel = await decoder.DecodeWholeAsync(_traceability.Value);
 
                     newVQR.VQRMode = VQRMode.ArtSERIAL;

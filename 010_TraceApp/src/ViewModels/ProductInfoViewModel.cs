@@ -12,6 +12,8 @@ using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using Xamarin.Forms;
 using i18n = TraceApp.Resx.AppResources;
+using GFProduct = TraceApp.Model.GFProduct;
+using OtherProduct = TraceApp.Model.OtherProduct;
 
 namespace TraceApp.ViewModels
 {

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using FFImageLoading.Forms;
 using PCLStorage;
 using TraceApp.Business;
+using TraceApp.DAL;
 using TraceApp.Factory;
 using TraceApp.Model;
 using TraceApp.Model.Models;
@@ -41,6 +42,7 @@ namespace TraceApp.ViewModels
         private QcList _selectedQcList;
         private Quality _currentQuality;
         private ImageSource _statusImg;
+        private Color _statusTxtColor;
 
         private string _statusTxt;
         private string _qaListTitle;

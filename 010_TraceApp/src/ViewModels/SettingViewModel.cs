@@ -157,7 +157,7 @@ namespace TraceApp.ViewModels
 
                 var langsDic =
                     AttributeHelper.EnumToList<Lang>().Select(x => new LanguageModel
-                        (description: x.GetEnumDescription(), 
+                        (displayName: AttributeHelper.GetEnumDescription(x), 
                         languageEnum: x));
                 foreach (var lang in langsDic)
                 {

@@ -533,7 +533,7 @@ namespace TraceApp.ViewModels
         private async Task LoadScanProduct(ProductItem product)
         {
             IsLoading = true;
-            var data = await _genericDataService.GetGenericDataAsync(product.Id);
+            var data = await _genericDataService.GetGenericDataAsync(product.Id, GenericType.WP);
 
             var result = CommonService.ExtractScanInfo(data);
             switch (result.ScanResult)

@@ -109,7 +109,7 @@ namespace TraceApp.ViewModels
             await WeldingService.UpdatdeWeldingStatusAsync(_weldingInprogress.Ref, WeldingStatus.Ended, user.UserId);
             // force is passed so the welding list opens even though this screen is already on the
             // stack.
-            await NavigationService.NavigateAsync<WeldingViewModel>(force: true);
+            await NavigationService.NavigateAsync<WeldingViewModel>(forceReload: true);
         }
 
         private Task LaunchMscanCommandHandler()

@@ -18,6 +18,7 @@ using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using System.Globalization;
+using GFProduct = TraceApp.Model.GFProduct;
 
 namespace TraceApp.ViewModels
 {

@@ -282,7 +282,7 @@ namespace TraceApp.ViewModels
             WeldingAutoBadge = "TraceApp.Assets.pastille_exclamation_mark.png";
             WeldingButtFusionBadge = "TraceApp.Assets.pastille_exclamation_mark.png";
 
-            var user = UiService.GetProperty<User>(nameof(App.UserProperty));
+            var user = UiService.GetProperty<User>("UserProperty");
             
             var certList = await _userService.GetCurrentCertificatesAsync(user.UserId);
 
