@@ -7,7 +7,7 @@ using TraceApp.Business;
 using TraceApp.Business.Services;
 using TraceApp.DAL;
 using TraceApp.Factory;
-using TraceApp.Linker;
+using TraceApp.Model.Helper;
 using TraceApp.Services;
 using TraceApp.Services.Interfaces;
 using TraceApp.Style;

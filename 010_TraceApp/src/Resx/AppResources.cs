@@ -714,6 +714,12 @@ namespace TraceApp.Resx {
             }
         }
         
+        public static string executed {
+            get {
+                return ResourceManager.GetString("executed", resourceCulture);
+            }
+        }
+        
         public static string exit {
             get {
                 return ResourceManager.GetString("exit", resourceCulture);
@@ -2117,6 +2123,12 @@ namespace TraceApp.Resx {
         public static string sync_step_preparation_data {
             get {
                 return ResourceManager.GetString("sync_step_preparation_data", resourceCulture);
+            }
+        }
+        
+        public static string sync_step_qc {
+            get {
+                return ResourceManager.GetString("sync_step_qc", resourceCulture);
             }
         }
         

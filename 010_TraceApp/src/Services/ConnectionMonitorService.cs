@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using TraceApp.DAL;
+using TraceApp.Model;
 using TraceApp.Services.Interfaces;
 
 namespace TraceApp.Services
@@ -45,7 +46,7 @@ namespace TraceApp.Services
             var serverVersion = false;
             try
             {
-                var version = await rest.SetServiceBaseUri(new Uri("https://oauth.traceservice.example"))
+                var version = await rest.SetServiceBaseUri(new Uri(Constant.OAuth.host))
                     .SetOperationUri("/api/v1")
                     .AddHeader("Accept", "application/json")
                     .GetAsync<VersionModel>()

@@ -270,7 +270,7 @@ namespace TraceApp.ViewModels
             }))
             .AddStubStep(new StepWorkflow().SetStepAction(async () =>
             {
-                await _qualityCheckService.GetAndSaveAllQcAsync();
+                await _qualityCheckService.GetAndSaveAllQcAsync(null);
                 await _uploadService.DownloadQualityCheckStepsPictures();
                 ProgressBar.ProgressTitle = AppResources.sync_step_qclist;
                 PerformOneStep();
@@ -501,7 +501,7 @@ namespace TraceApp.ViewModels
             {
                 try
                 {
-                    Tracking trackingData = await _scanService.GetUpdatedScanDataAsync(product.Id);
+                    Tracking trackingData = await _scanService.GetUpdatedScanDataAsync(product.Id, null);
                     // A missing scan or an empty image URL leaves the local record unchanged.
                     if (trackingData?.Scan == null)
                     {
