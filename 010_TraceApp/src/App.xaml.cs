@@ -160,7 +160,7 @@ namespace TraceApp
                 SyncfusionLicenseProvider.RegisterLicense(
                     "<SYNCFUSION_LICENSE_KEY>");
                 Initializer.Initialize(false, false);
-                SyncfusionLicenseProvider.ValidateLicense(Platform.Android, out string msg);
+                SyncfusionLicenseProvider.ValidateLicense(Syncfusion.Licensing.Platform.Android, out string msg);
                 InitializeComponent();
                 // The handler is attached here so unobserved task exceptions are routed through it
                 // rather than left unhandled.

@@ -63,7 +63,7 @@ namespace TraceApp.UserControl
         {
             // Model.Position is built as longitude then latitude here, while the pin code reads
             // Latitude and Longitude by name.
-            var pos = new Model.Position(position.Longitude, position.Latitude);
+            var pos = new Model.Position(position.Longitude, position.Latitude, null);
             // The parameter is overwritten on every tap, so any bound CommandParameter is replaced
             // by the tapped position.
             CommandParameter = pos;

@@ -113,7 +113,7 @@ namespace TraceApp.UserControl
             nameof(EntryMode),
             typeof(EntryMode),
             typeof(GfEntry),
-            EntryMode.OnlyEntry,
+            EntryMode.None,
             BindingMode.OneWay,
             null,
             propertyChanged: delegate (BindableObject bindable, object o, object newValue) { ((GfEntry)bindable).OnPropertyChanged(nameof(EntryModeProperty)); });

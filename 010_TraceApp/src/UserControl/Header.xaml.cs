@@ -19,7 +19,7 @@ namespace TraceApp.UserControl
         {
             InitializeComponent();
             
-            var grid = FindByName<Grid>("HeaderGrid");
+            var grid = (Grid)FindByName("HeaderGrid");
 
             TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
 

@@ -57,6 +57,16 @@ namespace TraceApp.UserControl
                 OnPropertyChanged();
             }
         }
+        /// <summary>
+        /// Column hints for DisplayPosition (the ButtonGrid lays visible buttons out in order).
+        /// </summary>
+        public static class DisplayPositions
+        {
+            public const int Left = 0;
+            public const int Center = 1;
+            public const int Right = 2;
+        }
+
         public int DisplayPosition
         {
             get => (int) GetValue(DisplayPositionProperty);

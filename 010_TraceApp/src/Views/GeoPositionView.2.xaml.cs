@@ -204,7 +204,7 @@ namespace TraceApp.Views
                                   TextColor = (Color)Application.Current.Resources["black_white"],
                                   VerticalOptions = LayoutOptions.Center
                                 }.BindingContext(Label.IsVisibleProperty, nameof(Model.IsPreciseGeoPosition))
-                                 .BindingContext(Label.TextProperty, $"{nameof(Model.GeoPosition)}.{nameof(Model.GeoPosition.Altitude)}", stringFormat: "{0:#0.##}"),
+                                 .BindingContext(Label.TextProperty, $"{nameof(Model.GeoPosition)}.{nameof(TraceApp.Model.PrecisePosition.Altitude)}", stringFormat: "{0:#0.##}"),
                                 3, 1
                               }
                             }

@@ -239,7 +239,7 @@ namespace TraceApp.Views
             var cancelButtonGrid = new ButtonGrid();
             var cancelButton = new ImageTextButton();
             cancelButton.SetValue(ImageTextButton.DisplayPositionProperty, 0);
-            cancelButton.SetValue(Layout.PaddingProperty, new Thickness(20, 0));
+            cancelButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(20, 0));
             cancelButton.SetBinding(ImageTextButton.ClickCommandProperty, new Binding("Model.CancelCommand", source: this));
             cancelButton.ImageSource = (string)GetResource("Cancel");
             cancelButton.SetDynamicResource(ImageTextButton.ImageAndTextColorProperty, "black_white");
