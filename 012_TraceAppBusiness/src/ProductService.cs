@@ -526,7 +526,23 @@ namespace TraceApp.Business
                                                       .SetBody(missingProductRequest)
                                                       .PostAsync<IEnumerable<GfProduct>>()
                                                       .ConfigureAwait(false);
-            await this.SQLiteService.InsertAsync(products).ConfigureAwait(false);
+            // The server's products are stored as GFProduct rows, like the other product downloads.
+            await this.InsertProductAsync(products.Select(x => new GFProduct
+            {
+                ArticleRef = x.ArticleRef,
+                Standard = x.Standard,
+                NameEn = x.NameEn,
+                NameFr = x.NameFr,
+                NameIt = x.NameIt,
+                NameDe = x.NameDe,
+                Material = x.Material,
+                Dimension = x.Dimension,
+                Druck = x.Druck,
+                SDR = x.SDR,
+                PictureFilename = x.PictureFilename,
+                Modified = x.Modified,
+                EAN = x.EAN
+            }).ToList()).ConfigureAwait(false);
         }
 
         /// <summary>

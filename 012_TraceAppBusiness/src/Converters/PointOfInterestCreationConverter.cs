@@ -6,9 +6,9 @@ using Newtonsoft.Json.Linq;
 namespace TraceApp.Business.Converters
 {
     /// <summary>
-    /// Reads a drawing's points of interest as their own kind. A point carries its kind in "$type"
-    /// when it was posted with type names (the drawing's own point kinds, matched by class name);
-    /// without one, a point with an AssetId is an AssetPoint and any other a plain PointOfInterest.
+    /// Reads a drawing's points of interest as their own kind. A point posted with type names
+    /// carries its kind in "$type" (the full class name); without one, a point with an AssetId is an
+    /// AssetPoint and any other a plain PointOfInterest.
     /// </summary>
     public class PointOfInterestCreationConverter : JsonConverter
     {
