@@ -132,6 +132,9 @@ namespace TraceApp.Model
         Current_High_Accuracy = 5,
         Current_Test = 6,
         GnssRtkMock = 7,
+        Gnss = GnssRtk,
+        LeicaGPSIntegration = GnssRtkMock,
+        Invalid = -1,
         BeginSession = 8,
         StartMeasurement = 9
     }

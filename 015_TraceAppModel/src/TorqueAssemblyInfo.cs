@@ -11,7 +11,8 @@ namespace TraceApp.Model
             Flange,
             Adaptor,
             WAGA,
-            WeldingAdapter = WAGA
+            WeldingAdapter = WAGA,
+            Flange_WAGA = WAGA
         }
 
         public const string Side1 = "1";

@@ -18,8 +18,7 @@ namespace TraceApp.UserControl
         None,
         EntryWithComboBox,
         ComboBoxOnly,
-        DatePicker,
-        OnlyEntry
+        DatePicker
     }
     public enum CustomClearButtonVisibility
     {

@@ -265,7 +265,7 @@ namespace TraceApp.ViewModels
             .AddStubStep(new StepWorkflow().SetStepAction(async () =>
             {
                 ProgressBar.ProgressTitle = AppResources.sync_step_qc;
-                await _qualityCheckService.GetAndSaveAllQcStepsAsync(null);
+                await _qualityCheckService.GetAndSaveAllQcAsync(null);
                 PerformOneStep();
             }))
             .AddStubStep(new StepWorkflow().SetStepAction(async () =>
@@ -350,10 +350,10 @@ namespace TraceApp.ViewModels
                 // later syncs rely on the non-standard product fetch below.
                 if (user != null)
                 {
-                    DateTime? date = await ProductService.GetLastProductFetchDate().ConfigureAwait(false);
+                    DateTime? date = await ProductService.GetTotalProductAsync().ConfigureAwait(false) > 0 ? await ProductService.GetTheLastModifiedGFProductDateAsync().ConfigureAwait(false) : (DateTime?)null;
                     if (date == null)
                     {
-                        await ProductService.GetAndSaveProductItems(user.UserTeam.TeamId, new DateTime(2021, 1, 1), false);
+                        await ProductService.GetAndSaveProductAsync(0, null, new DateTime(2021, 1, 1));
                     }
                 }
             })).AddStubStep(new StepWorkflow().SetStepAction(async () =>

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace TraceApp.Converter.DateTimeConverter
+namespace TraceApp.Converter
 {
     /// <summary>
     /// The local date of a stored time.
