@@ -28,7 +28,7 @@ namespace TraceApp.Droid.ControlRenderer
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Map> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Maps.Map> e)
         {
             base.OnElementChanged(e);
             // Unsubscribes from the old native map here, because the subscription is made in

@@ -1,4 +1,5 @@
 using Java.Lang;
+using Microsoft.Extensions.Logging;
 using System.Reflection;
 
 namespace TraceApp.Droid.Utils

@@ -3,7 +3,8 @@
 // whose input streams the NMEA sentences of device/nmea.txt, a line every 100 ms, the file read again
 // after each pass), Android.Locations (the GPS provider is enabled while device/gps.txt exists; its last
 // line "lat;lon;alt;accuracy" is the current fix, delivered to listeners every second) and
-// Android.Hardware.GeomagneticField (declination from the IGRF-13 2020 field to degree 3).
+// Android.Hardware.GeomagneticField (declination from the IGRF-13 2020 field to degree 3); NmeaParser's
+// Android list of serial devices is the bonded ones.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -396,6 +397,18 @@ namespace Android.Hardware
                 case 32: return Math.Sqrt(15) / 2 * x * s * s;
                 default: return Math.Sqrt(5.0 / 8) * s * s * s;
             }
+        }
+    }
+}
+
+namespace NmeaParser
+{
+    // SharpGIS.NmeaParser's Android part: the paired devices offering a serial port (each paired device here).
+    public static class BluetoothDevice
+    {
+        public static IEnumerable<Android.Bluetooth.BluetoothDevice> GetBluetoothSerialDevices()
+        {
+            return Android.Bluetooth.BluetoothAdapter.DefaultAdapter.BondedDevices;
         }
     }
 }

@@ -1,11 +1,13 @@
 // Stand-in for Xamarin.Forms.Platform.Android's Forms.Init: headless platform services for Forms on this
 // machine (actions run inline on the calling thread, timers on real timers, sizes estimated, the theme
-// from device/theme.txt "dark" or light otherwise).
+// from device/theme.txt "dark" or light otherwise, Application.Properties in the app data folder).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -32,6 +34,7 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, AndroidSystemResourcesProvider>();
+            DependencyService.Register<IDeserializer, AndroidDeserializer>();
             Dialogs.Listen();
             IsInitialized = true;
         }
@@ -47,6 +50,39 @@ namespace Xamarin.Forms.Platform.Android
         public override Size PixelScreenSize => new Size(1080, 2340);
         public override Size ScaledScreenSize => new Size(1080 / Density, 2340 / Density);
         public override double ScalingFactor => Density;
+    }
+
+    // Application.Properties kept in the app's files folder (PropertyStore.forms), as the Android platform does.
+    internal sealed class AndroidDeserializer : IDeserializer
+    {
+        private static readonly DataContractSerializer s_serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
+
+        private static string PathOf() =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "PropertyStore.forms");
+
+        public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+        {
+            if (!File.Exists(PathOf()))
+            {
+                return Task.FromResult<IDictionary<string, object>>(null);
+            }
+            using (var stream = File.OpenRead(PathOf()))
+            {
+                return Task.FromResult((IDictionary<string, object>)s_serializer.ReadObject(stream));
+            }
+        }
+
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+        {
+            lock (s_serializer)
+            {
+                using (var stream = File.Create(PathOf()))
+                {
+                    s_serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+                }
+            }
+            return Task.CompletedTask;
+        }
     }
 
     internal sealed class AndroidSystemResourcesProvider : ISystemResourcesProvider

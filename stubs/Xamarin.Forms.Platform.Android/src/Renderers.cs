@@ -242,3 +242,15 @@ namespace Xamarin.Forms.Platform.Android
         protected override AListView CreateNativeControl() => new AListView(Context);
     }
 }
+
+namespace Xamarin.Forms
+{
+    // A renderer for an element type, as each Forms platform declares it.
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+        {
+        }
+    }
+}

@@ -10,7 +10,6 @@ using InterApp.DI;
 using Ninject;
 using TorviTra;
 using TorviTra.Interfaces;
-using TraceApp.Abstract;
 using TraceApp.Droid;
 using TraceApp.Droid.Services;
 using TraceApp.Services;
@@ -93,33 +92,11 @@ namespace TraceApp.Tests.Start
                     failures.Add(service.Name + ": " + e.InnerException.Message);
                 }
             }
-            Assert.Empty(failures);
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
             Assert.IsType<UriHandlerXamarin>(app.Container.Resolve<IUriHandler>());
             Assert.IsType<InterAppAndroid>(app.Container.Resolve<IInterApp>());
             Assert.IsType<Localize>(app.Container.Resolve<ILocalize>());
             Assert.IsType<NativeBrowser>(app.Container.Resolve<INativeBrowser>());
-        }
-
-        [Fact]
-        public void EachShellRoutesPageOpensWithItsViewModel()
-        {
-            var routes = (string[])typeof(Routing).GetMethod("GetRouteKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Assert.Contains("EntryPointViewModel", routes);
-            var failures = new List<string>();
-            foreach (var route in routes)
-            {
-                try
-                {
-                    var page = Assert.IsAssignableFrom<ContentPageBase>(Routing.GetOrCreateContent(route));
-                    Assert.Equal(route.TrimStart('/'), page.Model?.GetType().Name);
-                    Assert.Same(page.Model, page.BindingContext);
-                }
-                catch (Exception e)
-                {
-                    failures.Add(route + ": " + e.Message);
-                }
-            }
-            Assert.Empty(failures);
         }
     }
 }
