@@ -80,8 +80,6 @@ namespace TraceApp.UserControl
             restrictedArea.Width = GridLength.Auto;
         }
 
-        private Color _savedBackgroundColor;
-
         private void ValidateEntry_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if(e.PropertyName == "BackgroundColor")
