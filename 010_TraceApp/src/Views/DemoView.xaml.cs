@@ -1,3 +1,5 @@
+using TraceApp.Utils;
+using TraceApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -9,6 +11,17 @@ namespace TraceApp.Views
         public DemoView()
         {
             InitializeComponent();
+            // A carousel, not a ContentPageBase: the page takes its view model from the container itself.
+            BindingContext = App.CurrentApp?.Container.Resolve(typeof(DemoViewModel));
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            if (BindingContext is DemoViewModel model)
+            {
+                await model.OnNavigatedTo(new NavigationParameters());
+            }
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace TraceApp.Views
 
             // Uses whatever NMBoltViewModel holds at this point; the setter never updates
             // BindingContext, so assigning the property later does not rebind the page.
-            BindingContext = NMBoltViewModel; 
+            BindingContext = NMBoltViewModel = Model;
         }
 
 

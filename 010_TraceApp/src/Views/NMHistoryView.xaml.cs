@@ -32,7 +32,7 @@ namespace TraceApp.Views
 			// Builds the XAML controls before the binding context is set.
 			InitializeComponent();
 
-			BindingContext = NMHistoryViewModel;
+			BindingContext = NMHistoryViewModel = Model;
 		}
 	}
 }

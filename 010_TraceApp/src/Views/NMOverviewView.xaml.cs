@@ -25,7 +25,7 @@ namespace TraceApp.Views
 		{
 			this.InitializeComponent();
 
-			this.BindingContext = NMOverviewViewModel;
+			this.BindingContext = NMOverviewViewModel = Model;
 		}
 
 		private void SfChart_SelectionChanged(object sender, ChartSelectionEventArgs e)

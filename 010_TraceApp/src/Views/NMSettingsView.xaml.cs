@@ -31,7 +31,7 @@ namespace TraceApp.Views
         public NMSettingsView()
         {
             InitializeComponent();
-            BindingContext = NMSettingsViewModel;
+            BindingContext = NMSettingsViewModel = Model;
 
         }
         /// <summary>
