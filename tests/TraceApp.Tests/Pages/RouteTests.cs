@@ -40,6 +40,7 @@ namespace TraceApp.Tests.Pages
                 Assert.IsType<ShellWelcome>(app.MainPage);
                 Assert.IsType<Color>(app.Resources["black_white"]);
                 Assert.IsType<Xamarin.Forms.Style>(app.Resources["TitleBlack"]);
+                Assert.IsType<Grid>(((DataTemplate)app.Resources["ProductItemTemplate"]).CreateContent());
                 var shell = new AppShell();
                 Assert.Equal(6, shell.Items.Count);
                 Assert.NotNull(shell.FlyoutHeader);
