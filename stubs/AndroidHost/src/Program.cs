@@ -5,6 +5,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using System.Threading;
 using Xamarin.Forms.Platform.Android;
@@ -62,7 +63,7 @@ namespace AndroidHost
             return 0;
         }
 
-        // By path, or by name from this folder or the current one; its dependencies come from its folder.
+        // By path, or by name from this folder or the current one; its dependencies (native ones too) come from its folder.
         private static Assembly Load(string app)
         {
             var path = File.Exists(app) ? Path.GetFullPath(app) : null;
@@ -85,6 +86,11 @@ namespace AndroidHost
                 var local = Path.Combine(Path.GetDirectoryName(path), name.Name + ".dll");
                 found ??= File.Exists(local) ? local : null;
                 return found == null ? null : context.LoadFromAssemblyPath(found);
+            };
+            AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) =>
+            {
+                var found = resolver.ResolveUnmanagedDllToPath(name);
+                return found == null ? IntPtr.Zero : NativeLibrary.Load(found);
             };
             return AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
         }
