@@ -1,17 +1,19 @@
 #!/usr/bin/env bash
 # Starts the program as a device does: Azurite (blob storage, from npm), the replacement server and the
-# launcher with TraceApp.Droid pointed at that server. The app data folder is $HOME/Documents (run with
-# HOME=<folder> for another); arguments go to the launcher (--data <uri>, --exit-after <seconds>).
+# launcher with TraceApp.Droid pointed at that server. The app data folder is $APP_HOME/Documents (APP_HOME
+# defaults to HOME); arguments go to the launcher (--data <uri>, --exit-after <seconds>).
 set -euo pipefail
 cd "$(dirname "$0")"
+app_home="${APP_HOME:-$HOME}"
 command -v azurite-blob >/dev/null || npm install -g azurite
-mkdir -p "$HOME/Documents/.azurite"
-dotnet build 011_TraceAppDroid/TraceApp.Droid.csproj -nologo -v q
-dotnet build stubs/AndroidHost/AndroidHost.csproj -nologo -v q
-dotnet build stubs/TraceServer/TraceServer.csproj -nologo -v q
+log=$(mktemp)
+for project in 011_TraceAppDroid/TraceApp.Droid stubs/AndroidHost/AndroidHost stubs/TraceServer/TraceServer; do
+    dotnet build "$project.csproj" -nologo -v q > "$log" || { grep -E "error|Error" "$log"; exit 1; }
+done
+mkdir -p "$app_home/Documents" .azurite
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
-azurite-blob --silent --location "$HOME/Documents/.azurite" --blobHost 127.0.0.1 --blobPort 10000 &
-dotnet run --no-build --project stubs/TraceServer -- --urls http://127.0.0.1:5080 >/dev/null &
+azurite-blob --silent --disableTelemetry --location .azurite --blobHost 127.0.0.1 --blobPort 10000 &
+dotnet stubs/TraceServer/bin/Debug/net10.0/TraceServer.dll --urls http://127.0.0.1:5080 >/dev/null &
 until curl -s -o /dev/null http://127.0.0.1:5080/api/v1; do sleep 0.5; done
-TRACEAPP_OAUTH_HOST=http://127.0.0.1:5080 dotnet run --no-build --project stubs/AndroidHost -- \
+HOME="$app_home" TRACEAPP_OAUTH_HOST=http://127.0.0.1:5080 dotnet stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll \
     "$PWD/011_TraceAppDroid/bin/Debug/net10.0/TraceApp.Droid.dll" "$@"
