@@ -31,16 +31,21 @@ namespace TraceApp.Tests.Start
         private readonly TextWriter _console = Console.Out;
         private readonly StringWriter _log = new StringWriter();
 
-        public StartedApp()
+        public StartedApp() : this(null)
         {
-            var home = Directory.CreateTempSubdirectory("traceapp-start-").FullName;
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
+        }
+
+        internal StartedApp(string link)
+        {
+            AppData = Directory.CreateDirectory(Path.Combine(Directory.CreateTempSubdirectory("traceapp-start-").FullName, "Documents")).FullName;
+            Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(AppData));
             Console.SetOut(TextWriter.Synchronized(_log));
-            Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
+            Device = AndroidDevice.Launch(typeof(MainActivity).Assembly, link);
         }
 
         public AndroidDevice Device { get; }
+
+        public string AppData { get; }
 
         public string Log => _log.ToString();
 
@@ -99,6 +104,42 @@ namespace TraceApp.Tests.Start
             Assert.IsType<InterAppAndroid>(app.Container.Resolve<IInterApp>());
             Assert.IsType<Localize>(app.Container.Resolve<ILocalize>());
             Assert.IsType<NativeBrowser>(app.Container.Resolve<INativeBrowser>());
+        }
+    }
+
+    [Collection(Business.AppDataFolder.Name)]
+    public class LinkStartTests
+    {
+        [Fact]
+        public void LinksStartMainActivityWithTheirUrlAndAbdFlag()
+        {
+            using (var welding = new StartedApp("com.teltalin.traceapp://weldingair?Status=PROTOCOL&titleID=W1&android.intent.extra.TEXT=a%3Bb"))
+            {
+                Assert.IsType<MainActivity>(Assert.Single(welding.Device.Activities));
+                Assert.Contains("uri received: tracktracescheme://com.teltalin.trace-app/?Status=PROTOCOL&titleID=W1", welding.Log);
+                // The protocol file the welding app sent, kept where IncomingUriParser reads it.
+                var file = Path.Combine(welding.AppData, "WeldinAir", "TraceApp_Share", "W1.txt");
+                Assert.True(SpinWait.SpinUntil(() => ReadShared(file) == "a;b", TimeSpan.FromSeconds(10)));
+                Assert.False(((EntryPointView)MainActivity.Current.ShownPage).Model.OpenAbdAfter);
+            }
+            using (var abd = new StartedApp("com.teltalin.traceapp://ABD/sketch?data=H4sI"))
+            {
+                Assert.True(((EntryPointView)MainActivity.Current.ShownPage).Model.OpenAbdAfter);
+                Assert.Equal("com.teltalin.traceapp://ABD/sketch?data=H4sI", App.url);
+            }
+        }
+
+        // The app writes the file after the start returns: null until it is there and closed.
+        private static string ReadShared(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
         }
     }
 }
