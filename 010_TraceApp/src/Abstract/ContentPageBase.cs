@@ -12,8 +12,8 @@ namespace TraceApp.Abstract
     /// TypedContentPageBase names, else the one ViewModelNameResolver pairs with the page) and
     /// binds the page to it. Shell hands over the query NavigationService built; on appearing, the
     /// page reads back the parameters stored under its id (or, when coming back, those of
-    /// GoBackAsync) and drives OnNavigatingTo, ModelInitialized (first time), OnNavigatedTo, then
-    /// OnAppearingDone. Disappearing calls OnNavigatedFrom.
+    /// GoBackAsync) and drives OnNavigatingTo, ModelInitialized (first time) and OnNavigatedTo;
+    /// every appearance ends with OnAppearingDone. Disappearing calls OnNavigatedFrom.
     /// </summary>
     public class ContentPageBase : ContentPage, IQueryAttributable
     {
@@ -100,9 +100,9 @@ namespace TraceApp.Abstract
             base.OnAppearing();
             try
             {
-                if (Model != null)
+                var parameters = TakeParameters();
+                if (Model != null && parameters != null)
                 {
-                    var parameters = TakeParameters();
                     await Model.OnNavigatingTo(parameters);
                     if (!_navigatedTo)
                     {
@@ -152,16 +152,22 @@ namespace TraceApp.Abstract
 
         /// <summary>
         /// The first appearance reads the parameters stored under the page's id (a New
-        /// navigation); any later one is a return to the page and reads the back parameters.
+        /// navigation); a return through GoBackAsync reads the back parameters. Other appearances
+        /// (the root page shown again, a dialog closed) bring no navigation: null.
         /// </summary>
         private NavigationParameters TakeParameters()
         {
-            if (_navigatedTo || _navigatedBack)
+            if (_navigatedBack)
             {
                 _navigatedBack = false;
                 var back = NavigationService.GetBackParameters();
                 NavigationService.DestroyParameters(NavigationService.NAVIGATED_BACK);
                 return back;
+            }
+
+            if (_navigatedTo)
+            {
+                return null;
             }
 
             var parameters = NavigationService.GetParameters(_navigationParameterId);
