@@ -7,6 +7,8 @@ namespace TraceApp.UserControl
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ValidateEntry2 : ContentView
     {
+        private Color _savedBackgroundColor;
+
         /// <summary>
         /// Colour applied to the whole field while IsValid is true; changing it afterwards does not
         /// repaint until IsValid toggles again.

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace TraceApp.Converter
+namespace TraceApp.Converter.NumberConverters
 {
     /// <summary>
     /// The corner radius that makes a square of the given size a circle.
@@ -33,5 +33,17 @@ namespace TraceApp.Converter
 
             return Nullable.GetUnderlyingType(targetType) != null || !targetType.IsValueType ? null : (object)0d;
         }
+    }
+
+    /// <summary>
+    /// OpacityTrue or OpacityFalse from a bool.
+    /// </summary>
+    public class GenericBoolOpacityConverter : OneWayConverter
+    {
+        public double OpacityTrue { get; set; } = 1;
+
+        public double OpacityFalse { get; set; } = 1;
+
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is bool b && b ? OpacityTrue : OpacityFalse;
     }
 }

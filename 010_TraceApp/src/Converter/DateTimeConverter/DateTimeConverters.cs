@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace TraceApp.Converter
+namespace TraceApp.Converter.DateTimeConverter
 {
     /// <summary>
     /// The local date of a stored time.

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using TraceApp.Model;
 
-namespace TraceApp.Converter
+namespace TraceApp.Converter.BoolConverters
 {
     /// <summary>
     /// true when the bound enum value holds the flag named by the parameter.
@@ -31,6 +31,17 @@ namespace TraceApp.Converter
     public class DisplayWhenListEmptyConverter : OneWayConverter
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !((value as IEnumerable)?.Cast<object>().Any() ?? false);
+    }
+
+    /// <summary>
+    /// true when a count is above 0 or a list holds something.
+    /// </summary>
+    public class EnabledWhenCountNotEmptyConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is int count ? count > 0 : (value as IEnumerable)?.Cast<object>().Any() ?? false;
+        }
     }
 
     /// <summary>
