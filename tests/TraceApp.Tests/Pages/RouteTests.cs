@@ -3,9 +3,9 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using InterApp.DI;
 using ObdaRa.InterApp.Interface;
+using TraceApp.Tests.App;
 using TraceApp.Tests.Business;
 using Xamarin.Forms;
 using Xunit;
@@ -14,7 +14,7 @@ namespace TraceApp.Tests.Pages
 {
     /// <summary>
     /// The app as App builds it (container, resources, ShellWelcome) under the Forms stand-in, the
-    /// platform services answered by do-nothing fakes: every Shell route gives its page, and the
+    /// platform services answered by fakes (empty results): every Shell route gives its page, and the
     /// page its view model.
     /// </summary>
     [Collection(AppDataFolder.Name)]
@@ -36,7 +36,7 @@ namespace TraceApp.Tests.Pages
             try
             {
                 Forms.Init(null, null);
-                var app = new App(new FakePlatform());
+                var app = new TraceApp.App(new FakePlatform());
                 Assert.IsType<ShellWelcome>(app.MainPage);
                 Assert.IsType<Color>(app.Resources["black_white"]);
                 Assert.IsType<Xamarin.Forms.Style>(app.Resources["TitleBlack"]);
@@ -45,8 +45,9 @@ namespace TraceApp.Tests.Pages
                 Assert.Equal(6, shell.Items.Count);
                 Assert.NotNull(shell.FlyoutHeader);
 
+                // App's routes (other tests add routes of their own).
                 var routes = ((IDictionary)typeof(Routing).GetField("s_routes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
-                    .Keys.Cast<string>().ToList();
+                    .Keys.Cast<string>().Where(r => ViewModelType(r) != null).ToList();
                 Assert.Equal(61, routes.Count);
                 foreach (var route in routes)
                 {
@@ -61,13 +62,14 @@ namespace TraceApp.Tests.Pages
             }
         }
 
+        private static Type ViewModelType(string route) => typeof(TraceApp.App).Assembly.GetType("TraceApp.ViewModels." + route.TrimStart('/'));
+
         // The container's own account of why a view model can't be made.
-        private static string WhyNot(App app, string route)
+        private static string WhyNot(TraceApp.App app, string route)
         {
-            var type = typeof(App).Assembly.GetType("TraceApp.ViewModels." + route.TrimStart('/'));
             try
             {
-                typeof(IContainer).GetMethod(nameof(IContainer.Resolve), Type.EmptyTypes).MakeGenericMethod(type).Invoke(app.Container, null);
+                typeof(IContainer).GetMethod(nameof(IContainer.Resolve), Type.EmptyTypes).MakeGenericMethod(ViewModelType(route)).Invoke(app.Container, null);
                 return "it resolves";
             }
             catch (TargetInvocationException e)
@@ -86,28 +88,8 @@ namespace TraceApp.Tests.Pages
                 Assert.Equal(s_platformServices.Length, services.Count);
                 foreach (var service in services)
                 {
-                    register.MakeGenericMethod(service).Invoke(container, new[] { DispatchProxy.Create(service, typeof(DoNothing)) });
+                    register.MakeGenericMethod(service).Invoke(container, new[] { DispatchProxy.Create(service, typeof(Fake<>).MakeGenericType(service)) });
                 }
-            }
-        }
-
-        /// <summary>Answers every call with the default value (a finished task for async members).</summary>
-        public class DoNothing : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                var type = method.ReturnType;
-                if (type == typeof(Task))
-                {
-                    return Task.CompletedTask;
-                }
-                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
-                {
-                    var result = type.GetGenericArguments()[0];
-                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result)
-                        .Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
-                }
-                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
             }
         }
     }
