@@ -15,31 +15,31 @@ namespace TraceApp.UserControl
         /// Starts at -1, which callers can treat as no position assigned.
         /// </summary>
         public static readonly BindableProperty DisplayPositionProperty = 
-            BindableProperty.Create(nameof(DisplayPosition), typeof(int), typeof(ImageTextButton), -1, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(DisplayPosition), typeof(int), typeof(ImageTextButton), -1, BindingMode.OneWay);
 
         public static readonly BindableProperty CommandParameterProperty = 
-            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ImageTextButton), null, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ImageTextButton), null, BindingMode.OneWay);
         public static readonly BindableProperty ClickCommandProperty =
-            BindableProperty.Create(nameof(ClickCommand), typeof(System.Windows.Input.ICommand), typeof(ImageTextButton), null, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(ClickCommand), typeof(System.Windows.Input.ICommand), typeof(ImageTextButton), null, BindingMode.OneWay);
         public static readonly BindableProperty ImageSourceProperty =
-            BindableProperty.Create(nameof(ImageSource), typeof(string), typeof(ImageTextButton), null, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(ImageSource), typeof(string), typeof(ImageTextButton), null, BindingMode.OneWay);
         public static readonly BindableProperty ImageSizeProperty =
-            BindableProperty.Create(nameof(ImageSize), typeof(double), typeof(ImageTextButton), 40.0, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(ImageSize), typeof(double), typeof(ImageTextButton), 40.0, BindingMode.OneWay);
         /// <summary>
         /// The default is null for a value type, so an unset colour falls back to the Color
         /// struct's default rather than a chosen colour.
         /// </summary>
         public static readonly BindableProperty ImageAndTextColorProperty =
-            BindableProperty.Create(nameof(ImageAndTextColor), typeof(Color), typeof(ImageTextButton), null, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(ImageAndTextColor), typeof(Color), typeof(ImageTextButton), null, BindingMode.OneWay);
         public static readonly BindableProperty TextProperty =
-            BindableProperty.Create(nameof(Text), typeof(string), typeof(ImageTextButton), null, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(Text), typeof(string), typeof(ImageTextButton), null, BindingMode.OneWay);
         /// <summary>
         /// Matches the 0,15 padding in ButtonGridStyle; the XAML binds Padding to this property, so
         /// changing one without the other makes the style value inert.
         /// </summary>
         public static readonly BindableProperty ContentPaddingProperty =
             BindableProperty.Create(nameof(ContentPadding), typeof(Thickness), typeof(ImageTextButton),
-                new Thickness(0, 15), BindingMode.TwoWay);
+                new Thickness(0, 15), BindingMode.OneWay);
 
         public Thickness ContentPadding
         {
