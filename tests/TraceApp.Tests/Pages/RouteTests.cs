@@ -7,6 +7,7 @@ using InterApp.DI;
 using ObdaRa.InterApp.Interface;
 using TraceApp.Tests.App;
 using TraceApp.Tests.Business;
+using TraceApp.Views;
 using Xamarin.Forms;
 using Xunit;
 
@@ -36,8 +37,9 @@ namespace TraceApp.Tests.Pages
             try
             {
                 Forms.Init(null, null);
-                var app = new TraceApp.App(new FakePlatform());
-                Assert.IsType<ShellWelcome>(app.MainPage);
+                var app = new TraceApp.App(new FakePlatform(), fromAbd: true);
+                var entry = ((IShellContentController)Assert.IsType<ShellWelcome>(app.MainPage).CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+                Assert.True(Assert.IsType<EntryPointView>(entry).Model.OpenAbdAfter);
                 Assert.IsType<Color>(app.Resources["black_white"]);
                 Assert.IsType<Xamarin.Forms.Style>(app.Resources["TitleBlack"]);
                 Assert.IsType<Grid>(((DataTemplate)app.Resources["ProductItemTemplate"]).CreateContent());
