@@ -11,7 +11,8 @@ using Xamarin.Forms;
 namespace TraceApp.Converter
 {
     /// <summary>
-    /// Base of the one-way converters below.
+    /// Base of the one-way converters below: a value coming back from the view leaves the source
+    /// alone.
     /// </summary>
     public abstract class OneWayConverter : IValueConverter
     {
@@ -19,7 +20,7 @@ namespace TraceApp.Converter
 
         public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotSupportedException();
+            return Binding.DoNothing;
         }
     }
 

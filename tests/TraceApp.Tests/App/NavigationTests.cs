@@ -7,6 +7,7 @@ using ObdaRa.InterApp.Interface;
 using TorviTra.Interfaces;
 using TraceApp.Abstract;
 using TraceApp.Business;
+using TraceApp.Tests.Business;
 using TraceApp.DAL;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
@@ -15,27 +16,39 @@ using Xunit;
 
 namespace TraceApp.Tests.App
 {
+    // Builds App over its own app data folder (HOME): one at a time with the other such tests.
+    [Collection(AppDataFolder.Name)]
     public class NavigationTests
     {
         [Fact]
         public async Task PagesReadBackTheParametersNavigationStored()
         {
-            Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName);
-            Forms.Init(null, null);
-            var app = new TraceApp.App(new FakePlatform());
-            Routing.RegisterRoute(nameof(ProbeViewModel), typeof(ProbePage));
-            Routing.RegisterRoute(nameof(NextProbeViewModel), typeof(NextProbePage));
-            var navigation = app.Container.Resolve<INavigationService>();
+            var home = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("traceapp-app-").FullName);
+            try
+            {
+                Forms.Init(null, null);
+                var app = new TraceApp.App(new FakePlatform());
+                Routing.RegisterRoute(nameof(ProbeViewModel), typeof(ProbePage));
+                Routing.RegisterRoute(nameof(NextProbeViewModel), typeof(NextProbePage));
+                var navigation = app.Container.Resolve<INavigationService>();
 
-            await navigation.NavigateAsync(nameof(ProbeViewModel), new NavigationParameters("Answer", 42));
-            var first = await ProbeViewModel.Arrived(NavigationMode.New);
-            Assert.Equal(42, first["Answer"]);
+                await navigation.NavigateAsync(nameof(ProbeViewModel), new NavigationParameters("Answer", 42));
+                var first = await ProbeViewModel.Arrived(NavigationMode.New);
+                Assert.Equal(42, first["Answer"]);
 
-            await navigation.NavigateAsync(nameof(NextProbeViewModel));
-            await navigation.GoBackAsync(new NavigationParameters("ScanCode", "0123"));
-            var back = await ProbeViewModel.Arrived(NavigationMode.Back);
-            Assert.Equal("0123", back["ScanCode"]);
-            Assert.Empty(NavigationService.Parameters);
+                await navigation.NavigateAsync(nameof(NextProbeViewModel));
+                await navigation.GoBackAsync(new NavigationParameters("ScanCode", "0123"));
+                var back = await ProbeViewModel.Arrived(NavigationMode.Back);
+                Assert.Equal("0123", back["ScanCode"]);
+                Assert.Empty(NavigationService.Parameters);
+            }
+            finally
+            {
+                Routing.UnRegisterRoute(nameof(ProbeViewModel));
+                Routing.UnRegisterRoute(nameof(NextProbeViewModel));
+                Environment.SetEnvironmentVariable("HOME", home);
+            }
         }
 
         public class ProbeViewModel : ViewModelBase
