@@ -12,8 +12,6 @@ using Xunit;
 
 namespace TraceApp.Tests.Pages
 {
-    using App = TraceApp.App;
-
     /// <summary>
     /// The app as App builds it (container, resources, ShellWelcome) under the Forms stand-in, the
     /// platform services answered by fakes (empty results): every Shell route gives its page, and the
