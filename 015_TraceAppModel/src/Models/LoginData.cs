@@ -10,7 +10,7 @@ namespace TraceApp.Model.Models
     /// </summary>
     public class LoginData
     {
-        public List<Region> regions { get; set; }
+        public List<SQLTableModel.Region> regions { get; set; }
 
         public List<Licence> licences { get; set; }
 

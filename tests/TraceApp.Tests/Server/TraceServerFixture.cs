@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TraceApp.Tests.Server
+{
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public class TraceServerCollection : ICollectionFixture<TraceServerFixture>
+    {
+        public const string Name = "TraceServer";
+    }
+
+    /// <summary>
+    /// The tracking and sign-in server (stubs/TraceServer) and Azurite's blob service, started once
+    /// for the server tests as child processes on free local ports, and stopped after them.
+    /// </summary>
+    public sealed class TraceServerFixture : IDisposable
+    {
+        // Chosen when the test assembly loads, since Constant.OAuth.host reads TRACEAPP_OAUTH_HOST once.
+        private static readonly int s_port = FreePort();
+
+        private readonly List<Process> _processes = new List<Process>();
+
+        private readonly StringBuilder _output = new StringBuilder();
+
+        private readonly string _blobFolder = Directory.CreateTempSubdirectory("traceapp-azurite-").FullName;
+
+        private readonly string _azuriteMissing;
+
+        [ModuleInitializer]
+        internal static void PointTheAppAtTheServer()
+        {
+            Environment.SetEnvironmentVariable("TRACEAPP_OAUTH_HOST", "http://127.0.0.1:" + s_port);
+        }
+
+        public TraceServerFixture()
+        {
+            var azurite = Metadata("AzuriteBlob");
+            var blobPort = FreePort();
+            if (File.Exists(azurite))
+            {
+                Start(azurite, $"--blobHost 127.0.0.1 --blobPort {blobPort} --location \"{_blobFolder}\" --skipApiVersionCheck --silent", null);
+                WaitUntilListening(blobPort, "Azurite");
+            }
+            else
+            {
+                _azuriteMissing = $"Azurite is not installed ({azurite} is missing): run `npm install --prefix .tools azurite@3.37.0` at the repository root, as bash .ci/run does.";
+            }
+            Start("dotnet", $"\"{Metadata("TraceServer")}\" --urls {Url}", $"http://127.0.0.1:{blobPort}/devstoreaccount1");
+            WaitUntilListening(s_port, "TraceServer");
+        }
+
+        /// <summary>
+        /// The server's address, which is also the sign-in host the app uses.
+        /// </summary>
+        public string Url => "http://127.0.0.1:" + s_port;
+
+        public HttpClient Http { get; } = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+
+        /// <summary>
+        /// Fails the calling test with a clear message when Azurite could not be started.
+        /// </summary>
+        public void RequireAzurite()
+        {
+            if (_azuriteMissing != null)
+            {
+                throw new InvalidOperationException(_azuriteMissing);
+            }
+        }
+
+        /// <summary>
+        /// What the server holds, from its test route.
+        /// </summary>
+        public async Task<JObject> StateAsync() => JObject.Parse(await Http.GetStringAsync(Url + "/test/state"));
+
+        /// <summary>
+        /// Makes every access token handed out so far unknown, so the next call gets a 401.
+        /// </summary>
+        public async Task ExpireTokensAsync() => (await Http.PostAsync(Url + "/test/expire-tokens", null)).EnsureSuccessStatusCode();
+
+        public void Dispose()
+        {
+            foreach (var process in _processes)
+            {
+                process.Kill(true);
+                process.WaitForExit();
+                process.Dispose();
+            }
+            Directory.Delete(_blobFolder, true);
+        }
+
+        private static string Metadata(string key) =>
+            typeof(TraceServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(x => x.Key == key).Value;
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private void Start(string file, string arguments, string blobUrl)
+        {
+            var info = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            if (blobUrl != null)
+            {
+                info.Environment["AZURITE_BLOB_URL"] = blobUrl;
+            }
+            var process = Process.Start(info);
+            _processes.Add(process);
+            DataReceivedEventHandler keep = (s, e) =>
+            {
+                lock (_output)
+                {
+                    _output.AppendLine(e.Data);
+                }
+            };
+            process.OutputDataReceived += keep;
+            process.ErrorDataReceived += keep;
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+        }
+
+        private void WaitUntilListening(int port, string what)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (DateTime.UtcNow < deadline && _processes.All(x => !x.HasExited))
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                    {
+                        return;
+                    }
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            lock (_output)
+            {
+                throw new InvalidOperationException($"{what} did not start on port {port}:{Environment.NewLine}{_output}");
+            }
+        }
+    }
+}
