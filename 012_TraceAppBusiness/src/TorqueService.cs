@@ -220,7 +220,8 @@ namespace TraceApp.Business
                         .SetOperationUri(TorqueCaller.SetTorqueData(loginData.LicenceId.ToString(), loginData.InstallerId.ToString(), torque.AssetId))
                         .AddHeader("Accept", "application/json")
                         .AddAuthorizationHeader(credential.TokenValue)
-                        .SetBody(torque)
+                        // Read again recursively: the list above holds the measurements without their values.
+                        .SetBody(await GetTorqueAsync(torque.AssetId))
                         .PostAsync().ConfigureAwait(false);
 
                     // Marked synced only after the POST finishes without throwing. A failed post

@@ -76,6 +76,23 @@ namespace TraceApp.Tests.Server
         protected static string NewScanId() => "GF" + Guid.NewGuid().ToString("N").Substring(0, 15).ToUpperInvariant();
 
         /// <summary>
+        /// An asset scanned on this device, with its job, sketch number and position, sent to the
+        /// server as the sync sends trackings.
+        /// </summary>
+        protected async Task<string> UploadTrackingAsync()
+        {
+            var id = NewScanId();
+            await Get<IScanService>().AddNewScanAsync(42, "device-1", id, "753911106", null, id, null);
+            var data = Get<IGenericDataService>();
+            await data.AddGenericDataAsync(42, "device-1", id, GenericType.JobId, "502");
+            await data.AddGenericDataAsync(42, "device-1", id, GenericType.JobName, "NP-502 Water line");
+            await data.AddGenericDataAsync(42, "device-1", id, GenericType.SketchNumber, "SK-" + id);
+            await Get<IGeoLocationService>().AddGeolocationAsync(42, "device-1", id, GpsMeasurementType.Mobile, 8.6348, 47.6951, 402.5, 3.0, 5.0);
+            Assert.Equal(1, await Get<IScanService>().SendTrackingDataByScanIdAsync(id));
+            return id;
+        }
+
+        /// <summary>
         /// What the server keeps of one tracking.
         /// </summary>
         protected async Task<JObject> ServerTrackingAsync(string id) =>
