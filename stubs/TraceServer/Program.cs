@@ -114,8 +114,10 @@ void Merge(JObject target, JObject incoming)
 
 JObject TrackingOut(string id) => state.Trackings.TryGetValue(id, out var record) ? (JObject)record.Data.DeepClone() : null;
 
-string DataValue(JObject tracking, string type) =>
-    (J.Get(tracking, "Data") as JArray)?.OfType<JObject>().Where(x => string.Equals(J.Str(x, "Type"), type, StringComparison.OrdinalIgnoreCase)).Select(x => J.Str(x, "Value")).LastOrDefault();
+// The app sends the data type as its GenericType number, the seed by name.
+string DataValue(JObject tracking, string type, int number) =>
+    (J.Get(tracking, "Data") as JArray)?.OfType<JObject>().Where(x => string.Equals(J.Str(x, "Type"), type, StringComparison.OrdinalIgnoreCase) || J.Str(x, "Type") == number.ToString(CultureInfo.InvariantCulture))
+        .Select(x => J.Str(x, "Value")).LastOrDefault();
 
 // A worksharing asset row: what the tracking shows, overlaid by the seed's row of the same id.
 JObject AssetRow(string id, TrackingRecord record)
@@ -124,22 +126,22 @@ JObject AssetRow(string id, TrackingRecord record)
     var scan = J.Get(t, "Scan") as JObject;
     var connections = (J.Get(t, "Connections") as JArray)?.OfType<JObject>().ToList() ?? new List<JObject>();
     var status = connections.Select(x => J.Get(x, "Status")).LastOrDefault();
-    var jobId = int.TryParse(DataValue(t, "JobId"), out var j) ? j : (int?)null;
+    var jobId = int.TryParse(DataValue(t, "JobId", 3), out var j) ? j : (int?)null;
     var row = new JObject
     {
         ["Id"] = id,
         ["ArtRef"] = J.Str(scan, "ArtRef"),
-        ["JobName"] = DataValue(t, "JobName"),
+        ["JobName"] = DataValue(t, "JobName", 4),
         ["JobId"] = jobId,
         ["Notification"] = J.Get(t, "Notification") is JObject ? "Done" : "Todo",
         ["GPS"] = (J.Get(t, "Geolocations") as JArray)?.Count > 0,
         ["LastUpdated"] = record.Modified.ToString(J.DateFormat, CultureInfo.InvariantCulture),
-        ["NDT"] = DataValue(t, "NDT") != null,
+        ["NDT"] = DataValue(t, "NDT", 11) != null,
         ["WeldingCode"] = status?.Type == JTokenType.Integer ? status : null,
         ["QualityCheck"] = (J.Get(t, "Pictures") as JArray)?.Count > 0 ? "Done" : "Todo",
         ["ScanData"] = scan != null ? "Done" : "Todo",
-        ["SketchNumber"] = DataValue(t, "SketchNumber"),
-        ["SketchItemNumber"] = DataValue(t, "SketchItemNumber"),
+        ["SketchNumber"] = DataValue(t, "SketchNumber", 5),
+        ["SketchItemNumber"] = DataValue(t, "SketchItemNumber", 6),
         ["Has_Torque"] = state.Torques.Any(x => J.Str(x, "asset_id") == id),
         ["UserId"] = J.Get(scan, "UserId"),
         ["ConstructionSiteId"] = state.Arr("jobs").OfType<JObject>().Where(x => jobId != null && (int?)J.Get(x, "Id") == jobId).Select(x => J.Get(x, "ConstructionSiteId")).FirstOrDefault(),
