@@ -13,10 +13,6 @@ namespace TraceApp.Tests.Server
 {
     public class DownloadTests : ServerTest
     {
-        public DownloadTests(TraceServerFixture server) : base(server)
-        {
-        }
-
         /// <summary>
         /// As the download screen does: count what changed since, then fetch it page by page.
         /// </summary>

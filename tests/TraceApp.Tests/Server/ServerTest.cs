@@ -19,15 +19,9 @@ namespace TraceApp.Tests.Server
     /// fixture started. The sign-in mirrors the app's: the browser and the Authenticator get a
     /// code and exchange it, the credential is stored and the region, licence and installer saved.
     /// </summary>
-    [Collection(TraceServerCollection.Name)]
     public abstract class ServerTest : BusinessTest
     {
-        protected readonly TraceServerFixture Server;
-
-        protected ServerTest(TraceServerFixture server)
-        {
-            Server = server;
-        }
+        protected static TraceServerFixture Server => TraceServerFixture.Instance;
 
         protected async Task<SelectedLoginData> SignInAsync(int licenceId = 10, int installerId = 100)
         {

@@ -13,10 +13,6 @@ namespace TraceApp.Tests.Server
 {
     public class SharingTests : ServerTest
     {
-        public SharingTests(TraceServerFixture server) : base(server)
-        {
-        }
-
         [Fact]
         public async Task ADrawingIsPostedFoundBySearchAndTheServersDrawingsSynced()
         {

@@ -7,10 +7,6 @@ namespace TraceApp.Tests.Server
 {
     public class SignInTests : ServerTest
     {
-        public SignInTests(TraceServerFixture server) : base(server)
-        {
-        }
-
         [Fact]
         public async Task SignInDataIsKeptAndA401IsAnsweredByARefreshAndARetry()
         {

@@ -12,24 +12,26 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using Xunit;
 
 namespace TraceApp.Tests.Server
 {
-    [CollectionDefinition(Name, DisableParallelization = true)]
-    public class TraceServerCollection : ICollectionFixture<TraceServerFixture>
-    {
-        public const string Name = "TraceServer";
-    }
-
     /// <summary>
-    /// The tracking and sign-in server (stubs/TraceServer) and Azurite's blob service, started once
-    /// for the server tests as child processes on free local ports, and stopped after them.
+    /// The tracking and sign-in server (stubs/TraceServer) and Azurite's blob service, started as
+    /// child processes on free local ports when a server test first needs them, and stopped when the
+    /// test process ends. The server tests stay in the business tests' collection, which runs after
+    /// the tests that need to open the app's database first.
     /// </summary>
     public sealed class TraceServerFixture : IDisposable
     {
         // Chosen when the test assembly loads, since Constant.OAuth.host reads TRACEAPP_OAUTH_HOST once.
         private static readonly int s_port = FreePort();
+
+        private static readonly Lazy<TraceServerFixture> s_instance = new Lazy<TraceServerFixture>(() =>
+        {
+            var fixture = new TraceServerFixture();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => fixture.Dispose();
+            return fixture;
+        });
 
         private readonly List<Process> _processes = new List<Process>();
 
@@ -45,7 +47,9 @@ namespace TraceApp.Tests.Server
             Environment.SetEnvironmentVariable("TRACEAPP_OAUTH_HOST", "http://127.0.0.1:" + s_port);
         }
 
-        public TraceServerFixture()
+        public static TraceServerFixture Instance => s_instance.Value;
+
+        private TraceServerFixture()
         {
             var azurite = Metadata("AzuriteBlob");
             var blobPort = FreePort();
@@ -102,7 +106,7 @@ namespace TraceApp.Tests.Server
         }
 
         private static string Metadata(string key) =>
-            typeof(TraceServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(x => x.Key == key).Value;
+            Path.GetFullPath(typeof(TraceServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(x => x.Key == key).Value);
 
         private static int FreePort()
         {

@@ -14,10 +14,6 @@ namespace TraceApp.Tests.Server
     {
         private static readonly byte[] s_jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4, 0xFF, 0xD9 };
 
-        public UploadTests(TraceServerFixture server) : base(server)
-        {
-        }
-
         private static string Pictures => Directory.CreateDirectory(Path.Combine(AppData, "Pictures")).FullName;
 
         /// <summary>
