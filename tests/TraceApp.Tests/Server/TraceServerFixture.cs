@@ -17,21 +17,16 @@ namespace TraceApp.Tests.Server
 {
     /// <summary>
     /// The tracking and sign-in server (stubs/TraceServer) and Azurite's blob service, started as
-    /// child processes on free local ports when a server test first needs them, and stopped when the
-    /// test process ends. The server tests stay in the business tests' collection, which runs after
+    /// child processes on free local ports when a server test first needs them, and stopped once the
+    /// test process is gone. The server tests stay in the business tests' collection, which runs after
     /// the tests that need to open the app's database first.
     /// </summary>
-    public sealed class TraceServerFixture : IDisposable
+    public sealed class TraceServerFixture
     {
         // Chosen when the test assembly loads, since Constant.OAuth.host reads TRACEAPP_OAUTH_HOST once.
         private static readonly int s_port = FreePort();
 
-        private static readonly Lazy<TraceServerFixture> s_instance = new Lazy<TraceServerFixture>(() =>
-        {
-            var fixture = new TraceServerFixture();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => fixture.Dispose();
-            return fixture;
-        });
+        private static readonly Lazy<TraceServerFixture> s_instance = new Lazy<TraceServerFixture>(() => new TraceServerFixture());
 
         private readonly List<Process> _processes = new List<Process>();
 
@@ -55,14 +50,14 @@ namespace TraceApp.Tests.Server
             var blobPort = FreePort();
             if (File.Exists(azurite))
             {
-                Start(azurite, $"--blobHost 127.0.0.1 --blobPort {blobPort} --location \"{_blobFolder}\" --skipApiVersionCheck --silent", null);
+                Start($"'{azurite}' --blobHost 127.0.0.1 --blobPort {blobPort} --location '{_blobFolder}' --skipApiVersionCheck --silent", null, $"rm -rf '{_blobFolder}'");
                 WaitUntilListening(blobPort, "Azurite");
             }
             else
             {
                 _azuriteMissing = $"Azurite is not installed ({azurite} is missing): run `npm install --prefix .tools azurite@3.37.0` at the repository root, as bash .ci/run does.";
             }
-            Start("dotnet", $"\"{Metadata("TraceServer")}\" --urls {Url}", $"http://127.0.0.1:{blobPort}/devstoreaccount1");
+            Start($"dotnet '{Metadata("TraceServer")}' --urls {Url}", $"http://127.0.0.1:{blobPort}/devstoreaccount1", "");
             WaitUntilListening(s_port, "TraceServer");
         }
 
@@ -94,17 +89,6 @@ namespace TraceApp.Tests.Server
         /// </summary>
         public async Task ExpireTokensAsync() => (await Http.PostAsync(Url + "/test/expire-tokens", null)).EnsureSuccessStatusCode();
 
-        public void Dispose()
-        {
-            foreach (var process in _processes)
-            {
-                process.Kill(true);
-                process.WaitForExit();
-                process.Dispose();
-            }
-            Directory.Delete(_blobFolder, true);
-        }
-
         private static string Metadata(string key) =>
             Path.GetFullPath(typeof(TraceServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(x => x.Key == key).Value);
 
@@ -117,9 +101,12 @@ namespace TraceApp.Tests.Server
             return port;
         }
 
-        private void Start(string file, string arguments, string blobUrl)
+        // A shell runs the command, ends it once this test process is gone (however it ends), then cleans up.
+        private void Start(string command, string blobUrl, string cleanup)
         {
-            var info = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            var info = new ProcessStartInfo("/bin/sh") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            info.ArgumentList.Add("-c");
+            info.ArgumentList.Add($"{command} & child=$!; while kill -0 {Environment.ProcessId} 2>/dev/null && kill -0 $child 2>/dev/null; do sleep 1; done; kill $child 2>/dev/null; wait $child; {cleanup}");
             if (blobUrl != null)
             {
                 info.Environment["AZURITE_BLOB_URL"] = blobUrl;
