@@ -7,7 +7,6 @@ using TraceApp.Business;
 using TraceApp.Business.Services;
 using TraceApp.DAL;
 using TraceApp.Factory;
-using TraceApp.Linker;
 using TraceApp.Model.Helper;
 using TraceApp.Services;
 using TraceApp.Services.Interfaces;
@@ -161,7 +160,7 @@ namespace TraceApp
                 SyncfusionLicenseProvider.RegisterLicense(
                     "<SYNCFUSION_LICENSE_KEY>");
                 Initializer.Initialize(false, false);
-                SyncfusionLicenseProvider.ValidateLicense(Platform.Android, out string msg);
+                SyncfusionLicenseProvider.ValidateLicense(Syncfusion.Licensing.Platform.Android, out string msg);
                 InitializeComponent();
                 // The handler is attached here so unobserved task exceptions are routed through it
                 // rather than left unhandled.

@@ -1,4 +1,3 @@
-using LanriVex.Xamarin;
 
 namespace TraceApp.Model
 {
@@ -17,7 +16,7 @@ namespace TraceApp.Model
 
         public Position() { }
 
-        public Position(double longitude, double latitude, double? accuracy)
+        public Position(double longitude, double latitude, double? accuracy = null)
         {
             _longitude = longitude;
             _latitude = latitude;

@@ -4,20 +4,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using TraceApp.Business;
 using TraceApp.Model.Models;
-using TraceApp.Model.Models.LPM_sharedFB;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.Models;
 using TraceApp.Resx;
 using TraceApp.Utils;
-using TraceApp.ViewModels.Popups;
 using Xamarin.Forms;
 using SkiaSharp;
 using TraceApp.Abstract;
 using TraceApp.Business.Services;
 using TraceApp.DAL;
-using TraceApp.Helper;
 using TraceApp.Model;
 using TraceApp.Services.Interfaces;
+using Region = TraceApp.Model.SQLTableModel.Region;
 
 
 namespace TraceApp.ViewModels

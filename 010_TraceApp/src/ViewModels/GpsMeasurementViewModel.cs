@@ -12,11 +12,11 @@ using System.Threading;
 using TraceApp.Business;
 using TraceApp.DAL;
 using TraceApp.StatiClass;
-using TraceApp.ViewModels.Base;
 using TraceApp.Services.Interfaces;
 using TraceApp.Factory;
 using NmeaParser.Gnss;
 using TraceApp.Utils;
+using Position = TraceApp.Model.Position;
 
 namespace TraceApp.ViewModels
 {

@@ -8,7 +8,6 @@ using TinyMessenger;
 using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.DAL;
-using TraceApp.Helper;
 using TraceApp.Messages;
 using TraceApp.Model;
 using TraceApp.Resx;
@@ -158,7 +157,7 @@ namespace TraceApp.ViewModels
 
                 var langsDic =
                     AttributeHelper.EnumToList<Lang>().Select(x => new LanguageModel
-                        (description: x.GetEnumDescription(), 
+                        (displayName: AttributeHelper.GetEnumDescription(x), 
                         languageEnum: x));
                 foreach (var lang in langsDic)
                 {

@@ -10,7 +10,6 @@ using TraceApp.Business;
 using TraceApp.DAL;
 using TraceApp.Factory;
 using TraceApp.Model;
-using TraceApp.Model.CommonModel;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
@@ -283,7 +282,7 @@ namespace TraceApp.ViewModels
             WeldingAutoBadge = "TraceApp.Assets.pastille_exclamation_mark.png";
             WeldingButtFusionBadge = "TraceApp.Assets.pastille_exclamation_mark.png";
 
-            var user = UiService.GetProperty<User>(nameof(App.UserProperty));
+            var user = UiService.GetProperty<User>("UserProperty");
             
             var certList = await _userService.GetCurrentCertificatesAsync(user.UserId);
 

@@ -7,8 +7,12 @@ using Xamarin.Forms;
 
 namespace TraceApp.Views
 {
+  using Style = Xamarin.Forms.Style;
+
   public partial class GeoPositionView : TypedContentPageBase<GeoPositionViewModel>
   {
+    private GeoPositionView GeoPositionPage;
+
     /// <summary>
     /// Builds the page in code; several bindings use Model paths with this page as source.
     /// </summary>
@@ -200,7 +204,7 @@ namespace TraceApp.Views
                                   TextColor = (Color)Application.Current.Resources["black_white"],
                                   VerticalOptions = LayoutOptions.Center
                                 }.BindingContext(Label.IsVisibleProperty, nameof(Model.IsPreciseGeoPosition))
-                                 .BindingContext(Label.TextProperty, $"{nameof(Model.GeoPosition)}.{nameof(Model.GeoPosition.Altitude)}", stringFormat: "{0:#0.##}"),
+                                 .BindingContext(Label.TextProperty, $"{nameof(Model.GeoPosition)}.{nameof(TraceApp.Model.PrecisePosition.Altitude)}", stringFormat: "{0:#0.##}"),
                                 3, 1
                               }
                             }

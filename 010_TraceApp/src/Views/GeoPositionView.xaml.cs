@@ -1,10 +1,7 @@
 using TraceApp.Abstract;
 using TraceApp.Model.SQLTableModel;
-using TraceApp.Utilities;
 using TraceApp.Utils;
-using TraceApp.Utils.NMEA;
 using TraceApp.ViewModels;
-using TraceStatus;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -25,17 +22,6 @@ namespace TraceApp.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-        }
-        /// <summary>
-        /// Only a transition to visible triggers a refresh. Becoming hidden does nothing, so the
-        /// view model keeps its last values while the page is off screen.
-        /// </summary>
-        public override void IsVisibleChanged(bool isVisible)
-        {
-            if (isVisible)
-            {
-                ViewModelChangeValue();
-            }
         }
     }
 }

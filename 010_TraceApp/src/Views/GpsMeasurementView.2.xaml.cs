@@ -10,8 +10,8 @@ using TraceApp.UserControl;
 
 namespace TraceApp.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [FlowSequenceInfo(typeof(GpsMeasurementViewModel), typeof(GpsMeasurementView), FlowKey.GpsMeasurementKey, false)]
+    using Style = Xamarin.Forms.Style;
+
     public partial class GpsMeasurementView : TypedContentPageBase<GpsMeasurementViewModel>
     {
         private object GetResource(string key)
@@ -239,7 +239,7 @@ namespace TraceApp.Views
             var cancelButtonGrid = new ButtonGrid();
             var cancelButton = new ImageTextButton();
             cancelButton.SetValue(ImageTextButton.DisplayPositionProperty, 0);
-            cancelButton.SetValue(Layout.PaddingProperty, new Thickness(20, 0));
+            cancelButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(20, 0));
             cancelButton.SetBinding(ImageTextButton.ClickCommandProperty, new Binding("Model.CancelCommand", source: this));
             cancelButton.ImageSource = (string)GetResource("Cancel");
             cancelButton.SetDynamicResource(ImageTextButton.ImageAndTextColorProperty, "black_white");

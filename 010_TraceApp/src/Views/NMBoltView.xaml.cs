@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using TraceApp.StatiClass;
 using TraceApp.Utils;
-using TraceApp.Utils.DeviceCom;
 using TraceApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -33,7 +32,7 @@ namespace TraceApp.Views
 
             // Uses whatever NMBoltViewModel holds at this point; the setter never updates
             // BindingContext, so assigning the property later does not rebind the page.
-            BindingContext = NMBoltViewModel; 
+            BindingContext = NMBoltViewModel = Model;
         }
 
 
