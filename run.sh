@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
-# Starts the program as a device does: Azurite (blob storage, from npm, in .tools/), the replacement server and the
-# launcher with TraceApp.Droid pointed at that server. The app data folder is $APP_HOME/Documents (APP_HOME
-# defaults to HOME); arguments go to the launcher (--data <uri>, --exit-after <seconds>).
+# Starts the program as a device does: Azurite (blob storage, from npm, in .tools/), the replacement
+# server and the launcher with TraceApp.Droid pointed at that server. The app data folder is
+# $APP_HOME/Documents (APP_HOME defaults to HOME); arguments go to the launcher (--data <uri>,
+# --exit-after <seconds>).
 set -euo pipefail
 cd "$(dirname "$0")"
 app_home="${APP_HOME:-$HOME}"
