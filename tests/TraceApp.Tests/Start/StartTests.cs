@@ -21,6 +21,8 @@ using Xunit;
 
 namespace TraceApp.Tests.Start
 {
+    using App = global::TraceApp.App;
+
     /// <summary>
     /// The app started once as the launcher starts it, over a fresh app data folder, its console
     /// output kept.
