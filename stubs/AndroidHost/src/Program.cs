@@ -63,7 +63,8 @@ namespace AndroidHost
             return 0;
         }
 
-        // By path, or by name from this folder or the current one; its dependencies (native ones too) come from its folder.
+        // By path, or by name from this folder or the current one; its dependencies, native ones too, come
+        // from its folder.
         private static Assembly Load(string app)
         {
             var path = File.Exists(app) ? Path.GetFullPath(app) : null;

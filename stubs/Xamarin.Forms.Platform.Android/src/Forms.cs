@@ -52,7 +52,7 @@ namespace Xamarin.Forms.Platform.Android
         public override double ScalingFactor => Density;
     }
 
-    // Application.Properties kept in the app's files folder (PropertyStore.forms), as the Android platform does.
+    // Application.Properties kept in the app's files folder (PropertyStore.forms), as Android's platform does.
     internal sealed class AndroidDeserializer : IDeserializer
     {
         private static readonly DataContractSerializer s_serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
