@@ -1,24 +1,26 @@
 namespace TraceApp.Model
 {
     /// <summary>
-    /// What a scanned code turned out to be, and whether it is taken.
+    /// What a scanned code turned out to be, and whether it is taken. CommonService.ExtractScanInfo
+    /// answers NotFound, Reference (the current scan again) or Success; the screens read the same
+    /// three values under their own names.
     /// </summary>
     public enum ScanResult
     {
         NotFound,
-        WrongFormat,
+        WrongFormat = NotFound,
+        Reject = NotFound,
+        RejectDifferentArtRef = NotFound,
+        OtherScan = NotFound,
+        Invalid = NotFound,
         Reference,
+        SameQR = Reference,
+        WrongQuantity = Reference,
+        Job = Reference,
         Success,
-        Ok,
-        Accept,
-        Reject,
-        RejectDifferentArtRef,
-        SameQR,
-        OtherScan,
-        Scan,
-        Job,
-        Valid,
-        Invalid,
-        WrongQuantity
+        Ok = Success,
+        Accept = Success,
+        Scan = Success,
+        Valid = Success
     }
 }
