@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using AndroidHost;
+using TraceApp.Abstract;
+using TraceApp.Business;
+using TraceApp.Business.Services;
+using TraceApp.Droid;
+using TraceApp.Resx;
+using TraceApp.Tests.Server;
+using TraceApp.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace TraceApp.Tests.Jobs
+{
+    /// <summary>
+    /// The app started as the launcher starts it (SplashActivity, MainActivity, App) over a fresh app
+    /// data folder and an emptied database, against the test server; as a class fixture it is also
+    /// signed in: EntryPointView's Login (Authenticator and the browser stand-in), the first region,
+    /// licence and installer, Next, the downloads, then Welcome (its certificate warning answered).
+    /// The app is process-wide (one App, one database connection), so use it from tests of the
+    /// AppDataFolder collection, one session at a time.
+    /// </summary>
+    public sealed class AppSession : IAsyncLifetime, IDisposable
+    {
+        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+
+        private readonly string _oldHome = Environment.GetEnvironmentVariable("HOME");
+        private readonly TextWriter _console = Console.Out;
+        private readonly StringWriter _log = new StringWriter();
+        private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
+
+        public AppSession()
+        {
+            AppData = Directory.CreateDirectory(Path.Combine(Directory.CreateTempSubdirectory("traceapp-session-").FullName, "Documents")).FullName;
+        }
+
+        public static TraceServerFixture Server => TraceServerFixture.Instance;
+
+        public AndroidDevice Device { get; private set; }
+
+        /// <summary>
+        /// The app data folder ($HOME/Documents).
+        /// </summary>
+        public string AppData { get; }
+
+        /// <summary>
+        /// The console output of the app since the session began ([NAV] lines, the logger's lines).
+        /// </summary>
+        public string Log => _log.ToString();
+
+        public global::TraceApp.App App => global::TraceApp.App.CurrentApp;
+
+        public Page ShownPage => MainActivity.Current?.ShownPage;
+
+        public T Resolve<T>() where T : class => App.Container.Resolve<T>();
+
+        public async Task InitializeAsync()
+        {
+            await LaunchAsync();
+            await SignInAsync();
+        }
+
+        /// <summary>
+        /// Starts the app over the fresh app data folder and waits for EntryPointView to offer the
+        /// login, then empties the database that other tests of the process may have filled.
+        /// </summary>
+        public async Task<EntryPointViewModel> LaunchAsync()
+        {
+            _ = Server;
+            foreach (var left in Dialogs.Pending)
+            {
+                left.Answer(null);
+            }
+            Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(AppData));
+            Console.SetOut(TextWriter.Synchronized(_log));
+            Start();
+            var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
+            var initialization = Resolve<IInitializationService>();
+            await initialization.DeleteAllTable();
+            await initialization.CreateAllTable();
+            return entry;
+        }
+
+        /// <summary>
+        /// The user leaves the app and starts it again over the same app data folder (the process
+        /// ends in between, closing the document store).
+        /// </summary>
+        public void Restart()
+        {
+            Device.Stop();
+            Resolve<ILocalDataBase>().Dispose();
+            Start();
+        }
+
+        /// <summary>
+        /// Login on the shown EntryPointView, the first choices kept, Next, until Welcome has
+        /// appeared; the certificate warning is answered, any other dialog fails the sign-in.
+        /// </summary>
+        public async Task<WelcomeViewModel> SignInAsync()
+        {
+            var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
+            entry.LoginCommand.Execute(null);
+            await WaitUntilAsync(() => entry, x => x.EnableSelectionPanel || ShownPage?.BindingContext != x);
+            if (ShownPage?.BindingContext == entry)
+            {
+                entry.NextCommand.Execute(null);
+            }
+            var welcome = WaitForPageAsync<WelcomeViewModel>();
+            while (!welcome.IsCompleted)
+            {
+                var dialog = await Dialogs.NextAsync(TimeSpan.FromMilliseconds(200));
+                if (dialog == null)
+                {
+                    continue;
+                }
+                if (!dialog.Message.Contains(AppResources.certificate_expired) && !dialog.Message.Contains(AppResources.certificate_expiringsoon))
+                {
+                    throw new InvalidOperationException("Sign-in stopped on " + dialog);
+                }
+                dialog.Answer(dialog.Accept);
+            }
+            return await welcome;
+        }
+
+        /// <summary>
+        /// The view model of the shown page once it is a TModel whose page has appeared (its
+        /// navigation callbacks done) and the condition holds.
+        /// </summary>
+        public Task<TModel> WaitForPageAsync<TModel>(Func<TModel, bool> condition = null, TimeSpan? timeout = null) where TModel : ViewModelBase
+        {
+            return WaitUntilAsync(() => ShownPage is ContentPageBase page && _appeared.TryGetValue(page, out _) ? page.Model as TModel : null, condition, timeout);
+        }
+
+        /// <summary>
+        /// Polls until value gives non-null and the condition holds; fails with what is shown.
+        /// </summary>
+        public async Task<T> WaitUntilAsync<T>(Func<T> value, Func<T, bool> condition = null, TimeSpan? timeout = null) where T : class
+        {
+            var until = DateTime.UtcNow + (timeout ?? Timeout);
+            while (true)
+            {
+                var current = value();
+                if (current != null && (condition == null || condition(current)))
+                {
+                    return current;
+                }
+                if (DateTime.UtcNow > until)
+                {
+                    var dialogs = string.Join("; ", Dialogs.Pending);
+                    throw new TimeoutException($"Waited for {typeof(T).Name}; shown: {ShownPage?.GetType().Name}; dialogs: {dialogs}\n{LogTail()}");
+                }
+                await Task.Delay(50);
+            }
+        }
+
+        /// <summary>
+        /// The oldest dialog the app shows, answered with choice (by default its Accept, else its
+        /// Cancel button).
+        /// </summary>
+        public async Task<DialogRequest> AnswerAsync(string choice = null, TimeSpan? timeout = null)
+        {
+            var dialog = await Dialogs.NextAsync(timeout ?? Timeout) ?? throw new TimeoutException($"No dialog; shown: {ShownPage?.GetType().Name}\n{LogTail()}");
+            dialog.Answer(choice ?? dialog.Accept ?? dialog.Cancel);
+            return dialog;
+        }
+
+        /// <summary>
+        /// Writes a device input under &lt;app data&gt;/device/ (camera/, photo.jpg, gps.txt, ...).
+        /// </summary>
+        public string WriteDeviceFile(string name, byte[] content)
+        {
+            var path = Path.Combine(AppData, "device", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, content);
+            return path;
+        }
+
+        public string WriteDeviceFile(string name, string text) => WriteDeviceFile(name, System.Text.Encoding.UTF8.GetBytes(text));
+
+        /// <summary>
+        /// The lines a device stand-in wrote (browser.log, launches.log, toasts.log); none when absent.
+        /// </summary>
+        public string[] DeviceLog(string name)
+        {
+            var path = Path.Combine(AppData, "device", name);
+            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
+
+        public Task DisposeAsync()
+        {
+            Dispose();
+            return Task.CompletedTask;
+        }
+
+        public void Dispose()
+        {
+            Device?.Stop();
+            Device = null;
+            Console.SetOut(_console);
+            Environment.SetEnvironmentVariable("HOME", _oldHome);
+        }
+
+        // Pages added later are watched for the end of their appearing.
+        private void Start()
+        {
+            Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
+            App.DescendantAdded += (s, e) =>
+            {
+                if (e.Element is ContentPageBase page)
+                {
+                    page.OnPageAppearingDone += (m, a) => _appeared.AddOrUpdate(page, null);
+                }
+            };
+        }
+
+        private string LogTail() => string.Join("\n", Log.Split('\n').Where(x => !x.Contains("Executing")).TakeLast(30));
+    }
+}
