@@ -393,11 +393,11 @@ namespace TraceApp.ViewModels
                     bool isScanCreated = await _scanService
                             .AddNewScanAsync(user.UserId, deviceId, scanProperty.Id, scanProperty.Art, _fusion, result.Text, string.Empty);
 
-                    // The EAN generic data is written only when a new scan row was actually
-                    // created.
+                    // The QR text (WP, which the asset list reads back to open the asset) is written
+                    // only when a new scan row was actually created.
                     if (isScanCreated)
                     {
-                        await _genericDataService.AddGenericDataAsync(user.UserId, deviceId, scanProperty.Id, GenericType.Ean, result.Text);
+                        await _genericDataService.AddGenericDataAsync(user.UserId, deviceId, scanProperty.Id, GenericType.WP, result.Text);
                     }
 
                     await UiService.SavePropertyAsync(nameof(ScanProperty), scanProperty);

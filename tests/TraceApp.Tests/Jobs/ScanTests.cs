@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using SkiaSharp;
+using TraceApp.Abstract;
+using TraceApp.Business;
+using TraceApp.Model;
+using TraceApp.Model.SQLTableModel;
+using TraceApp.Services.Interfaces;
+using TraceApp.Utils;
+using TraceApp.ViewModels;
+using TraceApp.Views;
+using Xamarin.Forms;
+using Xunit;
+using ZXing;
+using ZXing.Net.Mobile.Forms;
+
+namespace TraceApp.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs J3-J7 from the start, signed in: the camera stand-in shows barcode images the tests
+    /// write with ZXing.Net into device/camera/, and the shown scanner view decodes them at once.
+    /// </summary>
+    [Collection(Business.AppDataFolder.Name)]
+    public abstract class ScanJobTest : IClassFixture<AppSession>
+    {
+        private static int s_frame;
+
+        protected ScanJobTest(AppSession session)
+        {
+            Session = session;
+            ZXingScannerView.FrameInterval = TimeSpan.Zero;
+        }
+
+        protected AppSession Session { get; }
+
+        /// <summary>
+        /// A printed asset QR (the qr-ut.com form CommonService reads), for a new asset id each call.
+        /// </summary>
+        protected static string AssetQr(string id = null, string art = "753911106") =>
+            $"http://qr-ut.com?{id ?? "GF" + Guid.NewGuid().ToString("N").Substring(0, 15).ToUpperInvariant()}&ART={art}&TR1=&TR2=&BAT=&FU1=&TR3=&TR4=&FU2=";
+
+        /// <summary>
+        /// A NEWISO2 traceability code (as the decoder tests build it) whose item code is given.
+        /// </summary>
+        protected static string Traceability(string item) => string.Join("]",
+            "~01-2", "0", "GF", "03", "B", "110", "11", "12", "1~0396A~10040002012",
+            "A12345", "PE100X", "1", "0", "7", "6000", "SN1", item, "F2897", "www.example", "", "99");
+
+        /// <summary>
+        /// Back on Welcome (the list reloaded), as the footer's List button goes.
+        /// </summary>
+        protected async Task<WelcomeViewModel> HomeAsync()
+        {
+            await Session.Resolve<INavigationService>().NavigateAsync(nameof(WelcomeViewModel));
+            return await Session.WaitForPageAsync<WelcomeViewModel>(x => !x.IsRefreshing);
+        }
+
+        protected async Task<NewScanAllViewModel> OpenScannerAsync()
+        {
+            (await HomeAsync()).GoToNewScanCommand.Execute(null);
+            return await PageAsync<NewScanAllViewModel>(x => x.IsScanning && x.IsAnalyzing);
+        }
+
+        /// <summary>
+        /// The view model of the shown page once it is a TModel that is ready. (The session's
+        /// WaitForPageAsync sees pages pushed in the Shell appear before it can watch them.)
+        /// </summary>
+        protected Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready) where TModel : ViewModelBase =>
+            Session.WaitUntilAsync(() => (Session.ShownPage as ContentPageBase)?.Model as TModel, ready);
+
+        /// <summary>
+        /// Puts the code before the camera and lets the shown scanner view read it.
+        /// </summary>
+        protected void Scan(BarcodeFormat format, string text)
+        {
+            var square = format == BarcodeFormat.QR_CODE || format == BarcodeFormat.DATA_MATRIX;
+            var writer = new BarcodeWriterPixelData
+            {
+                Format = format,
+                Options = new ZXing.Common.EncodingOptions { Width = square ? 300 : 600, Height = square ? 300 : 200, Margin = 10 }
+            };
+            var pixels = writer.Write(text);
+            using (var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
+            {
+                Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+                using (var png = bitmap.Encode(SKEncodedImageFormat.Png, 100))
+                {
+                    Session.WriteDeviceFile($"camera/{++s_frame:D5}.png", png.ToArray());
+                }
+            }
+            var page = (ContentPage)Session.ShownPage;
+            var scanner = (page as NewScanAllView)?.ScannerView ?? page.FindByName<ZXingScannerView>("ScannerView");
+            var result = Assert.Single(scanner.ScanNow());
+            Assert.Equal((format, text), (result.BarcodeFormat, result.Text));
+        }
+
+        protected ScanProperty CurrentScan => Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty");
+    }
+
+    public class ScanTests : ScanJobTest
+    {
+        public ScanTests(AppSession session) : base(session)
+        {
+        }
+
+        [Fact]
+        public async Task J4ScanCollectsTheCodesThenRecordsANewAssetAndStartsTheFlow()
+        {
+            var scan = await OpenScannerAsync();
+            Scan(BarcodeFormat.EAN_13, "7611520000017");
+            Scan(BarcodeFormat.CODE_128, Traceability("753911106"));
+            Scan(BarcodeFormat.ITF, "123456789012345678901234");
+            Assert.True(scan.EANFound && scan.TraceabilityFound && scan.FusionFound);
+
+            var qr = AssetQr();
+            Scan(BarcodeFormat.QR_CODE, qr);
+
+            // A new asset: recorded with its QR and fusion code, then the guided flow opens its
+            // first required step (the server's sequence starts with job data).
+            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            var id = CurrentScan.Id;
+            Assert.Equal(qr.Substring(17, 17), id);
+            var row = await Session.Resolve<IScanService>().GetScanByIdAsync(id);
+            Assert.Equal(("753911106", "123456789012345678901234", qr), (row.ArtRef, row.Fusion, row.QR));
+            Assert.Equal(qr, await Session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.WP));
+        }
+    }
+}
