@@ -51,7 +51,7 @@ namespace TraceApp.Business
 
         public async Task<IEnumerable<Picture>> GetNotSentPicturesByScanId(string scanID)
         {
-            return await SQLiteService.GetAsync<Picture>(x => x.ScanId == scanID && x.AuthorId != null).ConfigureAwait(false);
+            return await SQLiteService.GetAsync<Picture>(x => x.ScanId == scanID && !x.Sent && x.AuthorId != null).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace TraceApp.Model
         NdtData = NDT,
         QualityList = 12,
         QC_LIST = QualityList,
-        QCIdentifier = 13,
+        QCIdentifier = QualityList,
         Ean = 14,
         WP = 15,
         RuleText = 16,
@@ -153,9 +153,9 @@ namespace TraceApp.Model
         QualityCheckStatusNotApproved = NotApproved,
         Updated = 3,
         QualityCheckStatusUpdated = Updated,
-        NA = 4,
-        PHOTO_OK = 5,
-        PHOTO_W_MODIFY = 6
+        PHOTO_OK = ToCheck,
+        PHOTO_W_MODIFY = Updated,
+        NA = 4
     }
 
     public enum NotificationFrequency

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PCLStorage;
 using Xamarin.Forms;
 using TraceApp.Resx;
@@ -82,9 +83,10 @@ namespace TraceApp.ViewModels
         {
             await base.OnNavigatingTo(parameters);
             // GetValue<int> is given a default of 0 when "step" is absent, so the lookup then asks
-            // for step 0.
+            // for step 0. Step ids repeat from list to list, so the step is looked up in its list.
             var stepId = parameters.GetValue<int>("step");
-            var step = await _qualityCheckService.GetStepById(stepId);
+            var steps = await _qualityCheckService.GetAllQcStepsByListAsync(new QcList { Id = parameters.GetValue<int>("list") });
+            var step = steps.FirstOrDefault(x => x.Id == stepId);
             // A step with no PhotoName, or with a name that has no file, leaves RefPicture
             // unchanged, and no placeholder is shown.
             if (step.PhotoName != null)

@@ -248,9 +248,7 @@ namespace TraceApp.ViewModels
                 })
                 .AddStubStep(new StepWorkflow().SetStepAction(async () =>
                 {
-                    await _torqueService.SyncTorque().ConfigureAwait(false);
-                    ProgressBar.ProgressTitle = AppResources.sync_torque;
-                    PerformOneStep();
+                    await SendData("Tracking", _scanService.GetTrackingCountAsync, _scanService.SendTrackingDataAsync, Constant.Limit.Tracking).ConfigureAwait(false);
                 }));
         }
 

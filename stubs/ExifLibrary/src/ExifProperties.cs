@@ -15,7 +15,10 @@ namespace ExifLibrary
         ThumbnailOrientation = (4 << 16) | 0x0112
     }
 
-    /// <summary>EXIF orientation values (TIFF tag 0x0112), named by the transform the stored image has undergone.</summary>
+    /// <summary>
+    /// EXIF orientation values (TIFF tag 0x0112). The names are the ones TraceApp's PictureService turns
+    /// back by (it mirrors 2, 4, 5 and 7, and turns 6 and 5 by 90, 3 and 4 by 180, 7 and 8 by 270).
+    /// </summary>
     public enum Orientation : ushort
     {
         Normal = 1,
@@ -24,8 +27,8 @@ namespace ExifLibrary
         MirroredHorizontally = 4,
         RotatedLeftAndMirroredVertically = 5,
         RotatedRight = 6,
-        RotatedRightAndMirroredVertically = 7,
-        RotatedLeft = 8
+        RotatedLeft = 7,
+        RotatedRightAndMirroredVertically = 8
     }
 
     public abstract class ExifProperty
