@@ -49,6 +49,20 @@ namespace TraceApp.Tests.Jobs
 
         private Task UntilAsync(Func<Task<bool>> condition) => Session.WaitUntilAsync(() => condition().Result ? "" : null);
 
+        private static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        /// <summary>
+        /// A row of the shown step list, made by the page's item template, tapped.
+        /// </summary>
+        private string TapStep(int index)
+        {
+            var list = All(Session.ShownPage).OfType<CollectionView>().Single();
+            var row = (View)list.ItemTemplate.CreateContent();
+            row.BindingContext = ((IList<StepDataModel>)list.ItemsSource)[index];
+            Assert.True(Xamarin.CommunityToolkit.Effects.TouchEffect.Tap(row));
+            return All(row).OfType<Label>().Single().Text;
+        }
+
         /// <summary>
         /// Welcome, as the flyout's Home opens it, once its list shows the asset.
         /// </summary>
@@ -70,7 +84,7 @@ namespace TraceApp.Tests.Jobs
             }
             var welcome = await HomeAsync(id);
             welcome.ProductClickCommand.Execute(welcome.ProductList.Single(x => x.Id == id));
-            return await PageAsync<WorkViewModel>(x => x.AcceptGoToQC && Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty")?.Id == id);
+            return await Session.WaitForPageAsync<WorkViewModel>(x => Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty")?.Id == id);
         }
 
         /// <summary>
@@ -81,7 +95,6 @@ namespace TraceApp.Tests.Jobs
         {
             var toasts = Session.DeviceLog("toasts.log").Length;
             await HomeAsync();
-            IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
             All(Session.ShownPage).OfType<RefreshView>().Single().IsRefreshing = true;
             Assert.Equal(AppResources.are_you_sure, (await Session.AnswerAsync()).Message);
             var sync = await PageAsync<SyncViewModel>();
@@ -135,7 +148,7 @@ namespace TraceApp.Tests.Jobs
             await Session.WaitUntilAsync(() => qc.QcStepItems[0].QcStep.Name == "Gasket seated" ? qc : null);
 
             // The first step carries the photo another device took, approved on the server.
-            qc.QcStepCommand.Execute(qc.QcStepItems[0]);
+            Assert.Equal("Gasket seated", TapStep(0));
             var step = await PageAsync<QualityCheckStepViewModel>(x => x.StepTitle == "Gasket seated" && x.StatusTxt == AppResources.quality_check_approved);
             step.GoNextCommand.Execute(null);
             step = await PageAsync<QualityCheckStepViewModel>(x => x.StepTitle == "Bolts tightened crosswise" && x.RefPictureUrl is FileImageSource);
@@ -174,7 +187,7 @@ namespace TraceApp.Tests.Jobs
             var qc = await PageAsync<QualityCheckViewModel>(x => x.QcStepItems.Count == 3);
             Assert.False(qc.IsSelected);
             qc.SelectedQcList = qc.QcListItems[0];
-            qc.QcStepCommand.Execute(qc.QcStepItems[0]);
+            TapStep(0);
             var step = await PageAsync<QualityCheckStepViewModel>(x => x.StepTitle == "Pipe ends scraped");
             CameraPhoto();
             step.TakePictureCommand.Execute(null);
@@ -193,7 +206,7 @@ namespace TraceApp.Tests.Jobs
             }
 
             // Taken again from the photo's own screen, the sent photo is marked updated and sent again.
-            qc.QcStepCommand.Execute(qc.QcStepItems[0]);
+            TapStep(0);
             step = await PageAsync<QualityCheckStepViewModel>(x => x.StepPicture != null);
             step.PictureClickedCommand.Execute(null);
             var picture = await PageAsync<PictureViewModel>(x => x.StepPicture != null);
@@ -202,7 +215,7 @@ namespace TraceApp.Tests.Jobs
             picture.GoBackCommand.Execute(null);
             step = await PageAsync<QualityCheckStepViewModel>(x => x.StatusTxt == AppResources.quality_check_updated);
             step.SyncStepCommand.Execute(null);
-            await UntilAsync(async () => (await ServerListAsync("QcSteps", B02)).Count == 2);
+            await UntilAsync(async () => !step.IsLoading && (await pictures.GetPictureStep(1, B02)).Sent);
             Assert.Equal((int)QualityCheckStatus.Updated, (int)(await ServerListAsync("QcSteps", B02))[1]["Picture"]["Status"]);
         }
 
