@@ -8,6 +8,7 @@ using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
+using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Utils;
 using TraceApp.ViewModels;
@@ -126,6 +127,62 @@ namespace TraceApp.Tests.Jobs
             var row = await Session.Resolve<IScanService>().GetScanByIdAsync(id);
             Assert.Equal(("753911106", "123456789012345678901234", qr), (row.ArtRef, row.Fusion, row.QR));
             Assert.Equal(qr, await Session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.WP));
+        }
+
+        [Fact]
+        public async Task J4WebsitesOpenInTheBrowserAndAProductLinkLoadsItsAsset()
+        {
+            var scan = await OpenScannerAsync();
+            Scan(BarcodeFormat.QR_CODE, "https://www.example.com/fittings");
+            Assert.True(scan.IsQrCodeWebsite);
+            Assert.False(scan.LoadProductDataVisible);
+            scan.RedirectToWebsiteCommand.Execute(null);
+            Assert.Contains("https://www.example.com/fittings", Session.DeviceLog("browser.log"));
+
+            // A GS1 link (EAN under 01, serial under 21) is a website and an asset at once.
+            scan.IsAnalyzing = true;
+            Scan(BarcodeFormat.QR_CODE, "https://id.example.com/01/7611520000017/21/AB123456789");
+            Assert.True(scan.IsQrCodeWebsite && scan.LoadProductDataVisible);
+            scan.LoadProductDataCommand.Execute(null);
+            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            Assert.Equal("AB123456789", CurrentScan.Id);
+        }
+
+        [Fact]
+        public async Task J4InvalidCodesAreRefusedAndTheSameAssetClosesTheScanner()
+        {
+            var scan = await OpenScannerAsync();
+            // qr-ut.com is on the blacklist: not a website but an asset code, here one without id.
+            Scan(BarcodeFormat.QR_CODE, "http://qr-ut.com?label=42");
+            var alert = await Session.AnswerAsync();
+            Assert.Equal(AppResources.qr_invalid, alert.Message);
+            Assert.False(scan.IsQrCodeWebsite);
+            Assert.DoesNotContain(Session.DeviceLog("browser.log"), x => x.Contains("qr-ut.com"));
+
+            Assert.True(scan.IsAnalyzing);
+            var qr = AssetQr();
+            Scan(BarcodeFormat.QR_CODE, qr);
+            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            scan = await OpenScannerAsync();
+            Scan(BarcodeFormat.QR_CODE, qr);
+            await PageAsync<WelcomeViewModel>(x => true);
+        }
+
+        [Fact]
+        public async Task J4AnAssetOfTheServerOpensAndOneOfAnotherCrewIsRefused()
+        {
+            await OpenScannerAsync();
+            Scan(BarcodeFormat.QR_CODE, AssetQr("GF000000000000B02", "753911108"));
+            // Known on the server for this installer: its data comes down and WorkView opens.
+            await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any());
+            Assert.Equal("GF000000000000B02", CurrentScan.Id);
+            Assert.Equal("HR-501 Gas main", await Session.Resolve<IGenericDataService>().GetGenericDataAsync("GF000000000000B02", GenericType.JobName));
+
+            await OpenScannerAsync();
+            Scan(BarcodeFormat.QR_CODE, AssetQr("GF000000000000A01"));
+            await PageAsync<WelcomeViewModel>(x => true);
+            Assert.Contains(AppResources.qr_code_used, Session.DeviceLog("toasts.log").Last());
+            Assert.Null(await Session.Resolve<IScanService>().GetScanByIdAsync("GF000000000000A01"));
         }
     }
 }
