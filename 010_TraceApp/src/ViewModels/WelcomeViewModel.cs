@@ -394,9 +394,6 @@ namespace TraceApp.ViewModels
         {
 
             IsRefreshing = true;
-            // The list is cleared on every load, so it only ever holds the current page rather
-            // than adding each new page to the ones before.
-            ProductList.Clear();
 
             var flowSequence = await _flowSequenceService.GetAll();
             // Every query below reads the same page window of 15 rows at offset page * 15. For

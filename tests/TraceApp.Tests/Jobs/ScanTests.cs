@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -55,8 +57,34 @@ namespace TraceApp.Tests.Jobs
         /// </summary>
         protected async Task<WelcomeViewModel> HomeAsync()
         {
+            var root = (ContentPageBase)((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+            var welcome = (WelcomeViewModel)root.Model;
+            var reloaded = ReloadedAsync(welcome);
             await Session.Resolve<INavigationService>().NavigateAsync(nameof(WelcomeViewModel));
-            return await Session.WaitForPageAsync<WelcomeViewModel>(x => !x.IsRefreshing);
+            await reloaded;
+            return await PageAsync<WelcomeViewModel>(x => x == welcome);
+        }
+
+        /// <summary>
+        /// Done once the list has loaded again. Its view model names no property when it notifies
+        /// (ViewModelWithFooter's override drops the caller's name): IsRefreshing went on and off.
+        /// </summary>
+        protected static Task ReloadedAsync(WelcomeViewModel welcome)
+        {
+            var loaded = new TaskCompletionSource<bool>();
+            var refreshing = false;
+            PropertyChangedEventHandler done = null;
+            done = (s, e) =>
+            {
+                refreshing |= welcome.IsRefreshing;
+                if (refreshing && !welcome.IsRefreshing)
+                {
+                    welcome.PropertyChanged -= done;
+                    loaded.TrySetResult(true);
+                }
+            };
+            welcome.PropertyChanged += done;
+            return loaded.Task.WaitAsync(AppSession.Timeout);
         }
 
         protected async Task<NewScanAllViewModel> OpenScannerAsync()
@@ -97,6 +125,9 @@ namespace TraceApp.Tests.Jobs
             var result = Assert.Single(scanner.ScanNow());
             Assert.Equal((format, text), (result.BarcodeFormat, result.Text));
         }
+
+        protected static IEnumerable<T> Descendants<T>(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(x => Descendants<Element>(x).Prepend(x)).OfType<T>();
 
         protected ScanProperty CurrentScan => Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty");
     }
@@ -183,6 +214,77 @@ namespace TraceApp.Tests.Jobs
             await PageAsync<WelcomeViewModel>(x => true);
             Assert.Contains(AppResources.qr_code_used, Session.DeviceLog("toasts.log").Last());
             Assert.Null(await Session.Resolve<IScanService>().GetScanByIdAsync("GF000000000000A01"));
+        }
+    }
+
+    public class AssetListTests : ScanJobTest
+    {
+        public AssetListTests(AppSession session) : base(session)
+        {
+        }
+
+        [Fact]
+        public async Task J3TheListShowsModulesPagesOpensRefreshesAndClears()
+        {
+            // Sixteen assets recorded on this device, one placed, one with a linked product.
+            var ids = Enumerable.Range(0, 16).Select(x => "GF" + Guid.NewGuid().ToString("N").Substring(0, 15).ToUpperInvariant()).ToList();
+            foreach (var id in ids)
+            {
+                await Session.Resolve<IScanService>().AddNewScanAsync(42, "device-1", id, "753911106", null, AssetQr(id), null);
+                await Session.Resolve<IGenericDataService>().AddGenericDataAsync(42, "device-1", id, GenericType.WP, AssetQr(id));
+            }
+            await Session.Resolve<IGeoLocationService>().AddGeolocationAsync(42, "device-1", ids[0], GpsMeasurementType.Mobile, 8.63, 47.69, 402, 3, 5);
+            await Session.Resolve<ILinkedProductService>().AddProductListAsync(new LinkedProduct { ScanId = ids[1], Ref = "7611520000017", Rank = 1, UserId = 42, DeviceId = "device-1", Date = DateTime.UtcNow });
+
+            var welcome = await HomeAsync();
+            Assert.Equal(15, welcome.ProductList.Count);
+            welcome.GetNextCommand.Execute(null);
+            await Session.WaitUntilAsync(() => welcome, x => !x.IsRefreshing && x.ProductList.Count == 16);
+            welcome.GetNextCommand.Execute(null);
+            await Session.WaitUntilAsync(() => welcome, x => !x.IsRefreshing);
+            Assert.Equal(ids.OrderBy(x => x), welcome.ProductList.Select(x => x.Id).OrderBy(x => x));
+            var items = welcome.ProductList.ToDictionary(x => x.Id);
+            Assert.Equal((ModuleStatus.Done, ModuleStatus.None), (items[ids[0]].GPS, items[ids[0]].JobData));
+            Assert.Equal((ModuleStatus.None, ModuleStatus.Done), (items[ids[1]].GPS, items[ids[1]].JobData));
+            Assert.False(items[ids[2]].IsSync);
+
+            welcome.ProductClickCommand.Execute(items[ids[2]]);
+            await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any());
+            Assert.Equal(ids[2], CurrentScan.Id);
+
+            // Pull to refresh (the gesture sets the view's IsRefreshing) goes through the sync and back to the list, loaded again.
+            welcome = await HomeAsync();
+            var added = "GF" + Guid.NewGuid().ToString("N").Substring(0, 15).ToUpperInvariant();
+            await Session.Resolve<IScanService>().AddNewScanAsync(42, "device-1", added, "753911106", null, AssetQr(added), null);
+            await Session.Resolve<IGenericDataService>().AddGenericDataAsync(42, "device-1", added, GenericType.WP, AssetQr(added));
+            var reloaded = ReloadedAsync(welcome);
+            Descendants<RefreshView>(Session.ShownPage).Single().IsRefreshing = true;
+            Assert.Equal(AppResources.tv_sync, (await Session.AnswerAsync(AppResources.yes)).Title);
+            await reloaded;
+            Assert.Contains(added, welcome.ProductList.Select(x => x.Id));
+
+            welcome.ClearListCommand.Execute(null);
+            await Session.AnswerAsync(AppResources.yes);
+            await Session.WaitUntilAsync(() => welcome, x => x.IsNoData);
+            Assert.Null(CurrentScan);
+            // The tables of the assets are then dropped and made again.
+            for (var until = DateTime.UtcNow + AppSession.Timeout; !await GoneAsync(ids[0]); await Task.Delay(50))
+            {
+                Assert.True(DateTime.UtcNow < until);
+            }
+            Assert.Empty((await HomeAsync()).ProductList);
+        }
+
+        private async Task<bool> GoneAsync(string id)
+        {
+            try
+            {
+                return await Session.Resolve<IScanService>().GetScanByIdAsync(id) == null;
+            }
+            catch (SQLite.SQLiteException)
+            {
+                return false;
+            }
         }
     }
 }
