@@ -287,4 +287,74 @@ namespace TraceApp.Tests.Jobs
             }
         }
     }
+
+    public class JobDataTests : ScanJobTest
+    {
+        public JobDataTests(AppSession session) : base(session)
+        {
+        }
+
+        [Fact]
+        public async Task J7JobFromTheServerAndItsQrThenLinkedProductsRankedAndSaved()
+        {
+            await OpenScannerAsync();
+            var other = AssetQr();
+            Scan(BarcodeFormat.QR_CODE, AssetQr());
+            var job = await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            var id = CurrentScan.Id;
+            // This installer's open jobs, with their sites, as the server gave them.
+            Assert.Equal(new[] { "HR-501 Gas main", "NP-502 Water line" }, job.JobsList.Select(x => x.Name));
+            job.SelectedJob = job.JobsList[1];
+            Assert.Equal("North Plant", job.SiteName);
+
+            // The job's QR fills the job in.
+            job.JobName.Model = "";
+            job.ScanJobCommand.Execute(null);
+            await PageAsync<ScanJobQrViewModel>(x => x.IsScanning && x.IsAnalyzing);
+            Scan(BarcodeFormat.QR_CODE, "HR-501 Gas main");
+            job = await PageAsync<JobDataViewModel>(x => x.JobName.Model == "HR-501 Gas main");
+            Assert.Equal("Harbour Road", job.SiteName);
+            job.SketchNumber.Model = "SK-7";
+            job.ValidateCommand.Execute(null);
+            var data = Session.Resolve<IGenericDataService>();
+            await Session.WaitUntilAsync(() => data.GetGenericDataAsync(id, GenericType.Sketch).Result, x => x != "");
+            Assert.Equal(("501", "HR-501 Gas main", "SK-7"), (await data.GetGenericDataAsync(id, GenericType.JobId), await data.GetGenericDataAsync(id, GenericType.JobName), await data.GetGenericDataAsync(id, GenericType.Sketch)));
+            job.OpenUriCommand.Execute(job.SelectedJob.DocumentUrls.Single().Url);
+            Assert.EndsWith("/files/job_501_order.jpg", Session.DeviceLog("browser.log").Last());
+
+            // Linked products: a product by its EAN, a component by its traceability code,
+            // another asset by its QR; each saved at the next rank.
+            job.LinkProductCommand.Execute(null);
+            var links = await PageAsync<LinkProductViewModel>(x => x.ProductList.Count == 1);
+            await LinkAsync(links, BarcodeFormat.EAN_13, "7611520000017", true);
+            await LinkAsync(links, BarcodeFormat.DATA_MATRIX, Traceability("ITEM9"), true);
+            await LinkAsync(links, BarcodeFormat.QR_CODE, other, false);
+            Assert.Equal(new[] { "Vendor - 753911106\nElectrofusion coupler d110", "GF\nSocket", "GF - 753911106\nElectrofusion coupler d110", null },
+                links.ProductList.Select(x => x.Model.Description));
+
+            // Removing the first one moves the others up a rank.
+            links.DeleteLinkProductCommand.Execute(links.ProductList[0]);
+            await Session.AnswerAsync(AppResources.yes);
+            await Session.WaitUntilAsync(() => links, x => x.ProductList.Count == 3);
+            var saved = (await Session.Resolve<ILinkedProductService>().GetLinkProductFromScanIdAsync(id)).OrderBy(x => x.Rank).ToList();
+            Assert.Equal(new[] { (1, Traceability("ITEM9")), (2, other) }, saved.Select(x => (x.Rank, x.Ref)));
+        }
+
+        // Scans a code on ScanLinkedView; codes other than a QR are handed back through Next.
+        private async Task LinkAsync(LinkProductViewModel links, BarcodeFormat format, string text, bool next)
+        {
+            var count = links.ProductList.Count;
+            links.GoToScanLinkedCommand.Execute(null);
+            var scan = await PageAsync<ScanLinkedViewModel>(x => x.IsScanning && x.IsAnalyzing);
+            Scan(format, text);
+            if (next)
+            {
+                scan.NoQrCommand.Execute(null);
+            }
+            await PageAsync<LinkProductViewModel>(x => x == links && x.ValidateCommand.CanExecute(null));
+            links.ProductList.Last().Model.Length = 2.5;
+            links.ValidateCommand.Execute(null);
+            await Session.WaitUntilAsync(() => links, x => x.ProductList.Count == count + 1);
+        }
+    }
 }
