@@ -400,7 +400,7 @@ namespace TraceApp.ViewModels
                         await _genericDataService.AddGenericDataAsync(user.UserId, deviceId, scanProperty.Id, GenericType.WP, result.Text);
                     }
 
-                    await UiService.SavePropertyAsync(nameof(ScanProperty), scanProperty);
+                    await UiService.SavePropertyAsync(nameof(ScanProperty), scanProperty, false);
 
                     IsScanning = false;
 

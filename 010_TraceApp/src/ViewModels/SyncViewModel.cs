@@ -389,7 +389,7 @@ namespace TraceApp.ViewModels
                 {
                     await _torqueService.SwitchToRealScanId(scanId, newScanId);
                     scanProperty.Id = newScanId;
-                    await UiService.SavePropertyAsync(UiProperty.SCAN_PROPERTY, scanProperty);
+                    await UiService.SavePropertyAsync(UiProperty.SCAN_PROPERTY, scanProperty, false);
                 }
                 PerformOneStep();
             });

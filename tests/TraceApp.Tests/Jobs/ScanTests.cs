@@ -200,6 +200,24 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
+        public async Task J4TheAssetScannedBecomesCurrentAfterOneOpenedFromTheList()
+        {
+            await OpenScannerAsync();
+            Scan(BarcodeFormat.QR_CODE, AssetQr());
+            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            var opened = CurrentScan.Id;
+            var welcome = await HomeAsync();
+            welcome.ProductClickCommand.Execute(welcome.ProductList.Single(x => x.Id == opened));
+            await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any());
+
+            await OpenScannerAsync();
+            var qr = AssetQr();
+            Scan(BarcodeFormat.QR_CODE, qr);
+            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            Assert.Equal(qr.Substring(17, 17), CurrentScan.Id);
+        }
+
+        [Fact]
         public async Task J4AnAssetOfTheServerOpensAndOneOfAnotherCrewIsRefused()
         {
             await OpenScannerAsync();
@@ -355,6 +373,63 @@ namespace TraceApp.Tests.Jobs
             links.ProductList.Last().Model.Length = 2.5;
             links.ValidateCommand.Execute(null);
             await Session.WaitUntilAsync(() => links, x => x.ProductList.Count == count + 1);
+        }
+    }
+
+    public class NoQrTests : ScanJobTest
+    {
+        public NoQrTests(AppSession session) : base(session)
+        {
+        }
+
+        [Fact]
+        public async Task J5AProductWithoutQrGetsAVirtualQrFromTheServerAndItsInfoEdited()
+        {
+            // Nothing scanned: the manual input asks for the codes one by one.
+            (await OpenScannerAsync()).NoQrCommand.Execute(null);
+            var unavailable = await PageAsync<ScanUnavailableViewModel>(x => x.ManufacturerItems.Any());
+            unavailable.GetEANCommand.Execute(null);
+            await PageAsync<ScanEANViewModel>(x => x.IsScanning && x.IsAnalyzing);
+            Scan(BarcodeFormat.EAN_13, "5901234123457");
+            unavailable = await PageAsync<ScanUnavailableViewModel>(x => x.EAN == "5901234123457");
+            unavailable.GetTraceabilityCommand.Execute(null);
+            await PageAsync<ScanEANAndTraceabilityViewModel>(x => x.IsScanning && x.IsAnalyzing);
+            Scan(BarcodeFormat.CODE_128, Traceability("ITEM9"));
+            unavailable = await PageAsync<ScanUnavailableViewModel>(x => x.Traceability == Traceability("ITEM9"));
+            unavailable.ArtRef = "PX-77";
+            unavailable.NextCommand.Execute(null);
+
+            // An unknown product: the label takes the codes given and the decoded traceability.
+            var info = await PageAsync<ProductInfoViewModel>(x => x.IsSubmitBackVisible);
+            Assert.Equal(("GF", "PX-77", "5901234123457", "Socket", "A12345"), (info.Manufacturer, info.ArtRef, info.EAN.Model, info.Traceability.Component, info.Traceability.BatchNumber));
+            info.SubmitCommand.Execute(null);
+            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            var temporary = CurrentScan.Id;
+            Assert.StartsWith("VQR", temporary);
+            var products = Session.Resolve<IProductService>();
+            var label = await products.GetVirualQrCode(temporary);
+            Assert.Equal((ManufacturerType.Other, "PX-77", "5901234123457", Traceability("ITEM9")), (label.Type, label.ArticleRef, label.Ean, label.Traceability));
+
+            // The sync exchanges the device's id for one the server hands out.
+            var welcome = await HomeAsync();
+            var reloaded = ReloadedAsync(welcome);
+            Descendants<RefreshView>(Session.ShownPage).Single().IsRefreshing = true;
+            await Session.AnswerAsync(AppResources.yes);
+            await reloaded;
+            var id = CurrentScan.Id;
+            Assert.Contains(id, (await AppSession.Server.StateAsync())["VirtualQrIds"].Select(x => (string)x));
+            Assert.Null(await products.GetVirualQrCode(temporary));
+
+            // Its product info, read from WorkView, edited and saved again.
+            await Session.Resolve<INavigationService>().NavigateAsync(nameof(WorkViewModel));
+            (await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any())).GotoProductInfoCommand.Execute(null);
+            info = await PageAsync<ProductInfoViewModel>(x => x.IsResetEditVisible);
+            Assert.Equal(("PX-77", "5901234123457", "A12345"), (info.ArtRef, info.EAN.Model, info.Traceability.BatchNumber));
+            info.EditCommand.Execute(null);
+            info.EAN.Model = "5901234123464";
+            info.SubmitCommand.Execute(null);
+            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            Assert.Equal(("5901234123464", id), ((await products.GetVirualQrCode(id)).Ean, CurrentScan.Id));
         }
     }
 }
