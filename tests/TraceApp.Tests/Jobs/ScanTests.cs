@@ -27,7 +27,7 @@ namespace TraceApp.Tests.Jobs
     /// write with ZXing.Net into device/camera/, and the shown scanner view decodes them at once.
     /// </summary>
     [Collection(Business.AppDataFolder.Name)]
-    public abstract class ScanJobTest : IClassFixture<AppSession>
+    public abstract class ScanJobTest
     {
         private static int s_frame;
 
@@ -132,7 +132,7 @@ namespace TraceApp.Tests.Jobs
         protected ScanProperty CurrentScan => Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty");
     }
 
-    public class ScanTests : ScanJobTest
+    public class ScanTests : ScanJobTest, IClassFixture<AppSession>
     {
         public ScanTests(AppSession session) : base(session)
         {
@@ -235,7 +235,7 @@ namespace TraceApp.Tests.Jobs
         }
     }
 
-    public class AssetListTests : ScanJobTest
+    public class AssetListTests : ScanJobTest, IClassFixture<AppSession>
     {
         public AssetListTests(AppSession session) : base(session)
         {
@@ -306,7 +306,7 @@ namespace TraceApp.Tests.Jobs
         }
     }
 
-    public class JobDataTests : ScanJobTest
+    public class JobDataTests : ScanJobTest, IClassFixture<AppSession>
     {
         public JobDataTests(AppSession session) : base(session)
         {
@@ -376,7 +376,7 @@ namespace TraceApp.Tests.Jobs
         }
     }
 
-    public class NoQrTests : ScanJobTest
+    public class NoQrTests : ScanJobTest, IClassFixture<AppSession>
     {
         public NoQrTests(AppSession session) : base(session)
         {
@@ -430,6 +430,60 @@ namespace TraceApp.Tests.Jobs
             info.SubmitCommand.Execute(null);
             await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
             Assert.Equal(("5901234123464", id), ((await products.GetVirualQrCode(id)).Ean, CurrentScan.Id));
+        }
+    }
+
+    public class WorkHubTests : ScanJobTest, IAsyncLifetime
+    {
+        public WorkHubTests() : base(new AppSession())
+        {
+        }
+
+        /// <summary>
+        /// Signed in with the basic licence (no torque, no as-built drawings) and its crew.
+        /// </summary>
+        public async Task InitializeAsync()
+        {
+            var entry = await Session.LaunchAsync();
+            entry.PropertyChanged += (s, e) =>
+            {
+                if (entry.EnableSelectionPanel && entry.SelectedLicence?.id == 10)
+                {
+                    entry.SelectedLicence = entry.LicencesItems.Single(x => x.id == 11);
+                }
+            };
+            await Session.SignInAsync();
+        }
+
+        public Task DisposeAsync() => Session.DisposeAsync();
+
+        [Fact]
+        public async Task J6TheFlowLeadsToTheRequiredStepAndWorkViewShowsTheModulesAllowed()
+        {
+            // A new asset: the guided flow opens the first required step of the server's sequence.
+            await OpenScannerAsync();
+            Scan(BarcodeFormat.QR_CODE, AssetQr());
+            var job = await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            Assert.True(Session.Resolve<IFlowModel>().CanNavigateToNextStep());
+            job.SelectedJob = job.JobsList.Single(x => x.Name == "NP-511 Basic job");
+            job.ValidateCommand.Execute(null);
+            await Session.WaitUntilAsync(() => Session.Resolve<IGenericDataService>().GetGenericDataAsync(CurrentScan.Id, GenericType.JobId).Result, x => x == "511");
+
+            // The buttons in the sequence's order, job data done; the flow ends here.
+            job.GoToWorkCommand.Execute(null);
+            var work = await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any(b => b.IsCompleted));
+            Assert.Equal(new[] { FlowKey.JobData, FlowKey.Welding, FlowKey.GeoPosition, FlowKey.QualityCheck, FlowKey.Notification, FlowKey.Torque, FlowKey.AssetDocument, FlowKey.Ndt },
+                work.WorkViewButtonBindings.Select(x => x.ButtonType));
+            Assert.Equal(new[] { FlowKey.JobData }, work.WorkViewButtonBindings.Where(x => x.IsCompleted).Select(x => x.ButtonType));
+            Assert.False(Session.Resolve<IFlowModel>().CanNavigateToNextStep());
+
+            // Torque and as-built drawings are off in this licence.
+            work.WorkViewButtonBindings.Single(x => x.ButtonType == FlowKey.Torque).OnClickCommand.Execute(null);
+            Assert.Equal(AppResources.disabled_feature, (await Session.AnswerAsync()).Message);
+            work.GoToABDCommand.Execute(null);
+            Assert.Equal(AppResources.disabled_feature, (await Session.AnswerAsync()).Message);
+            work.WorkViewButtonBindings.Single(x => x.ButtonType == FlowKey.GeoPosition).OnClickCommand.Execute(null);
+            await PageAsync<GeoPositionViewModel>(x => true);
         }
     }
 }
