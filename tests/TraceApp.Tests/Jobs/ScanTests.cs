@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SkiaSharp;
 using TraceApp.Abstract;
@@ -57,13 +58,29 @@ namespace TraceApp.Tests.Jobs
         /// </summary>
         protected async Task<WelcomeViewModel> HomeAsync()
         {
-            var root = (ContentPageBase)((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
-            var welcome = (WelcomeViewModel)root.Model;
+            var welcome = Root;
             var reloaded = ReloadedAsync(welcome);
             await Session.Resolve<INavigationService>().NavigateAsync(nameof(WelcomeViewModel));
             await reloaded;
             return await PageAsync<WelcomeViewModel>(x => x == welcome);
         }
+
+        /// <summary>
+        /// The view model of WelcomeView, the shell's root page.
+        /// </summary>
+        protected WelcomeViewModel Root =>
+            (WelcomeViewModel)((ContentPageBase)((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent()).Model;
+
+        /// <summary>
+        /// JobDataView once its saved values are restored.
+        /// </summary>
+        protected Task<JobDataViewModel> JobDataAsync() => PageAsync<JobDataViewModel>(x => x.IsScanVisible || x.IsDeleteVisible);
+
+        /// <summary>
+        /// WorkView once a new navigation to it has cleared the history.
+        /// </summary>
+        protected Task<WorkViewModel> WorkAsync(Func<WorkViewModel, bool> ready = null) =>
+            PageAsync<WorkViewModel>(x => Shell.Current.Navigation.NavigationStack.Count == 2 && x.WorkViewButtonBindings.Any() && (ready == null || ready(x)));
 
         /// <summary>
         /// Done once the list has loaded again. Its view model names no property when it notifies
@@ -129,6 +146,20 @@ namespace TraceApp.Tests.Jobs
         protected static IEnumerable<T> Descendants<T>(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(x => Descendants<Element>(x).Prepend(x)).OfType<T>();
 
+        /// <summary>
+        /// The session's log, read while the app's console writer (synchronized on itself) waits.
+        /// </summary>
+        protected string Log
+        {
+            get
+            {
+                lock (Console.Out)
+                {
+                    return Session.Log;
+                }
+            }
+        }
+
         protected ScanProperty CurrentScan => Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty");
     }
 
@@ -152,7 +183,7 @@ namespace TraceApp.Tests.Jobs
 
             // A new asset: recorded with its QR and fusion code, then the guided flow opens its
             // first required step (the server's sequence starts with job data).
-            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            await JobDataAsync();
             var id = CurrentScan.Id;
             Assert.Equal(qr.Substring(17, 17), id);
             var row = await Session.Resolve<IScanService>().GetScanByIdAsync(id);
@@ -175,7 +206,7 @@ namespace TraceApp.Tests.Jobs
             Scan(BarcodeFormat.QR_CODE, "https://id.example.com/01/7611520000017/21/AB123456789");
             Assert.True(scan.IsQrCodeWebsite && scan.LoadProductDataVisible);
             scan.LoadProductDataCommand.Execute(null);
-            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            await JobDataAsync();
             Assert.Equal("AB123456789", CurrentScan.Id);
         }
 
@@ -193,9 +224,11 @@ namespace TraceApp.Tests.Jobs
             Assert.True(scan.IsAnalyzing);
             var qr = AssetQr();
             Scan(BarcodeFormat.QR_CODE, qr);
-            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
-            scan = await OpenScannerAsync();
+            await JobDataAsync();
+            await OpenScannerAsync();
+            var back = ReloadedAsync(Root);
             Scan(BarcodeFormat.QR_CODE, qr);
+            await back;
             await PageAsync<WelcomeViewModel>(x => true);
         }
 
@@ -204,16 +237,16 @@ namespace TraceApp.Tests.Jobs
         {
             await OpenScannerAsync();
             Scan(BarcodeFormat.QR_CODE, AssetQr());
-            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            await JobDataAsync();
             var opened = CurrentScan.Id;
             var welcome = await HomeAsync();
             welcome.ProductClickCommand.Execute(welcome.ProductList.Single(x => x.Id == opened));
-            await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any());
+            await WorkAsync();
 
             await OpenScannerAsync();
             var qr = AssetQr();
             Scan(BarcodeFormat.QR_CODE, qr);
-            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            await JobDataAsync();
             Assert.Equal(qr.Substring(17, 17), CurrentScan.Id);
         }
 
@@ -223,12 +256,14 @@ namespace TraceApp.Tests.Jobs
             await OpenScannerAsync();
             Scan(BarcodeFormat.QR_CODE, AssetQr("GF000000000000B02", "753911108"));
             // Known on the server for this installer: its data comes down and WorkView opens.
-            await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any());
+            await WorkAsync();
             Assert.Equal("GF000000000000B02", CurrentScan.Id);
             Assert.Equal("HR-501 Gas main", await Session.Resolve<IGenericDataService>().GetGenericDataAsync("GF000000000000B02", GenericType.JobName));
 
             await OpenScannerAsync();
+            var home = ReloadedAsync(Root);
             Scan(BarcodeFormat.QR_CODE, AssetQr("GF000000000000A01"));
+            await home;
             await PageAsync<WelcomeViewModel>(x => true);
             Assert.Contains(AppResources.qr_code_used, Session.DeviceLog("toasts.log").Last());
             Assert.Null(await Session.Resolve<IScanService>().GetScanByIdAsync("GF000000000000A01"));
@@ -267,7 +302,7 @@ namespace TraceApp.Tests.Jobs
             Assert.False(items[ids[2]].IsSync);
 
             welcome.ProductClickCommand.Execute(items[ids[2]]);
-            await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any());
+            await WorkAsync();
             Assert.Equal(ids[2], CurrentScan.Id);
 
             // Pull to refresh (the gesture sets the view's IsRefreshing) goes through the sync and back to the list, loaded again.
@@ -281,28 +316,14 @@ namespace TraceApp.Tests.Jobs
             await reloaded;
             Assert.Contains(added, welcome.ProductList.Select(x => x.Id));
 
+            // Clearing empties the list, forgets the current asset, then drops the asset tables
+            // and makes them again (Torque is the last of them), not to be read meanwhile.
+            var made = Regex.Matches(Log, "create table if not exists \"Torque\"").Count;
             welcome.ClearListCommand.Execute(null);
             await Session.AnswerAsync(AppResources.yes);
-            await Session.WaitUntilAsync(() => welcome, x => x.IsNoData);
+            await Session.WaitUntilAsync(() => welcome, x => x.IsNoData && Regex.Matches(Log, "create table if not exists \"Torque\"").Count > made);
             Assert.Null(CurrentScan);
-            // The tables of the assets are then dropped and made again.
-            for (var until = DateTime.UtcNow + AppSession.Timeout; !await GoneAsync(ids[0]); await Task.Delay(50))
-            {
-                Assert.True(DateTime.UtcNow < until);
-            }
             Assert.Empty((await HomeAsync()).ProductList);
-        }
-
-        private async Task<bool> GoneAsync(string id)
-        {
-            try
-            {
-                return await Session.Resolve<IScanService>().GetScanByIdAsync(id) == null;
-            }
-            catch (SQLite.SQLiteException)
-            {
-                return false;
-            }
         }
     }
 
@@ -318,7 +339,7 @@ namespace TraceApp.Tests.Jobs
             await OpenScannerAsync();
             var other = AssetQr();
             Scan(BarcodeFormat.QR_CODE, AssetQr());
-            var job = await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            var job = await JobDataAsync();
             var id = CurrentScan.Id;
             // This installer's open jobs, with their sites, as the server gave them.
             Assert.Equal(new[] { "HR-501 Gas main", "NP-502 Water line" }, job.JobsList.Select(x => x.Name));
@@ -403,7 +424,7 @@ namespace TraceApp.Tests.Jobs
             var info = await PageAsync<ProductInfoViewModel>(x => x.IsSubmitBackVisible);
             Assert.Equal(("GF", "PX-77", "5901234123457", "Socket", "A12345"), (info.Manufacturer, info.ArtRef, info.EAN.Model, info.Traceability.Component, info.Traceability.BatchNumber));
             info.SubmitCommand.Execute(null);
-            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            await JobDataAsync();
             var temporary = CurrentScan.Id;
             Assert.StartsWith("VQR", temporary);
             var products = Session.Resolve<IProductService>();
@@ -422,13 +443,13 @@ namespace TraceApp.Tests.Jobs
 
             // Its product info, read from WorkView, edited and saved again.
             await Session.Resolve<INavigationService>().NavigateAsync(nameof(WorkViewModel));
-            (await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any())).GotoProductInfoCommand.Execute(null);
+            (await WorkAsync()).GotoProductInfoCommand.Execute(null);
             info = await PageAsync<ProductInfoViewModel>(x => x.IsResetEditVisible);
             Assert.Equal(("PX-77", "5901234123457", "A12345"), (info.ArtRef, info.EAN.Model, info.Traceability.BatchNumber));
             info.EditCommand.Execute(null);
             info.EAN.Model = "5901234123464";
             info.SubmitCommand.Execute(null);
-            await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            await JobDataAsync();
             Assert.Equal(("5901234123464", id), ((await products.GetVirualQrCode(id)).Ean, CurrentScan.Id));
         }
     }
@@ -444,10 +465,11 @@ namespace TraceApp.Tests.Jobs
         /// </summary>
         public async Task InitializeAsync()
         {
+            // Chosen as soon as the sign-in data preselects the first licence, before Next.
             var entry = await Session.LaunchAsync();
             entry.PropertyChanged += (s, e) =>
             {
-                if (entry.EnableSelectionPanel && entry.SelectedLicence?.id == 10)
+                if (entry.SelectedLicence?.id == 10)
                 {
                     entry.SelectedLicence = entry.LicencesItems.Single(x => x.id == 11);
                 }
@@ -463,19 +485,18 @@ namespace TraceApp.Tests.Jobs
             // A new asset: the guided flow opens the first required step of the server's sequence.
             await OpenScannerAsync();
             Scan(BarcodeFormat.QR_CODE, AssetQr());
-            var job = await PageAsync<JobDataViewModel>(x => x.JobsList.Any());
+            var job = await JobDataAsync();
             Assert.True(Session.Resolve<IFlowModel>().CanNavigateToNextStep());
             job.SelectedJob = job.JobsList.Single(x => x.Name == "NP-511 Basic job");
             job.ValidateCommand.Execute(null);
             await Session.WaitUntilAsync(() => Session.Resolve<IGenericDataService>().GetGenericDataAsync(CurrentScan.Id, GenericType.JobId).Result, x => x == "511");
 
-            // The buttons in the sequence's order, job data done; the flow ends here.
+            // The flow ends here; the buttons in the sequence's order, job data done.
             job.GoToWorkCommand.Execute(null);
-            var work = await PageAsync<WorkViewModel>(x => x.WorkViewButtonBindings.Any(b => b.IsCompleted));
+            var work = await WorkAsync(x => x.WorkViewButtonBindings.Any(b => b.IsCompleted) && !Session.Resolve<IFlowModel>().CanNavigateToNextStep());
             Assert.Equal(new[] { FlowKey.JobData, FlowKey.Welding, FlowKey.GeoPosition, FlowKey.QualityCheck, FlowKey.Notification, FlowKey.Torque, FlowKey.AssetDocument, FlowKey.Ndt },
                 work.WorkViewButtonBindings.Select(x => x.ButtonType));
             Assert.Equal(new[] { FlowKey.JobData }, work.WorkViewButtonBindings.Where(x => x.IsCompleted).Select(x => x.ButtonType));
-            Assert.False(Session.Resolve<IFlowModel>().CanNavigateToNextStep());
 
             // Torque and as-built drawings are off in this licence.
             work.WorkViewButtonBindings.Single(x => x.ButtonType == FlowKey.Torque).OnClickCommand.Execute(null);

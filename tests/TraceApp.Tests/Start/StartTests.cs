@@ -122,7 +122,10 @@ namespace TraceApp.Tests.Start
                 // The protocol file the welding app sent, kept where IncomingUriParser reads it.
                 var file = Path.Combine(welding.AppData, "WeldinAir", "TraceApp_Share", "W1.txt");
                 Assert.True(SpinWait.SpinUntil(() => ReadShared(file) == "a;b", TimeSpan.FromSeconds(10)));
-                Assert.False(((EntryPointView)MainActivity.Current.ShownPage).Model.OpenAbdAfter);
+                // It holds no QR code of an asset: the welding error, then WorkView over the sign-in.
+                Assert.True(SpinWait.SpinUntil(() => MainActivity.Current.ShownPage is WorkView, TimeSpan.FromSeconds(10)));
+                var entry = ((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+                Assert.False(((EntryPointView)entry).Model.OpenAbdAfter);
             }
             using (var abd = new StartedApp("com.teltalin.traceapp://ABD/sketch?data=H4sI"))
             {
