@@ -111,11 +111,20 @@ namespace TraceApp.Tests.Jobs
         }
 
         /// <summary>
-        /// The view model of the shown page once it is a TModel that is ready. (The session's
-        /// WaitForPageAsync sees pages pushed in the Shell appear before it can watch them.)
+        /// The view model of the shown page once it is a TModel that is ready and the Shell's
+        /// navigation to it is over (its stack and location end with it). The session's
+        /// WaitForPageAsync can't be used: the Shell shows a pushed page before adding it.
         /// </summary>
         protected Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready) where TModel : ViewModelBase =>
-            Session.WaitUntilAsync(() => (Session.ShownPage as ContentPageBase)?.Model as TModel, ready);
+            Session.WaitUntilAsync(() => (Session.ShownPage as ContentPageBase)?.Model as TModel, x => ready(x) && Settled());
+
+        private bool Settled()
+        {
+            var page = Session.ShownPage;
+            var stack = Shell.Current.Navigation.NavigationStack;
+            return stack.Count == 1 ? ((ContentPageBase)page).Model == Root
+                : stack[stack.Count - 1] == page && Shell.Current.CurrentState.Location.OriginalString.EndsWith("/" + Routing.GetRoute(page));
+        }
 
         /// <summary>
         /// Puts the code before the camera and lets the shown scanner view read it.
