@@ -48,11 +48,12 @@ namespace TraceApp.DAL
 					// their own file helper and logger for tracing.
 					if (_connection == null)
 					{
+						// Not FullMutex: with it sqlite-net skips its own lock, and transactions
+						// begun at once on this shared connection throw.
 						_connection = new SQLiteAsyncConnection(
 							_fileHelperService.GetLocalFilePath("Database.db3"),
 							SQLiteOpenFlags.Create |
-							SQLiteOpenFlags.ReadWrite |
-							SQLiteOpenFlags.FullMutex,
+							SQLiteOpenFlags.ReadWrite,
 							true);
 
 						// The tracer captures the logger of the instance that opened the

@@ -19,22 +19,46 @@ var seedPath = builder.Configuration["seed"] ?? Path.Combine(AppContext.BaseDire
 var state = new ServerState(seedPath);
 var app = builder.Build();
 
+app.Use(async (ctx, next) =>
+{
+    if (state.Unreachable && !ctx.Request.Path.StartsWithSegments("/test"))
+    {
+        ctx.Abort();
+        return;
+    }
+    await next();
+});
+
 string BaseUrl(HttpRequest r) => r.Scheme + "://" + r.Host + "/";
 
 IResult Json(HttpContext ctx, JToken token) => Results.Content(J.Expand(token ?? JValue.CreateNull(), BaseUrl(ctx.Request)).ToString(Formatting.None), "application/json");
 
 IResult Error(int status, string message) => Results.Content(new JObject { ["error"] = message }.ToString(Formatting.None), "application/json", null, status);
 
-bool Authorized(HttpRequest r)
+string Token(HttpRequest r)
 {
     var token = r.Headers.Authorization.ToString().Trim();
     while (token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
     {
         token = token.Substring(7).Trim();
     }
+    return token;
+}
+
+bool Authorized(HttpRequest r)
+{
     lock (state.Gate)
     {
-        return state.AccessTokens.Contains(token);
+        return state.AccessTokens.Contains(Token(r));
+    }
+}
+
+// The user a code or token was given to: the seed's "user" unless a test signed in one of "users".
+JObject UserOf(string token)
+{
+    lock (state.Gate)
+    {
+        return token != null && state.UserOf.TryGetValue(token, out var user) ? user : state.Obj("user");
     }
 }
 
@@ -196,6 +220,7 @@ JObject SketchOut(JObject sketch, int addFlags)
 
 // ---- sign-in side ----
 
+// Signs in at once the user /test/sign-in named; one the server doesn't know is refused.
 app.MapGet("/oauth/authorize", (HttpRequest r) =>
 {
     string redirect = r.Query["redirect_uri"];
@@ -204,12 +229,24 @@ app.MapGet("/oauth/authorize", (HttpRequest r) =>
         return Error(400, "redirect_uri missing");
     }
     var code = state.NewToken();
+    string answer;
     lock (state.Gate)
     {
-        state.Codes[code] = redirect;
+        var user = state.SignInLogin == null ? state.Obj("user")
+            : new[] { state.Obj("user") }.Concat(state.Arr("users").OfType<JObject>()).FirstOrDefault(x => string.Equals(J.Str(x, "Login"), state.SignInLogin, StringComparison.OrdinalIgnoreCase));
+        if (user == null)
+        {
+            answer = "error=access_denied";
+        }
+        else
+        {
+            state.Codes[code] = redirect;
+            state.UserOf[code] = user;
+            answer = "code=" + Uri.EscapeDataString(code);
+        }
     }
     string stateValue = r.Query["state"];
-    var location = redirect + (redirect.Contains('?') ? "&" : "?") + "code=" + Uri.EscapeDataString(code)
+    var location = redirect + (redirect.Contains('?') ? "&" : "?") + answer
         + (stateValue == null ? "" : "&state=" + Uri.EscapeDataString(stateValue));
     return Results.Redirect(location);
 });
@@ -222,6 +259,8 @@ app.MapPost("/oauth/token", async (HttpRequest r) =>
     }
     var form = await r.ReadFormAsync();
     string grant = form["grant_type"];
+    string given = grant == "authorization_code" ? form["code"] : form["refresh_token"];
+    var user = UserOf(given);
     lock (state.Gate)
     {
         if (grant == "authorization_code")
@@ -250,6 +289,8 @@ app.MapPost("/oauth/token", async (HttpRequest r) =>
         var newRefresh = state.NewToken();
         state.AccessTokens.Add(access);
         state.RefreshTokens.Add(newRefresh);
+        state.UserOf[access] = user;
+        state.UserOf[newRefresh] = user;
         var answer = new JObject { ["access_token"] = access, ["refresh_token"] = newRefresh, ["token_type"] = "Bearer", ["expires_in"] = "3600" };
         return Results.Content(answer.ToString(Formatting.None), "application/json");
     }
@@ -263,22 +304,62 @@ app.MapGet("/api/v1/login-related-data", (HttpContext ctx) =>
     {
         return Error(401, "unauthorized");
     }
-    var regions = (JArray)state.Arr("regions").DeepClone();
+    // A user of "users" sees only their licences, with the regions and installers of these.
+    var only = J.Get(UserOf(Token(ctx.Request)), "licences") as JArray;
+    var licences = state.Arr("licences").OfType<JObject>().Where(x => only == null || only.Any(id => J.Same(id, J.Get(x, "id")))).ToList();
+    var regions = new JArray(state.Arr("regions").OfType<JObject>().Where(x => licences.Any(l => J.Same(J.Get(l, "region_id"), J.Get(x, "id")))).Select(x => x.DeepClone()));
     foreach (JObject region in regions)
     {
         region["tracking_url"] = BaseUrl(ctx.Request);
     }
-    return Json(ctx, new JObject { ["regions"] = regions, ["licences"] = state.Arr("licences"), ["installers"] = state.Arr("installers") });
+    var installers = state.Arr("installers").OfType<JObject>().Where(x => licences.Any(l => J.Same(J.Get(l, "id"), J.Get(x, "licence_id"))));
+    return Json(ctx, new JObject { ["regions"] = regions, ["licences"] = new JArray(licences), ["installers"] = new JArray(installers) });
 });
 
-app.MapGet("/api/v1/me", (HttpContext ctx) => Authorized(ctx.Request) ? Json(ctx, state.Obj("user")) : Error(401, "unauthorized"));
+app.MapGet("/api/v1/me", (HttpContext ctx) =>
+{
+    if (!Authorized(ctx.Request))
+    {
+        return Error(401, "unauthorized");
+    }
+    var user = (JObject)UserOf(Token(ctx.Request)).DeepClone();
+    user.Remove("licences");
+    return Json(ctx, user);
+});
 
-app.MapMethods("/authx/logout", new[] { "GET", "POST" }, () => Results.Ok());
-app.MapMethods("/authx/oauth/logout", new[] { "GET", "POST" }, () => Results.Ok());
+// A logout keeps the header it came with.
+IResult Logout(HttpRequest r)
+{
+    lock (state.Gate)
+    {
+        state.Logouts.Add(r.Headers.Authorization.ToString());
+    }
+    return Results.Ok();
+}
+
+app.MapMethods("/authx/logout", new[] { "GET", "POST" }, Logout);
+app.MapMethods("/authx/oauth/logout", new[] { "GET", "POST" }, Logout);
 
 app.MapGet("/files/{name}", (string name) => Results.File(Jpeg.For(name), "image/jpeg"));
 
 // ---- test side ----
+
+// The login the browser signs in with from now on (none: the seed's user).
+app.MapPost("/test/sign-in", (HttpContext ctx) =>
+{
+    lock (state.Gate)
+    {
+        state.SignInLogin = string.IsNullOrEmpty(ctx.Request.Query["login"]) ? null : (string)ctx.Request.Query["login"];
+    }
+    return Results.Ok();
+});
+
+// While on, every other request has its connection dropped, as when the server can't be reached.
+app.MapPost("/test/unreachable", (HttpContext ctx) =>
+{
+    state.Unreachable = ctx.Request.Query["on"] != "false";
+    return Results.Ok();
+});
 
 app.MapPost("/test/expire-tokens", (HttpContext ctx) =>
 {
@@ -309,6 +390,7 @@ app.MapGet("/test/state", (HttpContext ctx) =>
             ["QcSteps"] = new JArray(state.QcSteps),
             ["Sketches"] = new JArray(state.Sketches.Values),
             ["VirtualQrIds"] = new JArray(state.VirtualQrIds),
+            ["Logouts"] = new JArray(state.Logouts),
             ["AccessTokens"] = state.AccessTokens.Count,
             ["RefreshTokens"] = state.RefreshTokens.Count
         });

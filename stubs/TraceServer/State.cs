@@ -30,6 +30,9 @@ namespace TraceServer
         public readonly HashSet<string> AccessTokens = new HashSet<string>();
         public readonly HashSet<string> RefreshTokens = new HashSet<string>();
         public readonly Dictionary<string, string> Codes = new Dictionary<string, string>();
+        public readonly Dictionary<string, JObject> UserOf = new Dictionary<string, JObject>();
+        public string SignInLogin;
+        public volatile bool Unreachable;
         public readonly Dictionary<string, TrackingRecord> Trackings = new Dictionary<string, TrackingRecord>();
         public readonly List<JToken> TrackingPatches = new List<JToken>();
         public readonly List<JObject> Torques = new List<JObject>();
@@ -37,6 +40,7 @@ namespace TraceServer
         public readonly List<JObject> QcSteps = new List<JObject>();
         public readonly Dictionary<string, JObject> Sketches = new Dictionary<string, JObject>();
         public readonly List<string> VirtualQrIds = new List<string>();
+        public readonly List<string> Logouts = new List<string>();
         private long _counter = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond % 100000000;
 
         public ServerState(string seedPath)

@@ -58,14 +58,19 @@ namespace TraceApp.ViewModels
 
         /// <summary>
         /// What the selected licence works with, fetched whole each session: construction sites
-        /// and jobs, quality check lists, torque references and the find parameters.
+        /// and jobs, quality check lists, torque references (inserted, never replaced, so the old
+        /// ones go first) and the find parameters.
         /// </summary>
         private Task DownloadLicenceDataAsync()
         {
             return ExecuteIncrementalSync(
                 () => _constructionSiteService.GetAndSaveConstructionSiteAsync(0, null, null),
                 () => _qualityCheckService.GetAndSaveAllQcAsync(null),
-                () => _torqueService.GetAndSaveTorqueReferenceAsync(0, null, null),
+                async () =>
+                {
+                    await _torqueService.DeleteAllTorqueReferenceAsync().ConfigureAwait(false);
+                    await _torqueService.GetAndSaveTorqueReferenceAsync(0, null, null).ConfigureAwait(false);
+                },
                 () => _findParametersService.GetFindParameters());
         }
     }

@@ -9,9 +9,12 @@ using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.Business.Services;
 using TraceApp.Droid;
+using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
+using TraceApp.Services.Interfaces;
 using TraceApp.Tests.Server;
 using TraceApp.ViewModels;
+using TraceApp.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -33,10 +36,12 @@ namespace TraceApp.Tests.Jobs
         private readonly string _oldHome = Environment.GetEnvironmentVariable("HOME");
         private readonly TextWriter _console = Console.Out;
         private readonly StringWriter _log = new StringWriter();
+        private readonly TextWriter _logWriter;
         private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
 
         public AppSession()
         {
+            _logWriter = TextWriter.Synchronized(_log);
             AppData = Directory.CreateDirectory(Path.Combine(Directory.CreateTempSubdirectory("traceapp-session-").FullName, "Documents")).FullName;
         }
 
@@ -52,13 +57,40 @@ namespace TraceApp.Tests.Jobs
         /// <summary>
         /// The console output of the app since the session began ([NAV] lines, the logger's lines).
         /// </summary>
-        public string Log => _log.ToString();
+        public string Log
+        {
+            get
+            {
+                lock (_logWriter)
+                {
+                    return _log.ToString();
+                }
+            }
+        }
 
         public global::TraceApp.App App => global::TraceApp.App.CurrentApp;
 
         public Page ShownPage => MainActivity.Current?.ShownPage;
 
         public T Resolve<T>() where T : class => App.Container.Resolve<T>();
+
+        /// <summary>
+        /// A session of its own, signed in, for a test that changes what a class fixture shares.
+        /// </summary>
+        public static async Task<AppSession> StartAsync()
+        {
+            var session = new AppSession();
+            try
+            {
+                await session.InitializeAsync();
+                return session;
+            }
+            catch
+            {
+                session.Dispose();
+                throw;
+            }
+        }
 
         public async Task InitializeAsync()
         {
@@ -78,7 +110,7 @@ namespace TraceApp.Tests.Jobs
                 left.Answer(null);
             }
             Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(AppData));
-            Console.SetOut(TextWriter.Synchronized(_log));
+            Console.SetOut(_logWriter);
             Start();
             var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
             var initialization = Resolve<IInitializationService>();
@@ -99,43 +131,68 @@ namespace TraceApp.Tests.Jobs
         }
 
         /// <summary>
-        /// Login on the shown EntryPointView, the first choices kept, Next, until Welcome has
-        /// appeared; the certificate warning is answered, any other dialog fails the sign-in.
+        /// Login on the shown EntryPointView, the first choices kept, then NextAsync.
         /// </summary>
         public async Task<WelcomeViewModel> SignInAsync()
         {
             var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
             entry.LoginCommand.Execute(null);
             await WaitUntilAsync(() => entry, x => x.EnableSelectionPanel || ShownPage?.BindingContext != x);
+            return await NextAsync(entry);
+        }
+
+        /// <summary>
+        /// Next on EntryPointView unless the single choices moved on already, then WelcomeAsync.
+        /// </summary>
+        public Task<WelcomeViewModel> NextAsync(EntryPointViewModel entry)
+        {
             if (ShownPage?.BindingContext == entry)
             {
                 entry.NextCommand.Execute(null);
             }
-            var welcome = WaitForPageAsync<WelcomeViewModel>();
-            while (!welcome.IsCompleted)
-            {
-                var dialog = await Dialogs.NextAsync(TimeSpan.FromMilliseconds(200));
-                if (dialog == null)
-                {
-                    continue;
-                }
-                if (!dialog.Message.Contains(AppResources.certificate_expired) && !dialog.Message.Contains(AppResources.certificate_expiringsoon))
-                {
-                    throw new InvalidOperationException("Sign-in stopped on " + dialog);
-                }
-                dialog.Answer(dialog.Accept);
-            }
-            return await welcome;
+            return WelcomeAsync();
         }
 
         /// <summary>
+        /// Waits until the session's downloads end on Welcome; its warning about the user's expired
+        /// or expiring certificates (kept in CertificateWarning) is answered, any other dialog on
+        /// the way fails.
+        /// </summary>
+        public async Task<WelcomeViewModel> WelcomeAsync()
+        {
+            var welcome = await WaitUntilAsync(() => ShownPage is WelcomeView || Dialogs.Pending.Count == 0
+                ? Appeared<WelcomeViewModel>()
+                : throw new InvalidOperationException("Sign-in stopped on " + Dialogs.Pending[0]));
+            var user = Resolve<IUiService>().GetProperty<User>("UserProperty");
+            var certificates = await Resolve<IUserService>().GetCurrentCertificatesAsync(user.UserId);
+            CertificateWarning = null;
+            if (certificates.Any(x => x.Expired || x.ExpiringSoon))
+            {
+                CertificateWarning = await AnswerAsync();
+                if (CertificateWarning.Title != AppResources.caution)
+                {
+                    throw new InvalidOperationException("Sign-in stopped on " + CertificateWarning);
+                }
+            }
+            return welcome;
+        }
+
+        /// <summary>
+        /// The certificate warning Welcome showed after the last sign-in, if any.
+        /// </summary>
+        public DialogRequest CertificateWarning { get; private set; }
+
+        /// <summary>
         /// The view model of the shown page once it is a TModel whose page has appeared (its
-        /// navigation callbacks done) and the condition holds.
+        /// navigation callbacks done; not the app's first page) and the condition holds.
         /// </summary>
         public Task<TModel> WaitForPageAsync<TModel>(Func<TModel, bool> condition = null, TimeSpan? timeout = null) where TModel : ViewModelBase
         {
-            return WaitUntilAsync(() => ShownPage is ContentPageBase page && _appeared.TryGetValue(page, out _) ? page.Model as TModel : null, condition, timeout);
+            return WaitUntilAsync(Appeared<TModel>, condition, timeout);
         }
+
+        private TModel Appeared<TModel>() where TModel : ViewModelBase =>
+            ShownPage is ContentPageBase page && _appeared.TryGetValue(page, out _) ? page.Model as TModel : null;
 
         /// <summary>
         /// Polls until value gives non-null and the condition holds; fails with what is shown.
@@ -206,7 +263,7 @@ namespace TraceApp.Tests.Jobs
             Environment.SetEnvironmentVariable("HOME", _oldHome);
         }
 
-        // Pages added later are watched for the end of their appearing.
+        // Pages added later are watched for the end of each appearing.
         private void Start()
         {
             Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
@@ -215,6 +272,7 @@ namespace TraceApp.Tests.Jobs
                 if (e.Element is ContentPageBase page)
                 {
                     page.OnPageAppearingDone += (m, a) => _appeared.AddOrUpdate(page, null);
+                    page.Disappearing += (p, a) => _appeared.Remove(page);
                 }
             };
         }
