@@ -103,10 +103,13 @@ namespace TraceApp.Abstract
                 var parameters = TakeParameters();
                 if (Model != null && parameters != null)
                 {
+                    // Marked before the first await: an appearing while this one runs (EntryPointView
+                    // calls OnAppearing from its constructor too) must not take the parameters again.
+                    var first = !_navigatedTo;
+                    _navigatedTo = true;
                     await Model.OnNavigatingTo(parameters);
-                    if (!_navigatedTo)
+                    if (first)
                     {
-                        _navigatedTo = true;
                         ModelInitialized();
                     }
 

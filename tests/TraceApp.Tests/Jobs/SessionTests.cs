@@ -55,9 +55,11 @@ namespace TraceApp.Tests.Jobs
                 Assert.Equal((1, 11, 110, true), (selection.RegionId, selection.LicenceId, selection.InstallerId, selection.IsValid));
                 Assert.True(session.Resolve<IUiService>().GetProperty<bool>("BypassLogin"));
 
-                // Started again: the stored token is refreshed, no browser.
+                // Started again: the stored token is refreshed once, no browser.
+                var refreshTokens = (int)(await Server.StateAsync())["RefreshTokens"];
                 session.Restart();
                 await session.WelcomeAsync();
+                Assert.Equal(refreshTokens + 1, (int)(await Server.StateAsync())["RefreshTokens"]);
                 Assert.Single(session.DeviceLog("browser.log"));
                 var refreshed = await session.Resolve<IAccountStoreService>().GetCredential();
                 Assert.NotEqual((credential.TokenValue, credential.RefreshTokenValue), (refreshed.TokenValue, refreshed.RefreshTokenValue));
@@ -260,7 +262,9 @@ namespace TraceApp.Tests.Jobs
                 settings.ResetCommand.Execute(null);
                 Assert.Equal(AppResources.are_you_sure, (await session.AnswerAsync(AppResources.no)).Message);
                 settings.ResetCommand.Execute(null);
-                await session.AnswerAsync(AppResources.yes);
+                var sure = await session.WaitUntilAsync(() => Dialogs.Pending.FirstOrDefault());
+                Assert.NotNull(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
+                sure.Answer(AppResources.yes);
                 var entry = await session.WaitUntilAsync(() => (session.ShownPage as EntryPointView)?.Model, x => x.EnableLoginButton);
                 Assert.False(await session.Resolve<IAccountStoreService>().CheckCredentialAvailableAsync());
                 Assert.Null(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
