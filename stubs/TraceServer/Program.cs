@@ -361,12 +361,17 @@ app.MapPost("/test/unreachable", (HttpContext ctx) =>
     return Results.Ok();
 });
 
+// With refresh=true the refresh tokens go too: the session is refused.
 app.MapPost("/test/expire-tokens", (HttpContext ctx) =>
 {
     lock (state.Gate)
     {
         var count = state.AccessTokens.Count;
         state.AccessTokens.Clear();
+        if (ctx.Request.Query["refresh"] == "true")
+        {
+            state.RefreshTokens.Clear();
+        }
         return Json(ctx, new JObject { ["expired"] = count });
     }
 });

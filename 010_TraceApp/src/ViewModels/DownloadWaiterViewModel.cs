@@ -154,13 +154,11 @@ namespace TraceApp.ViewModels
         {
             try
             {
-                // User fetch runs on the main thread without being awaited, so it can still be
-                // running while the downloads below proceed.
-                UiService.BeginInvokeOnMainThread(async () =>
-                {
-                    var user = (await _userService.GetAndSaveUserAsync().ConfigureAwait(false));
-                    await UiService.SavePropertyAsync(nameof(UserProperty), user).ConfigureAwait(false);
-                });
+                // The user is awaited like the rest, so its errors reach the handlers below (an
+                // async lambda posted to the main thread let them end the app, and shared the user
+                // service's request with the certificates).
+                var user = (await _userService.GetAndSaveUserAsync().ConfigureAwait(false));
+                await UiService.SavePropertyAsync(nameof(UserProperty), user).ConfigureAwait(false);
                 await _userService.GetAndSaveCertificatesAsync().ConfigureAwait(false);
                 // The catalogue preload runs only until it has once completed, its flag being
                 // saved from the result.

@@ -171,8 +171,18 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal(3, await _session.Resolve<IProductService>().GetTotalProductAsync());
         }
 
+    }
+
+    /// <summary>
+    /// J2's error paths, in a session of their own: they refuse every session's tokens.
+    /// </summary>
+    [Collection(AppDataFolder.Name)]
+    public class SessionStartErrorJobTests
+    {
+        private static TraceServerFixture Server => AppSession.Server;
+
         [Fact]
-        public async Task A401IsAnsweredByARefreshAndAnUnreachableServerTakesTheOfflineBranch()
+        public async Task A401IsAnsweredByARefreshARefusedOneByItsMessageAndAnUnreachableServerTakesTheOfflineBranch()
         {
             using (var session = await AppSession.StartAsync())
             {
@@ -183,6 +193,12 @@ namespace TraceApp.Tests.Jobs
                 await session.Resolve<INavigationService>().NavigateAsync<DownloadWaiterViewModel>();
                 await session.WelcomeAsync();
                 Assert.NotEqual(before, (await store.GetCredential()).TokenValue);
+
+                // The refresh refused too: the session says so, then goes on with what is kept.
+                await Server.Http.PostAsync(Server.Url + "/test/expire-tokens?refresh=true", null);
+                await session.Resolve<INavigationService>().NavigateAsync<DownloadWaiterViewModel>();
+                Assert.Equal(AppResources.wrong_login, (await session.AnswerAsync()).Message);
+                await session.WelcomeAsync();
 
                 await Server.Http.PostAsync(Server.Url + "/test/unreachable", null);
                 try
