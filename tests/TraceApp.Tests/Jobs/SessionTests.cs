@@ -10,8 +10,8 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Tests.Business;
-using TraceApp.Utils;
 using TraceApp.Tests.Server;
+using TraceApp.Utils;
 using TraceApp.ViewModels;
 using TraceApp.Views;
 using Xamarin.Forms.Platform.Android;
@@ -144,8 +144,6 @@ namespace TraceApp.Tests.Jobs
             _session = session;
         }
 
-        private static TraceServerFixture Server => AppSession.Server;
-
         [Fact]
         public async Task TheFirstSessionDownloadsEverythingAndTheNextOnlyWhatChanged()
         {
@@ -170,7 +168,6 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal((8, 50), (await torque.GetBoltNumberAsync("FL-D160"), await torque.GetReferenceTorqueAsync("GK-D160")));
             Assert.Equal(3, await _session.Resolve<IProductService>().GetTotalProductAsync());
         }
-
     }
 
     /// <summary>
@@ -281,7 +278,7 @@ namespace TraceApp.Tests.Jobs
                 var sure = await session.WaitUntilAsync(() => Dialogs.Pending.FirstOrDefault());
                 Assert.NotNull(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
                 sure.Answer(AppResources.yes);
-                var entry = await session.WaitUntilAsync(() => (session.ShownPage as EntryPointView)?.Model, x => x.EnableLoginButton);
+                await session.WaitUntilAsync(() => (session.ShownPage as EntryPointView)?.Model, x => x.EnableLoginButton);
                 Assert.False(await session.Resolve<IAccountStoreService>().CheckCredentialAvailableAsync());
                 Assert.Null(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
                 Assert.Equal(0, await session.Resolve<IProductService>().GetTotalProductAsync());
