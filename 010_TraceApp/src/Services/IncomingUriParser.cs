@@ -214,7 +214,7 @@ namespace TraceApp.Services
                     }
                     string file = await AppLinkService.ReadFileAsync(AppLinkService.FormatFileNameIntentReceived(fileName));
                     Logger.TraceInfo(file);
-                    bool canParse = await CsvReader.Parse(file, ';');
+                    bool canParse = await CsvReader.Parse(file, ',');
                     if (!canParse)
                     {
                         Logger.TraceError("Can not read file: {0}", fileName);
@@ -320,7 +320,7 @@ namespace TraceApp.Services
                     string fileCNC = await AppLinkService.ReadFileAsync(AppLinkService.FormatFileNameIntentReceived(fileNameCNC));
                     Logger.TraceInfo(fileCNC);
                     Logger.TraceInfo(fileNameCNC);
-                    bool canParseCNC = await CsvReader.Parse(fileCNC, ';');
+                    bool canParseCNC = await CsvReader.Parse(fileCNC, ',');
                     if (!canParseCNC)
                     {
                         Logger.TraceError("Can not read file: {0}", fileNameCNC);

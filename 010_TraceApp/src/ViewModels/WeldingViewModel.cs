@@ -268,9 +268,9 @@ namespace TraceApp.ViewModels
             var permission = await _settingService.GetPermissionsAsync();
             MscanNoGfPermission = permission.MscanNoGf;
 
-            // Returns true only for a GF product whose permissions allow MscanNoGf; any other
-            // manufacturer that is not Opel is refused.
-            return await Task.FromResult(ProductManufacturerType == ManufacturerType.GF && MscanNoGfPermission);
+            // The app maker's products are authorized; another maker's product (a virtual label of
+            // type Other) only when the licence allows MscanNoGf.
+            return await Task.FromResult(ProductManufacturerType != ManufacturerType.Other || MscanNoGfPermission);
         }
 
         /// <summary>

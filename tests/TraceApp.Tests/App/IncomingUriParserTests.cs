@@ -20,7 +20,7 @@ namespace TraceApp.Tests.App
 
         // A WeldinAir protocol: serial in cell (0,1), fusion number in (0,3), error code in (19,3),
         // the product's QR code under the "QR Code" header of row 2.
-        private const string Protocol = "WeldinAir protocol\nSN: 4711\nFusion;QR Code\nNo. 0042;" + Qr + ";;;;;;;;;;;;;;;;;;0\n";
+        private const string Protocol = "WeldinAir protocol\nSN: 4711\nFusion,QR Code\nNo. 0042," + Qr + ",,,,,,,,,,,,,,,,,,0\n";
 
         private readonly Fake<IAppLinkService> _appLink = Fake<IAppLinkService>.Create();
         private readonly Fake<IWeldingService> _welding = Fake<IWeldingService>.Create();

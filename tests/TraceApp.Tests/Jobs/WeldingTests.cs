@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using SkiaSharp;
+using TraceApp.Abstract;
+using TraceApp.Business;
+using TraceApp.Model;
+using TraceApp.Model.SQLTableModel;
+using TraceApp.Resx;
+using TraceApp.Services.Interfaces;
+using TraceApp.Utils;
+using TraceApp.ViewModels;
+using Xamarin.Forms;
+using Xunit;
+using ZXing;
+using ZXing.Net.Mobile.Forms;
+using ZXing.Rendering;
+
+namespace TraceApp.Tests.Jobs
+{
+    /// <summary>
+    /// J8 from the start, signed in: an asset recorded through the app's scan service opens WorkView,
+    /// whose welding button leads to the three kinds of welding. The welding app is a package of the
+    /// device stand-in; its protocol comes back as a link Android hands to MainActivity.
+    /// </summary>
+    [Collection(Business.AppDataFolder.Name)]
+    public class WeldingTests : IClassFixture<AppSession>, IDisposable
+    {
+        private const string WeldingApp = "eu.aton.mobiscan.weldinair";
+        private static int s_frame;
+
+        private readonly AppSession _session;
+
+        public WeldingTests(AppSession session)
+        {
+            _session = session;
+            ZXingScannerView.FrameInterval = TimeSpan.Zero;
+            _session.WriteDeviceFile("packages.txt", WeldingApp + "\n");
+        }
+
+        public void Dispose() => File.WriteAllText("/tmp/wprobe/log.txt", _session.Log);
+
+        [Fact]
+        public async Task AutomaticWeldingHandsOffToTheWeldingAppAndStoresItsProtocol()
+        {
+            var id = "WELDAUTO000000001";
+            var setup = await AutoSetupAsync(id);
+            setup.GoToScanFusionBarcodeCommand.Execute(null);
+            await PageAsync<ScanFusionBarcodeViewModel>(x => x.IsScanning);
+            Scan(BarcodeFormat.ITF, "123456789012345678901234");
+            setup = await PageAsync<WeldingAutoSetupViewModel>(x => x.FusionCode != null);
+            Assert.Equal("123456789012345678901234", setup.FusionCode);
+
+            setup.LaunchCommand.Execute(null);
+            var progress = await PageAsync<WeldingAutoInProgressViewModel>(x => x.Welding != null);
+            Assert.Equal(WeldingStatus.AutomaticExecuting, progress.Welding.Satus);
+            var launch = await _session.WaitUntilAsync(() => _session.DeviceLog("launches.log").LastOrDefault());
+            Assert.Contains($"\"titleID\":\"{id}_1\"", launch);
+            Assert.Contains("\"Status\":\"WELDING\"", launch);
+            Assert.Contains("%3Cfu%3E123456789012345678901234%3C%2Ffu%3E", launch);
+            Assert.Contains("<fu>123456789012345678901234</fu>", File.ReadAllText(SharedFile(id + "_1.xml")));
+
+            var protocol = Protocol(id, "0");
+            Deliver($"Status=PROTOCOL&titleID={id}_1&android.intent.extra.TEXT={Uri.EscapeDataString(protocol)}");
+            await PageAsync<WorkViewModel>();
+            var weld = await WeldAsync(id, WeldingStatus.WELDING_AIR_RECEIVED_PROTOCOL_SUCCEED);
+            Assert.Equal(("WM-4711", 42, protocol), (weld.SerialNumber, weld.FusionNumber, weld.FusionRecord));
+        }
+
+        // The asset recorded as the scanner records a new code, then WorkView; its welding button
+        // warns of the expired butt fusion certificate of the seed and opens WeldingView.
+        private async Task<WeldingViewModel> WeldingAsync(string id)
+        {
+            var ui = _session.Resolve<IUiService>();
+            var user = ui.GetProperty<User>("UserProperty");
+            var qr = $"HTTP://QR-UT.COM?{id}&ART=753911106&TR1=&TR2=&BAT=&FU1=&TR3=&TR4=&FU2=";
+            var scan = _session.Resolve<ICommonService>().ExtractScanInfo(qr).NewScanProperty;
+            await _session.Resolve<IScanService>().AddNewScanAsync(user.UserId, "device", scan.Id, scan.Art, null, qr, string.Empty);
+            await ui.SavePropertyAsync("ScanProperty", scan);
+            await _session.Resolve<INavigationService>().NavigateAsync<WorkViewModel>();
+            var work = await PageAsync<WorkViewModel>();
+            work.GotoWeldingCommand.Execute(null);
+            Assert.Equal(AppResources.certificate_expired_generic, (await _session.AnswerAsync()).Message);
+            return await PageAsync<WeldingViewModel>(x => !x.IsLoading);
+        }
+
+        private async Task<WeldingAutoSetupViewModel> AutoSetupAsync(string id)
+        {
+            (await WeldingAsync(id)).GotoWeldingAutoSetupCommand.Execute(null);
+            return await PageAsync<WeldingAutoSetupViewModel>();
+        }
+
+        // A WeldinAir protocol as IncomingUriParser reads it: serial number in cell (0,1), fusion
+        // number in (0,3), the product's QR code under the "QR Code" header, the error code in (19,3).
+        private static string Protocol(string id, string error)
+        {
+            var header = Enumerable.Range(0, 20).Select(i => $"Column {i}:").ToArray();
+            var values = Enumerable.Range(0, 20).Select(i => "-").ToArray();
+            (header[0], values[0]) = ("Fusion Number:", "0042");
+            (header[4], values[4]) = ("QR Code", $"HTTP://QR-UT.COM?{id}&ART=753911106&TR1=&TR2=&BAT=&FU1=&TR3=&TR4=&FU2=");
+            (header[19], values[19]) = ("Error Code:", error);
+            return $"Print out date: 2026-01-05 10:00\nSerial Number: WM-4711\n{string.Join(",", header)}\n{string.Join(",", values)}\n";
+        }
+
+        // The welding app calls back: Android gives MainActivity the link as a new intent.
+        private static void Deliver(string query)
+        {
+            var link = Android.Net.Uri.Parse("com.teltalin.traceapp://weldingair?" + query);
+            Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionView, link));
+        }
+
+        private Task<Connection> WeldAsync(string id, WeldingStatus status) => _session.WaitUntilAsync(() =>
+            _session.Resolve<IWeldingService>().GetWeldindListAsync(id).Result.SingleOrDefault(x => x.Status == status));
+
+        private string SharedFile(string name) => Path.Combine(_session.AppData, "WeldinAir", "TraceApp_Share", name);
+
+        // The shown page's view model once its first OnNavigatingTo is over and ready holds (the
+        // session's watch of appearing pages can start after a page pushed in the Shell appeared).
+        private Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready = null) where TModel : ViewModelBase =>
+            _session.WaitUntilAsync(() => _session.ShownPage is ContentPageBase page && (bool)s_navigatedTo.GetValue(page) ? page.Model as TModel : null, ready);
+
+        private static readonly System.Reflection.FieldInfo s_navigatedTo =
+            typeof(ContentPageBase).GetField("_navigatedTo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+        // Puts the code before the camera and lets the shown scanner view read it.
+        private void Scan(BarcodeFormat format, string text)
+        {
+            var pixels = new BarcodeWriterPixelData { Format = format, Options = new ZXing.Common.EncodingOptions { Width = 600, Height = 200, Margin = 10 } }.Write(text);
+            using (var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
+            {
+                Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+                using (var png = bitmap.Encode(SKEncodedImageFormat.Png, 100))
+                {
+                    _session.WriteDeviceFile($"camera/{++s_frame:D5}.png", png.ToArray());
+                }
+            }
+            Assert.Single(((ContentPage)_session.ShownPage).FindByName<ZXingScannerView>("ScannerView").ScanNow());
+        }
+    }
+}
