@@ -151,7 +151,7 @@ namespace TraceApp.Abstract
         /// The base notification is sent first. Then only changes to the two disable flags refresh
         /// button states, because the predicates depend on them.
         /// </summary>
-        public override void OnPropertyChanged(string propertyName = null)
+        public override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
 

@@ -69,6 +69,50 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal(("WM-4711", 42, protocol), (weld.SerialNumber, weld.FusionNumber, weld.FusionRecord));
         }
 
+        [Fact]
+        public async Task ManualWeldingIsReportedInProgressThenFinished()
+        {
+            var id = "WELDMANUAL0000001";
+            (await WeldingAsync(id)).GotoWeldingManualSetupCommand.Execute(null);
+            var setup = await PageAsync<WeldingManualSetupViewModel>();
+            setup.SelectedMachine = "WM-0815";
+            setup.FusionNumber = "17";
+            setup.LaunchCommand.Execute(null);
+            var progress = await PageAsync<WeldingManualInProgessViewModel>(x => x.Welding != null);
+            Assert.Equal(WeldingStatus.ManualExecuting, progress.Welding.Satus);
+
+            progress.SuccessCommand.Execute(null);
+            var list = await PageAsync<WeldingViewModel>(x => x.WeldingList.Count == 1);
+            Assert.Equal(("WM-0815", 17, WeldingStatus.SUCCESS), (list.WeldingList[0].SerialNumber, list.WeldingList[0].FusionNumber, list.WeldingList[0].Satus));
+            var report = (await WeldAsync(id, WeldingStatus.SUCCESS)).FusionRecord.Split('\n');
+            Assert.Equal("Serial Number: WM-0815", report[1]);
+            Assert.Equal("Fusion Number:,Welding Date/Time:,Job Number:,Operator Identity:", report[2]);
+            Assert.StartsWith("17,", report[3]);
+        }
+
+        [Fact]
+        public async Task ButtFusionHandsOffToTheWeldingAppAndStoresItsProtocol()
+        {
+            var id = "WELDBUTT000000001";
+            (await WeldingAsync(id)).GotoElectrofusionCommand.Execute(null);
+            var progress = await PageAsync<WeldingButtFusionInProgressViewModel>(x => x.Welding != null);
+            Assert.Equal(WeldingStatus.ButtFusionExecuting, progress.Welding.Satus);
+            var launch = await _session.WaitUntilAsync(() => _session.DeviceLog("launches.log").LastOrDefault(x => x.Contains("WELDINGCNC")));
+            Assert.Contains($"\"titleID\":\"{id}Bf_1\"", launch);
+            Assert.True(File.Exists(SharedFile(id + "Bf_1.xml")));
+
+            // The CNC protocol is one line: the machine's serial number in cell 12, the fusion
+            // number in 6, the error code in 46.
+            var cells = Enumerable.Range(0, 47).Select(i => "-").ToArray();
+            (cells[6], cells[12], cells[46]) = ("8", "BF-900", "0");
+            var protocol = string.Join(",", cells) + "\n";
+            Deliver($"Status=PROTOCOLCNC&titleID={id}Bf_1&android.intent.extra.TEXT={Uri.EscapeDataString(protocol)}");
+            await PageAsync<WorkViewModel>();
+            var weld = await WeldAsync(id, WeldingStatus.WELDING_CNC_RECEIVED_PROTOCOL_SUCCEED);
+            Assert.Equal(("BF-900", 8, protocol), (weld.SerialNumber, weld.FusionNumber, weld.FusionRecord));
+            Assert.Contains(AppResources.welding_protocol_recevied, _session.DeviceLog("toasts.log").Last());
+        }
+
         // The asset recorded as the scanner records a new code, then WorkView; its welding button
         // warns of the expired butt fusion certificate of the seed and opens WeldingView.
         private async Task<WeldingViewModel> WeldingAsync(string id)
@@ -78,9 +122,10 @@ namespace TraceApp.Tests.Jobs
             var qr = $"HTTP://QR-UT.COM?{id}&ART=753911106&TR1=&TR2=&BAT=&FU1=&TR3=&TR4=&FU2=";
             var scan = _session.Resolve<ICommonService>().ExtractScanInfo(qr).NewScanProperty;
             await _session.Resolve<IScanService>().AddNewScanAsync(user.UserId, "device", scan.Id, scan.Art, null, qr, string.Empty);
-            await ui.SavePropertyAsync("ScanProperty", scan);
+            await ui.SavePropertyAsync("ScanProperty", scan, false);
+            var before = _session.ShownPage;
             await _session.Resolve<INavigationService>().NavigateAsync<WorkViewModel>();
-            var work = await PageAsync<WorkViewModel>();
+            var work = await PageAsync<WorkViewModel>(after: before);
             work.GotoWeldingCommand.Execute(null);
             Assert.Equal(AppResources.certificate_expired_generic, (await _session.AnswerAsync()).Message);
             return await PageAsync<WeldingViewModel>(x => !x.IsLoading);
@@ -118,8 +163,8 @@ namespace TraceApp.Tests.Jobs
 
         // The shown page's view model once its first OnNavigatingTo is over and ready holds (the
         // session's watch of appearing pages can start after a page pushed in the Shell appeared).
-        private Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready = null) where TModel : ViewModelBase =>
-            _session.WaitUntilAsync(() => _session.ShownPage is ContentPageBase page && (bool)s_navigatedTo.GetValue(page) ? page.Model as TModel : null, ready);
+        private Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready = null, Page after = null) where TModel : ViewModelBase =>
+            _session.WaitUntilAsync(() => _session.ShownPage is ContentPageBase page && page != after && (bool)s_navigatedTo.GetValue(page) ? page.Model as TModel : null, ready);
 
         private static readonly System.Reflection.FieldInfo s_navigatedTo =
             typeof(ContentPageBase).GetField("_navigatedTo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
