@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using SkiaSharp;
 using TraceApp.Abstract;
 using TraceApp.Business;
+using TraceApp.DAL;
 using TraceApp.Model;
 using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
@@ -113,9 +114,71 @@ namespace TraceApp.Tests.Jobs
             Assert.Contains(AppResources.welding_protocol_recevied, _session.DeviceLog("toasts.log").Last());
         }
 
-        // The asset recorded as the scanner records a new code, then WorkView; its welding button
-        // warns of the expired butt fusion certificate of the seed and opens WeldingView.
-        private async Task<WeldingViewModel> WeldingAsync(string id)
+        [Fact]
+        public async Task WeldingIsRefusedToAnUnknownUserAndOnAnotherMakersProductWithoutTheLicenceFlag()
+        {
+            var sqlite = _session.Resolve<ISQLiteService>();
+            var user = await _session.Resolve<IUserService>().GetCurrentUserAsync();
+            await sqlite.DeleteAsync<User>(x => x.UserId == user.UserId);
+            (await WorkAsync("WELDUNKNOWN000001")).GotoWeldingCommand.Execute(null);
+            var refusal = await _session.AnswerAsync();
+            await sqlite.InsertAsync(user);
+            Assert.Equal(AppResources.disabled_feature, refusal.Message);
+            Assert.IsType<WorkViewModel>(((ContentPageBase)_session.ShownPage).Model);
+
+            // A product of another maker (its virtual label says Other): the licence of the
+            // session allows automatic welding on it, a licence without the flag does not.
+            var licence = (await _session.Resolve<ILoginService>().GetSelectedLoginDataAsync()).Licence;
+            Assert.True(licence.enable_auto_welding_with_non_gf_product);
+            await _session.Resolve<IProductService>().AddVirtualQRAsync(user.UserId, "device", "WELDOTHER00000001", ManufacturerType.Other, "OT-1", null, null, "Other coupler");
+            (await WeldingAsync("WELDOTHER00000001")).GotoWeldingAutoSetupCommand.Execute(null);
+            await PageAsync<WeldingAutoSetupViewModel>();
+            licence.enable_auto_welding_with_non_gf_product = false;
+            await sqlite.UpdateAsync(licence);
+            try
+            {
+                (await WeldingAsync("WELDOTHER00000001")).GotoWeldingAutoSetupCommand.Execute(null);
+                Assert.Equal(AppResources.welding_mscan_is_not_supported, (await _session.AnswerAsync()).Message);
+            }
+            finally
+            {
+                licence.enable_auto_welding_with_non_gf_product = true;
+                await sqlite.UpdateAsync(licence);
+            }
+        }
+
+        [Fact]
+        public async Task AWeldInProgressBlocksOthersUntilTheWeldingAppReportsAnError()
+        {
+            // Without the welding app on the device the weld is recorded all the same.
+            _session.WriteDeviceFile("packages.txt", string.Empty);
+            var id = "WELDERROR00000001";
+            var setup = await AutoSetupAsync(id);
+            setup.FusionCode = "123456789012345678901234";
+            setup.LaunchCommand.Execute(null);
+            Assert.Equal(AppResources.welding_mscan_is_missing, (await _session.AnswerAsync()).Message);
+            await PageAsync<WeldingAutoInProgressViewModel>(x => x.Welding != null);
+
+            (await WeldingAsync("WELDBLOCKED000001")).GotoWeldingAutoSetupCommand.Execute(null);
+            Assert.Equal(AppResources.welding_in_progress_on_another_product, (await _session.AnswerAsync()).Message);
+
+            // A protocol of another asset under this weld's name changes nothing.
+            var other = Protocol("WELDBLOCKED000001", "0");
+            var toasts = _session.DeviceLog("toasts.log").Length;
+            var shown = _session.ShownPage;
+            Deliver($"Status=PROTOCOL&titleID={id}_1&android.intent.extra.TEXT={Uri.EscapeDataString(other)}");
+            await PageAsync<WorkViewModel>(after: shown);
+            Assert.Contains(AppResources.welding_generic_error, _session.DeviceLog("toasts.log").Skip(toasts).Single());
+            await WeldAsync(id, WeldingStatus.AutomaticExecuting);
+
+            shown = _session.ShownPage;
+            Deliver("Status=ERROR");
+            await PageAsync<WorkViewModel>(after: shown);
+            await WeldAsync(id, WeldingStatus.WELDING_AIR_RECEIVED_PROTOCOL_ERROR);
+        }
+
+        // The asset recorded as the scanner records a new code, then WorkView.
+        private async Task<WorkViewModel> WorkAsync(string id)
         {
             var ui = _session.Resolve<IUiService>();
             var user = ui.GetProperty<User>("UserProperty");
@@ -125,8 +188,14 @@ namespace TraceApp.Tests.Jobs
             await ui.SavePropertyAsync("ScanProperty", scan, false);
             var before = _session.ShownPage;
             await _session.Resolve<INavigationService>().NavigateAsync<WorkViewModel>();
-            var work = await PageAsync<WorkViewModel>(after: before);
-            work.GotoWeldingCommand.Execute(null);
+            return await PageAsync<WorkViewModel>(after: before);
+        }
+
+        // WorkView's welding button warns of the expired butt fusion certificate of the seed and
+        // opens WeldingView.
+        private async Task<WeldingViewModel> WeldingAsync(string id)
+        {
+            (await WorkAsync(id)).GotoWeldingCommand.Execute(null);
             Assert.Equal(AppResources.certificate_expired_generic, (await _session.AnswerAsync()).Message);
             return await PageAsync<WeldingViewModel>(x => !x.IsLoading);
         }
