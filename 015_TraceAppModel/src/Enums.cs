@@ -66,7 +66,9 @@ namespace TraceApp.Model
 
     /// <summary>
     /// State of a weld. Welds done with a machine (automatic over the air: 600-603, butt fusion
-    /// over CNC: 610-613) are the ones whose serial number names a welding machine.
+    /// over CNC: 610-613) are the ones whose serial number names a welding machine. The welding
+    /// screens record and look up a running weld under their own names (Weld, Created, IN_PROGRESS,
+    /// PROTOCOLED), the same states the welding service and WorkView read.
     /// </summary>
     public enum WeldingStatus
     {

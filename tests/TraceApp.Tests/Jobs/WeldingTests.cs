@@ -27,7 +27,7 @@ namespace TraceApp.Tests.Jobs
     /// device stand-in; its protocol comes back as a link Android hands to MainActivity.
     /// </summary>
     [Collection(Business.AppDataFolder.Name)]
-    public class WeldingTests : IClassFixture<AppSession>, IDisposable
+    public class WeldingTests : IClassFixture<AppSession>
     {
         private const string WeldingApp = "eu.aton.mobiscan.weldinair";
         private static int s_frame;
@@ -40,8 +40,6 @@ namespace TraceApp.Tests.Jobs
             ZXingScannerView.FrameInterval = TimeSpan.Zero;
             _session.WriteDeviceFile("packages.txt", WeldingApp + "\n");
         }
-
-        public void Dispose() => File.WriteAllText("/tmp/wprobe/log.txt", _session.Log);
 
         [Fact]
         public async Task AutomaticWeldingHandsOffToTheWeldingAppAndStoresItsProtocol()
@@ -82,6 +80,10 @@ namespace TraceApp.Tests.Jobs
             var progress = await PageAsync<WeldingManualInProgessViewModel>(x => x.Welding != null);
             Assert.Equal(WeldingStatus.ManualExecuting, progress.Welding.Satus);
 
+            // Back on the asset later, its welding button resumes the weld in progress.
+            (await WorkAsync(id)).GotoWeldingCommand.Execute(null);
+            await _session.AnswerAsync();
+            progress = await PageAsync<WeldingManualInProgessViewModel>(x => x.Welding != null);
             progress.SuccessCommand.Execute(null);
             var list = await PageAsync<WeldingViewModel>(x => x.WeldingList.Count == 1);
             Assert.Equal(("WM-0815", 17, WeldingStatus.SUCCESS), (list.WeldingList[0].SerialNumber, list.WeldingList[0].FusionNumber, list.WeldingList[0].Satus));
