@@ -24,6 +24,7 @@ namespace TraceApp.Abstract
         private string _navigationParameterId;
         private bool _navigatedBack;
         private bool _navigatedTo;
+        private bool _parametersTaken;
 
         public ContentPageBase()
         {
@@ -103,13 +104,10 @@ namespace TraceApp.Abstract
                 var parameters = TakeParameters();
                 if (Model != null && parameters != null)
                 {
-                    // Marked before the first await: an appearing while this one runs (EntryPointView
-                    // calls OnAppearing from its constructor too) must not take the parameters again.
-                    var first = !_navigatedTo;
-                    _navigatedTo = true;
                     await Model.OnNavigatingTo(parameters);
-                    if (first)
+                    if (!_navigatedTo)
                     {
+                        _navigatedTo = true;
                         ModelInitialized();
                     }
 
@@ -168,10 +166,14 @@ namespace TraceApp.Abstract
                 return back;
             }
 
-            if (_navigatedTo)
+            // Taken once: an appearing while the first one's navigation runs (EntryPointView calls
+            // OnAppearing from its constructor too) gets none.
+            if (_navigatedTo || _parametersTaken)
             {
                 return null;
             }
+
+            _parametersTaken = true;
 
             var parameters = NavigationService.GetParameters(_navigationParameterId);
             NavigationService.DestroyParameters(_navigationParameterId);
