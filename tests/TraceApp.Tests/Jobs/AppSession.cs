@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
 using TraceApp.Abstract;
@@ -38,6 +38,11 @@ namespace TraceApp.Tests.Jobs
         private readonly StringWriter _log = new StringWriter();
         private readonly TextWriter _logWriter;
         private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
+        private readonly ConditionalWeakTable<Page, object> _watched = new ConditionalWeakTable<Page, object>();
+        private readonly ConditionalWeakTable<Page, object> _late = new ConditionalWeakTable<Page, object>();
+
+        // Set once the page's first OnNavigatingTo is over.
+        private static readonly FieldInfo s_navigatedTo = typeof(ContentPageBase).GetField("_navigatedTo", BindingFlags.NonPublic | BindingFlags.Instance);
 
         public AppSession()
         {
@@ -192,7 +197,8 @@ namespace TraceApp.Tests.Jobs
         }
 
         private TModel Appeared<TModel>() where TModel : ViewModelBase =>
-            ShownPage is ContentPageBase page && _appeared.TryGetValue(page, out _) ? page.Model as TModel : null;
+            ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || _late.TryGetValue(page, out _) && (bool)s_navigatedTo.GetValue(page))
+                ? page.Model as TModel : null;
 
         /// <summary>
         /// Polls until value gives non-null and the condition holds; fails with what is shown.
@@ -263,17 +269,39 @@ namespace TraceApp.Tests.Jobs
             Environment.SetEnvironmentVariable("HOME", _oldHome);
         }
 
-        // Pages added later are watched for the end of each appearing.
         private void Start()
         {
             Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
-            App.DescendantAdded += (s, e) =>
+            App.DescendantAdded += (s, e) => Watch(e.Element, false);
+            App.PageAppearing += (s, page) => Watch(page, true);
+        }
+
+        // Pages added later are watched for the end of each appearing. A page the Shell pushes is
+        // added after it appeared: its first appearing may be over unseen, its first navigation
+        // being over then stands for it.
+        private void Watch(Element element, bool appearing)
+        {
+            if (!(element is ContentPageBase page))
             {
-                if (e.Element is ContentPageBase page)
+                return;
+            }
+            lock (_watched)
+            {
+                if (_watched.TryGetValue(page, out _))
                 {
-                    page.OnPageAppearingDone += (m, a) => _appeared.AddOrUpdate(page, null);
-                    page.Disappearing += (p, a) => _appeared.Remove(page);
+                    return;
                 }
+                _watched.Add(page, null);
+            }
+            if (appearing)
+            {
+                _late.AddOrUpdate(page, null);
+            }
+            page.OnPageAppearingDone += (m, a) => _appeared.AddOrUpdate(page, null);
+            page.Disappearing += (p, a) =>
+            {
+                _appeared.Remove(page);
+                _late.Remove(page);
             };
         }
 
