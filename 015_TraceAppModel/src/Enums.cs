@@ -66,7 +66,9 @@ namespace TraceApp.Model
 
     /// <summary>
     /// State of a weld. Welds done with a machine (automatic over the air: 600-603, butt fusion
-    /// over CNC: 610-613) are the ones whose serial number names a welding machine.
+    /// over CNC: 610-613) are the ones whose serial number names a welding machine. The welding
+    /// screens record and look up a running weld under their own names (Weld, Created, IN_PROGRESS,
+    /// PROTOCOLED), the same states the welding service and WorkView read.
     /// </summary>
     public enum WeldingStatus
     {
@@ -90,15 +92,15 @@ namespace TraceApp.Model
         ButtFusionReported = 612,
         ButtFusionCanceled = 613,
         WELDING_CNC_RECEIVED_PROTOCOL_ERROR = ButtFusionCanceled,
-        Weld = 1,
-        Created = 2,
+        Weld = AutomaticExecuting,
+        Created = AutomaticExecuting,
         Ended = 3,
-        IN_PROGRESS = 4,
+        IN_PROGRESS = ButtFusionExecuting,
         ENDED = 5,
         SUCCESS = 6,
         FAILED = 7,
         INVALID = 8,
-        PROTOCOLED = 9,
+        PROTOCOLED = ManualExecuting,
         BEGIN = 10,
         RESUME = 11,
         PAUSE = 12,
