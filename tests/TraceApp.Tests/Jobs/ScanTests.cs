@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SkiaSharp;
 using TraceApp.Abstract;
@@ -327,10 +327,23 @@ namespace TraceApp.Tests.Jobs
 
             // Clearing empties the list, forgets the current asset, then drops the asset tables
             // and makes them again (Torque is the last of them), not to be read meanwhile.
-            var made = Regex.Matches(Log, "create table if not exists \"Torque\"").Count;
+            // The shared connection's tracer (of whichever container opened it) also tells the test.
+            var connection = (SQLite.SQLiteAsyncConnection)typeof(TraceApp.DAL.SQLiteService).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var tracer = connection.Tracer;
+            var made = new TaskCompletionSource<bool>();
+            connection.Tracer = x =>
+            {
+                tracer(x);
+                if (x.Contains("create table if not exists \"Torque\""))
+                {
+                    made.TrySetResult(true);
+                }
+            };
             welcome.ClearListCommand.Execute(null);
             await Session.AnswerAsync(AppResources.yes);
-            await Session.WaitUntilAsync(() => welcome, x => x.IsNoData && Regex.Matches(Log, "create table if not exists \"Torque\"").Count > made);
+            await made.Task.WaitAsync(AppSession.Timeout);
+            connection.Tracer = tracer;
+            Assert.True(welcome.IsNoData);
             Assert.Null(CurrentScan);
             Assert.Empty((await HomeAsync()).ProductList);
         }
