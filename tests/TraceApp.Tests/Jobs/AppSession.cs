@@ -1,17 +1,20 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
 using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.Business.Services;
 using TraceApp.Droid;
+using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
+using TraceApp.Services.Interfaces;
 using TraceApp.Tests.Server;
 using TraceApp.ViewModels;
+using TraceApp.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -33,10 +36,17 @@ namespace TraceApp.Tests.Jobs
         private readonly string _oldHome = Environment.GetEnvironmentVariable("HOME");
         private readonly TextWriter _console = Console.Out;
         private readonly StringWriter _log = new StringWriter();
+        private readonly TextWriter _logWriter;
         private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
+        private readonly ConditionalWeakTable<Page, object> _watched = new ConditionalWeakTable<Page, object>();
+        private readonly ConditionalWeakTable<Page, object> _late = new ConditionalWeakTable<Page, object>();
+
+        // Set once the page's first OnNavigatingTo is over.
+        private static readonly FieldInfo s_navigatedTo = typeof(ContentPageBase).GetField("_navigatedTo", BindingFlags.NonPublic | BindingFlags.Instance);
 
         public AppSession()
         {
+            _logWriter = TextWriter.Synchronized(_log);
             AppData = Directory.CreateDirectory(Path.Combine(Directory.CreateTempSubdirectory("traceapp-session-").FullName, "Documents")).FullName;
         }
 
@@ -52,13 +62,40 @@ namespace TraceApp.Tests.Jobs
         /// <summary>
         /// The console output of the app since the session began ([NAV] lines, the logger's lines).
         /// </summary>
-        public string Log => _log.ToString();
+        public string Log
+        {
+            get
+            {
+                lock (_logWriter)
+                {
+                    return _log.ToString();
+                }
+            }
+        }
 
         public global::TraceApp.App App => global::TraceApp.App.CurrentApp;
 
         public Page ShownPage => MainActivity.Current?.ShownPage;
 
         public T Resolve<T>() where T : class => App.Container.Resolve<T>();
+
+        /// <summary>
+        /// A session of its own, signed in, for a test that changes what a class fixture shares.
+        /// </summary>
+        public static async Task<AppSession> StartAsync()
+        {
+            var session = new AppSession();
+            try
+            {
+                await session.InitializeAsync();
+                return session;
+            }
+            catch
+            {
+                session.Dispose();
+                throw;
+            }
+        }
 
         public async Task InitializeAsync()
         {
@@ -78,7 +115,7 @@ namespace TraceApp.Tests.Jobs
                 left.Answer(null);
             }
             Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(AppData));
-            Console.SetOut(TextWriter.Synchronized(_log));
+            Console.SetOut(_logWriter);
             Start();
             var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
             var initialization = Resolve<IInitializationService>();
@@ -99,43 +136,69 @@ namespace TraceApp.Tests.Jobs
         }
 
         /// <summary>
-        /// Login on the shown EntryPointView, the first choices kept, Next, until Welcome has
-        /// appeared; the certificate warning is answered, any other dialog fails the sign-in.
+        /// Login on the shown EntryPointView, the first choices kept, then NextAsync.
         /// </summary>
         public async Task<WelcomeViewModel> SignInAsync()
         {
             var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
             entry.LoginCommand.Execute(null);
             await WaitUntilAsync(() => entry, x => x.EnableSelectionPanel || ShownPage?.BindingContext != x);
+            return await NextAsync(entry);
+        }
+
+        /// <summary>
+        /// Next on EntryPointView unless the single choices moved on already, then WelcomeAsync.
+        /// </summary>
+        public Task<WelcomeViewModel> NextAsync(EntryPointViewModel entry)
+        {
             if (ShownPage?.BindingContext == entry)
             {
                 entry.NextCommand.Execute(null);
             }
-            var welcome = WaitForPageAsync<WelcomeViewModel>();
-            while (!welcome.IsCompleted)
-            {
-                var dialog = await Dialogs.NextAsync(TimeSpan.FromMilliseconds(200));
-                if (dialog == null)
-                {
-                    continue;
-                }
-                if (!dialog.Message.Contains(AppResources.certificate_expired) && !dialog.Message.Contains(AppResources.certificate_expiringsoon))
-                {
-                    throw new InvalidOperationException("Sign-in stopped on " + dialog);
-                }
-                dialog.Answer(dialog.Accept);
-            }
-            return await welcome;
+            return WelcomeAsync();
         }
 
         /// <summary>
+        /// Waits until the session's downloads end on Welcome; its warning about the user's expired
+        /// or expiring certificates (kept in CertificateWarning) is answered, any other dialog on
+        /// the way fails.
+        /// </summary>
+        public async Task<WelcomeViewModel> WelcomeAsync()
+        {
+            var welcome = await WaitUntilAsync(() => ShownPage is WelcomeView || Dialogs.Pending.Count == 0
+                ? Appeared<WelcomeViewModel>()
+                : throw new InvalidOperationException("Sign-in stopped on " + Dialogs.Pending[0]));
+            var user = Resolve<IUiService>().GetProperty<User>("UserProperty");
+            var certificates = await Resolve<IUserService>().GetCurrentCertificatesAsync(user.UserId);
+            CertificateWarning = null;
+            if (certificates.Any(x => x.Expired || x.ExpiringSoon))
+            {
+                CertificateWarning = await AnswerAsync();
+                if (CertificateWarning.Title != AppResources.caution)
+                {
+                    throw new InvalidOperationException("Sign-in stopped on " + CertificateWarning);
+                }
+            }
+            return welcome;
+        }
+
+        /// <summary>
+        /// The certificate warning Welcome showed after the last sign-in, if any.
+        /// </summary>
+        public DialogRequest CertificateWarning { get; private set; }
+
+        /// <summary>
         /// The view model of the shown page once it is a TModel whose page has appeared (its
-        /// navigation callbacks done) and the condition holds.
+        /// navigation callbacks done; not the app's first page) and the condition holds.
         /// </summary>
         public Task<TModel> WaitForPageAsync<TModel>(Func<TModel, bool> condition = null, TimeSpan? timeout = null) where TModel : ViewModelBase
         {
-            return WaitUntilAsync(() => ShownPage is ContentPageBase page && _appeared.TryGetValue(page, out _) ? page.Model as TModel : null, condition, timeout);
+            return WaitUntilAsync(Appeared<TModel>, condition, timeout);
         }
+
+        private TModel Appeared<TModel>() where TModel : ViewModelBase =>
+            ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || _late.TryGetValue(page, out _) && (bool)s_navigatedTo.GetValue(page))
+                ? page.Model as TModel : null;
 
         /// <summary>
         /// Polls until value gives non-null and the condition holds; fails with what is shown.
@@ -206,16 +269,39 @@ namespace TraceApp.Tests.Jobs
             Environment.SetEnvironmentVariable("HOME", _oldHome);
         }
 
-        // Pages added later are watched for the end of their appearing.
         private void Start()
         {
             Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
-            App.DescendantAdded += (s, e) =>
+            App.DescendantAdded += (s, e) => Watch(e.Element, false);
+            App.PageAppearing += (s, page) => Watch(page, true);
+        }
+
+        // Pages added later are watched for the end of each appearing. A page the Shell pushes is
+        // added after it appeared: its first appearing may be over unseen, its first navigation
+        // being over then stands for it.
+        private void Watch(Element element, bool appearing)
+        {
+            if (!(element is ContentPageBase page))
             {
-                if (e.Element is ContentPageBase page)
+                return;
+            }
+            lock (_watched)
+            {
+                if (_watched.TryGetValue(page, out _))
                 {
-                    page.OnPageAppearingDone += (m, a) => _appeared.AddOrUpdate(page, null);
+                    return;
                 }
+                _watched.Add(page, null);
+            }
+            if (appearing)
+            {
+                _late.AddOrUpdate(page, null);
+            }
+            page.OnPageAppearingDone += (m, a) => _appeared.AddOrUpdate(page, null);
+            page.Disappearing += (p, a) =>
+            {
+                _appeared.Remove(page);
+                _late.Remove(page);
             };
         }
 
