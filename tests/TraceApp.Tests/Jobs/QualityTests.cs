@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using BRIRETO.TT.ABD.Common.DTO.Data;
 using ExifLibrary;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
@@ -45,7 +47,15 @@ namespace TraceApp.Tests.Jobs
         private string Pictures => Path.Combine(Session.AppData, "Pictures");
 
         private Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready = null) where TModel : ViewModelBase =>
-            Session.WaitUntilAsync(() => (Session.ShownPage as ContentPageBase)?.Model as TModel, ready);
+            Session.WaitUntilAsync(() => Settled() ? (Session.ShownPage as ContentPageBase)?.Model as TModel : null, ready);
+
+        // The Shell's navigation to the shown page is over: its stack and location end with it.
+        private bool Settled()
+        {
+            var page = Session.ShownPage;
+            var stack = Shell.Current.Navigation.NavigationStack;
+            return stack.Count == 1 || stack[stack.Count - 1] == page && Shell.Current.CurrentState.Location.OriginalString.EndsWith("/" + Routing.GetRoute(page));
+        }
 
         private Task UntilAsync(Func<Task<bool>> condition) => Session.WaitUntilAsync(() => condition().Result ? "" : null);
 
@@ -64,12 +74,23 @@ namespace TraceApp.Tests.Jobs
         }
 
         /// <summary>
-        /// Welcome, as the flyout's Home opens it, once its list shows the asset.
+        /// Welcome, as the flyout's Home opens it, once its list has loaded again and shows the asset.
         /// </summary>
         private async Task<WelcomeViewModel> HomeAsync(string shows = null)
         {
-            await Session.Resolve<INavigationService>().NavigateAsync(nameof(WelcomeViewModel));
-            return await PageAsync<WelcomeViewModel>(x => !x.IsRefreshing && (shows == null || x.ProductList.Any(p => p.Id == shows)));
+            var welcome = (WelcomeViewModel)((ContentPageBase)((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent()).Model;
+            var refreshed = 0;
+            PropertyChangedEventHandler count = (s, e) => refreshed += welcome.IsRefreshing ? 1 : 0;
+            welcome.PropertyChanged += count;
+            try
+            {
+                await Session.Resolve<INavigationService>().NavigateAsync(nameof(WelcomeViewModel));
+                return await PageAsync<WelcomeViewModel>(x => x == welcome && refreshed > 0 && !x.IsRefreshing && (shows == null || x.ProductList.Any(p => p.Id == shows)));
+            }
+            finally
+            {
+                welcome.PropertyChanged -= count;
+            }
         }
 
         /// <summary>
@@ -84,7 +105,7 @@ namespace TraceApp.Tests.Jobs
             }
             var welcome = await HomeAsync(id);
             welcome.ProductClickCommand.Execute(welcome.ProductList.Single(x => x.Id == id));
-            return await Session.WaitForPageAsync<WorkViewModel>(x => Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty")?.Id == id);
+            return await Session.WaitForPageAsync<WorkViewModel>(x => Settled() && Session.Resolve<IUiService>().GetProperty<ScanProperty>("ScanProperty")?.Id == id);
         }
 
         /// <summary>
@@ -297,6 +318,10 @@ namespace TraceApp.Tests.Jobs
             File.WriteAllBytes(photo, await AppSession.Server.Http.GetByteArrayAsync(AppSession.Server.Url + "/files/pending.jpg"));
             var pictures = Session.Resolve<IPicturesService>();
             await pictures.AddOrUpdatePictureAsync(new Picture { ScanId = B02, Rank = 3, AuthorId = 42, UserId = 42, DeviceId = "device-1", Date = DateTime.UtcNow });
+            var licence = (await Session.Resolve<ILoginService>().GetSelectedLoginDataAsync()).LicenceId;
+            await Session.Resolve<ITorqueService>().SaveTorqueAsync(new Torque { AssetId = B02, LicenceId = licence, Type = "flange", TorqueTarget = 35, Measurements = new List<Measurement>() });
+            var drawing = new Data { DataId = Guid.NewGuid().ToString(), Name = "J17 branch", Status = AbdStatus.NoSynced, LastModificationTime = DateTime.UtcNow };
+            await Session.Resolve<IABDService>().SaveABD(drawing);
             var before = DateTime.UtcNow;
 
             var sync = await PullToSyncAsync();
@@ -306,6 +331,10 @@ namespace TraceApp.Tests.Jobs
             var patched = (await AppSession.Server.StateAsync())["TrackingPatches"].SelectMany(x => x).Where(x => (string)x["Id"] == B02);
             Assert.Contains(patched.SelectMany(x => x["Data"]), x => (int)x["Type"] == (int)GenericType.SketchItemNumber && (string)x["Value"] == "SI-17");
             Assert.False(await Session.Resolve<IScanService>().HasUnsyncedDataAsync(B02));
+            var state = await AppSession.Server.StateAsync();
+            Assert.Equal(35, (double)state["Torques"].Single(x => (string)x["asset_id"] == B02)["torque_target"]);
+            Assert.Equal("J17 branch", (string)state["Sketches"].Single(x => (string)x["DataId"] == drawing.DataId)["Name"]);
+            Assert.True((await Session.Resolve<ITorqueService>().GetTorqueAsync(B02)).Synced);
             Assert.True((await pictures.GetPictureStep(3, B02)).Sent);
             Assert.Equal(File.ReadAllBytes(photo), await BlobAsync(Session.Resolve<IUploadService>(), B02 + "_picture_3.jpg"));
             Assert.Equal(new[] { "qc_ref_1_1.jpg", "qc_ref_1_2.jpg", "qc_ref_1_3.jpg", "qc_ref_2_1.jpg", "qc_ref_2_2.jpg" },

@@ -26,7 +26,7 @@ namespace TraceApp.Tests.Server
 
             var posted = (await Server.StateAsync())["Sketches"].Single(x => (string)x["DataId"] == drawing.DataId);
             Assert.Equal(("Quay branch", "North Crew"), ((string)posted["Name"], (string)posted["Measurements"]["Installer"]["Name"]));
-            Assert.Equal(new[] { drawing.DataId, "sketch-0001" }, (await abd.GetAllABD()).Select(x => x.DataId).OrderBy(x => x, StringComparer.Ordinal));
+            Assert.Equal((await Server.StateAsync())["Sketches"].Select(x => (string)x["DataId"]).OrderBy(x => x, StringComparer.Ordinal), (await abd.GetAllABD()).Select(x => x.DataId).OrderBy(x => x, StringComparer.Ordinal));
             Assert.Equal("Trench along the quay", (await abd.GetAllABD()).Single(x => x.DataId == "sketch-0001").Measurements.InstallerNotes);
             var found = await abd.SearchAbds(new AbdRequest { Installer = selection.Installer });
             Assert.Equal(drawing.SketchNumber, found.Single().SketchNumber);
