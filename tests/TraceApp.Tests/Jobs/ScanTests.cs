@@ -274,7 +274,7 @@ namespace TraceApp.Tests.Jobs
             Scan(BarcodeFormat.QR_CODE, AssetQr("GF000000000000A01"));
             await home;
             await PageAsync<WelcomeViewModel>(x => true);
-            Assert.Contains(AppResources.qr_code_used, Session.DeviceLog("toasts.log").Last());
+            Assert.Contains(AppResources.qr_code_used, await Session.WaitUntilAsync(() => Session.DeviceLog("toasts.log").LastOrDefault()));
             Assert.Null(await Session.Resolve<IScanService>().GetScanByIdAsync("GF000000000000A01"));
         }
     }
