@@ -65,10 +65,10 @@ namespace TraceApp.Business
             // needs DeleteAllTorqueReferenceAsync first.
             await SQLiteService.RunInTransactionAsync(async x =>
             {
-                await SQLiteService.InsertAsync(torqueReferences.flanges, x).ConfigureAwait(false);
-                await SQLiteService.InsertAsync(torqueReferences.adaptors, x).ConfigureAwait(false);
-                await SQLiteService.InsertAsync(torqueReferences.gaskets, x).ConfigureAwait(false);
-                await SQLiteService.InsertAsync(torqueReferences.wagas, x).ConfigureAwait(false);
+                await SQLiteService.InsertAsync<Flange>(torqueReferences.flanges, x).ConfigureAwait(false);
+                await SQLiteService.InsertAsync<Adaptor>(torqueReferences.adaptors, x).ConfigureAwait(false);
+                await SQLiteService.InsertAsync<Gasket>(torqueReferences.gaskets, x).ConfigureAwait(false);
+                await SQLiteService.InsertAsync<WAGA>(torqueReferences.wagas, x).ConfigureAwait(false);
             });
         }
 
