@@ -233,9 +233,9 @@ namespace TraceApp.Utils
 
                 if (App.CurrentApp.MainPage is AppShell && name.Contains(nameof(WelcomeView)))
                 {
+                    await Shell.Current.Navigation.PopToRootAsync();
                     var currentPage = (App.CurrentApp.MainPage as AppShell)?.CurrentPage;
                     var welcomeView = currentPage as WelcomeView;
-                    await Shell.Current.Navigation.PopToRootAsync();
                     welcomeView?.NavigatedToRoot(parameters);
                     return;
                 }

@@ -241,12 +241,12 @@ namespace TraceApp.ViewModels
                 if (parameters.TryGetValueAs("FromHistory", out bool result))
                     IsFromHistory = result;
 
-                // SelectedBolt is filled straight from the parameter when present; otherwise it
-                // keeps its earlier value while bolt 1 becomes the current measurement.
+                // SelectedBolt is filled straight from the parameter when present; otherwise bolt 1
+                // is both the selected bolt and the current measurement.
                 if (parameters.TryGetValueAs("SelectedBolt", out SelectedBolt))
                     CurrentMeasurement = TorqueMeasurements.Find(x => x.Name == SelectedBolt);
                 else
-                    CurrentMeasurement = TorqueMeasurements.Find(x => x.Name == 1);
+                    CurrentMeasurement = TorqueMeasurements.Find(x => x.Name == (SelectedBolt = 1));
 
                 BoltData.Clear();
 

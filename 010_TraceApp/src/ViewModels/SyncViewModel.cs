@@ -240,6 +240,8 @@ namespace TraceApp.ViewModels
         {
             return new StepWorkflow()
                 .AddStubStep(GetRealScanIdWorkFlow())
+                .AddStubStep(new StepWorkflow().SetStepAction(() =>
+                    SendData("Tracking", _scanService.GetTrackingCountAsync, _scanService.SendTrackingDataAsync, 15)))
                 .SetStepAction(async () =>
                 {
                     await _torqueService.SyncTorque().ConfigureAwait(false);

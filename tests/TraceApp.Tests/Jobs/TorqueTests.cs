@@ -1,0 +1,317 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using TraceApp.Abstract;
+using TraceApp.Business;
+using TraceApp.Model;
+using TraceApp.Resx;
+using TraceApp.Tests.Business;
+using TraceApp.UserControl;
+using TraceApp.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace TraceApp.Tests.Jobs
+{
+    /// <summary>
+    /// J12 torque of bolted joints and J13 NDT reference, from WorkView of an asset opened from
+    /// Welcome's list, against the test server.
+    /// </summary>
+    [Collection(AppDataFolder.Name)]
+    public class TorqueTests : IClassFixture<AppSession>
+    {
+        private readonly AppSession _session;
+
+        public TorqueTests(AppSession session)
+        {
+            _session = session;
+        }
+
+        [Fact]
+        public async Task AFlangeIsTorquedBoltByBoltSavedSyncedAndReadBackAsHistory()
+        {
+            AppSession.Server.RequireAzurite();
+            var (id, work) = await OpenAssetAsync(_session, "FL-D110");
+            work.GotoNMCommand.Execute(null);
+            var manual = await PageAsync<NMManualTorqueViewModel>(_session);
+            Type(AppResources.torque_brand, "TorqueCo");
+            Type(AppResources.torque_model, "TW-200");
+            Type(AppResources.torque_serialnumber, "SN-1");
+            await TakeToolPictureAsync(manual);
+            manual.NextCommand.Execute(null);
+
+            // The asset is a flange of list-flanges (8 bolts); the gasket typed in sets the torque.
+            var settings = await PageAsync<NMSettingsViewModel>(_session);
+            Assert.Equal(("8", true), (settings.NbBolts, settings.TorqueAssembly.FlangeInDatabase));
+            Type(AppResources.gasket_ean, "GK-D110");
+            await _session.WaitUntilAsync(() => settings, x => x.TorqueValue == "35");
+            Assert.Equal("EPDM", settings.TorqueAssembly.GasketType);
+            settings.NextCommand.Execute(null);
+            Assert.Equal(AppResources.torque_regulation_info, (await _session.AnswerAsync()).Message);
+            var overview = await TorqueBoltsAsync(0.5, 0.5, 0.8, 0.5, 0.5, 0.5, 0.5, 0.5);
+            var red = (Color)Application.Current.Resources["dark_red"];
+            Assert.Equal(new[] { 3 }, overview.TorqueMeasurements.Where((x, i) => overview.Colors[i] == red).Select(x => x.Name));
+            overview.SaveCommand.Execute(null);
+            await _session.AnswerAsync();
+            work = await PageAsync<WorkViewModel>(_session, x => x != work);
+            Assert.Contains(_session.DeviceLog("toasts.log"), x => x.EndsWith(AppResources.torque_seq_saved));
+            Assert.Contains(work.WorkViewButtonBindings, x => x.SecondaryText == AppResources.completed + " : 1");
+
+            await SyncAsync(_session);
+            var torque = (JObject)(await AppSession.Server.StateAsync())["Torques"].Single(x => (string)x["asset_id"] == id);
+            Assert.Equal(("FL-D110", "GK-D110", "EPDM"), ((string)torque["flange_id"], (string)torque["gasket_id"], (string)torque["gasket_type"]));
+            Assert.Equal((35.0, 3.5), ((double)torque["torque_target"], (double)torque["torque_range"]));
+            var sent = torque["measurements"].Single();
+            Assert.Equal(("TorqueCo", "SN-1"), ((string)sent["tool_brand"], (string)sent["tool_serial_number"]));
+            Assert.Equal(new[] { 35, 35, 43.1, 35, 35, 35, 35, 35 }, sent["torque_measurements"].Select(x => (double)x));
+            var upload = _session.Resolve<IUploadService>();
+            Assert.True(await (await upload.GetContainerUrlToken()).GetBlockBlobReference((string)sent["tool_picture_url"]).ExistsAsync());
+
+            // Torqued already: the torque button opens the history of the joint.
+            work.GotoNMCommand.Execute(null);
+            var history = await PageAsync<NMHistoryViewModel>(_session);
+            Assert.Equal(("Alex Martin", "TorqueCo", 43.1), (history.CurrentUsername, history.CurrentMeasurement.ToolBrand, history.TorqueMeasurements.Single(x => x.Name == 3).Value));
+            history.InfoCommand.Execute(null);
+            var info = await PageAsync<NMInfoViewModel>(_session);
+            Assert.Equal(("TW-200", "SN-1"), (info.Model, info.SerialNumber));
+            Assert.NotNull(info.ToolPicture);
+        }
+
+        [Fact]
+        public async Task AnotherTorqueOfAJointStartsAtItsFirstBoltAndJoinsItsHistory()
+        {
+            AppSession.Server.RequireAzurite();
+            var (_, work) = await OpenAssetAsync(_session, "FL-D110");
+            work.GotoNMCommand.Execute(null);
+            var manual = await PageAsync<NMManualTorqueViewModel>(_session);
+            await TakeToolPictureAsync(manual);
+            manual.NextCommand.Execute(null);
+            var settings = await PageAsync<NMSettingsViewModel>(_session);
+            settings.TorqueValue = "50";
+            settings.NextCommand.Execute(null);
+            await _session.AnswerAsync();
+            (await TorqueBoltsAsync(Enumerable.Repeat(0.5, 8).ToArray())).SaveCommand.Execute(null);
+            await _session.AnswerAsync();
+            (await PageAsync<WorkViewModel>(_session, x => x != work)).GotoNMCommand.Execute(null);
+
+            // New from the history: the tool is kept and the bolts of the last torque come back.
+            (await PageAsync<NMHistoryViewModel>(_session)).NewCommand.Execute(null);
+            manual = await PageAsync<NMManualTorqueViewModel>(_session, x => x != manual && x.ToolPicture != null);
+            manual.NextCommand.Execute(null);
+            var bolt = await PageAsync<NMBoltViewModel>(_session);
+            Assert.Equal((1, 8, 50.0), (bolt.CurrentMeasurement.Name, bolt.TorqueMeasurements.Count, bolt.TorqueLimits[TorqueMeasurement.LimitLevel.VALID_LEVEL].Target));
+            bolt.NextCommand.Execute(null);
+            Assert.Equal(2, bolt.CurrentMeasurement.Name);
+            (await TorqueBoltsAsync(Enumerable.Repeat(0.8, 7).ToArray())).SaveCommand.Execute(null);
+            await _session.AnswerAsync();
+            (await PageAsync<WorkViewModel>(_session, x => x != work)).GotoNMCommand.Execute(null);
+            var history = await PageAsync<NMHistoryViewModel>(_session);
+            Assert.Equal((1, 0), (history.TorqueNavigation.Previous, history.TorqueNavigation.Next));
+            history.PreviousCommand.Execute(null);
+            Assert.Equal((0, 1, 50.0), (history.TorqueNavigation.Previous, history.TorqueNavigation.Next, history.TorqueMeasurements[1].Value));
+        }
+
+        [Fact]
+        public async Task TheSettingsRefuseWhatCannotBeTorquedAndATwoSidedFlangeTakesItsSide()
+        {
+            AppSession.Server.RequireAzurite();
+            var (_, work) = await OpenAssetAsync(_session, "753911106");
+            work.GotoNMCommand.Execute(null);
+            var manual = await PageAsync<NMManualTorqueViewModel>(_session);
+            manual.ClearCommand.Execute(null);
+            manual.NextCommand.Execute(null);
+            Assert.Equal(AppResources.tool_picture, (await _session.AnswerAsync()).Message);
+            await TakeToolPictureAsync(manual);
+            manual.NextCommand.Execute(null);
+
+            // The asset is in none of the reference lists: the user is asked what it is.
+            Assert.Equal(new[] { "Flange", "Adaptor", "Gasket" }, (await _session.AnswerAsync("cancel")).Buttons);
+            var settings = await PageAsync<NMSettingsViewModel>(_session);
+            var refusals = new[]
+            {
+                ("", "", AppResources.manualTorque + " " + AppResources.numberofbolts + " " + AppResources.empty),
+                ("x", "8", AppResources.manualTorque + " " + AppResources.invalid),
+                ("35", "5", AppResources.numberofbolts + " " + AppResources.invalid),
+            };
+            foreach (var (torque, bolts, alert) in refusals)
+            {
+                (settings.TorqueValue, settings.NbBolts) = (torque, bolts);
+                settings.NextCommand.Execute(null);
+                Assert.Equal(alert, (await _session.AnswerAsync()).Message);
+            }
+
+            Type(AppResources.flange_ean, "WG-D110");
+            await _session.WaitUntilAsync(() => settings, x => x.TorqueValue == "40");
+            Assert.Equal(("4", true), (settings.NbBolts, settings.TorqueAssembly.TwoSided));
+            settings.SideClickedCommand.Execute("2");
+            await _session.WaitUntilAsync(() => settings, x => x.TorqueValue == "60");
+            settings.NextCommand.Execute(null);
+            await _session.AnswerAsync();
+            var bolt = await PageAsync<NMBoltViewModel>(_session);
+            Assert.Equal("2", bolt.TorqueAssembly.Side);
+            Assert.Equal(new[] { 1, 3, 2, 4 }, bolt.TorqueMeasurements.Select(x => x.Name));
+        }
+
+        [Fact]
+        public async Task AnNdtReferenceIsRecordedKeptAndSynced()
+        {
+            var (id, work) = await OpenAssetAsync(_session, "753911106");
+            work.GotoNDTCommand.Execute(null);
+            var ndt = await PageAsync<NDTViewModel>(_session);
+            Assert.Equal((true, false), (ndt.IsValidVisible, ndt.IsDeleteVisible));
+            ndt.ValidateCommand.Execute(null);
+            Assert.EndsWith(AppResources.enter_ndt_ref, _session.DeviceLog("toasts.log").Last());
+            ndt.NdtRef.Model = "NDT-2024-77";
+            ndt.ValidateCommand.Execute(null);
+            Assert.Equal((false, true), (ndt.IsValidVisible, ndt.IsDeleteVisible));
+
+            ndt.GoToWorkCommand.Execute(null);
+            work = await PageAsync<WorkViewModel>(_session, x => x != work);
+            Assert.Equal(ViewBindingAggregators.WorkButtonStatus.Completed, work.WorkViewButtonBindings.Single(x => x.ButtonType == global::TraceApp.Model.SQLTableModel.FlowKey.Ndt).WorkButtonStatus);
+            await SyncAsync(_session);
+            var tracking = (await AppSession.Server.StateAsync())["Trackings"].Single(x => (string)x["Id"] == id)["Tracking"];
+            Assert.Contains(tracking["Data"], x => (int)x["Type"] == (int)GenericType.NDTRef && (string)x["Value"] == "NDT-2024-77");
+
+            work.GotoNDTCommand.Execute(null);
+            ndt = await PageAsync<NDTViewModel>(_session, x => x != ndt);
+            Assert.Equal(("NDT-2024-77", true), (ndt.NdtRef.Model, ndt.IsDeleteVisible));
+            ndt.DeleteCommand.Execute(null);
+            await _session.AnswerAsync();
+            Assert.Null(await EventuallyAsync(() => _session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.NDTRef), x => x == null));
+        }
+
+        /// <summary>
+        /// A new asset stored as the virtual QR screen stores one (its scan and its QR text), then
+        /// opened from Welcome's list (flyout Home reloads it).
+        /// </summary>
+        internal static async Task<(string Id, WorkViewModel Work)> OpenAssetAsync(AppSession session, string artRef)
+        {
+            var id = "GF" + Guid.NewGuid().ToString("N").Substring(0, 15).ToUpperInvariant();
+            await session.Resolve<IScanService>().AddNewScanAsync(42, "device", id, artRef, "", "", "");
+            await session.Resolve<IGenericDataService>().AddGenericDataAsync(42, "device", id, GenericType.WP, $"HTTP://QR-UT.COM?{id}&ART={artRef}&TR1=&TR2=&BAT=&FU1=&TR3=&TR4=&FU2=");
+            ((AppShell)Shell.Current).HomeCommand.Execute(null);
+            var welcome = await PageAsync<WelcomeViewModel>(session);
+            welcome.ProductClickCommand.Execute(await session.WaitUntilAsync(() => welcome.ProductList.FirstOrDefault(x => x.Id == id)));
+            return (id, await PageAsync<WorkViewModel>(session));
+        }
+
+        /// <summary>
+        /// Flyout Sync, until its "done" toast.
+        /// </summary>
+        internal static async Task SyncAsync(AppSession session)
+        {
+            var toasts = session.DeviceLog("toasts.log").Length;
+            ((AppShell)Shell.Current).SyncCommand.Execute(null);
+            await session.WaitUntilAsync(() => session.DeviceLog("toasts.log").Skip(toasts).FirstOrDefault(x => x.EndsWith(AppResources.sync_done)));
+        }
+
+        /// <summary>
+        /// AppSession.WaitForPageAsync, or the shown page's view model once its appearing ended
+        /// before AppSession watched it (all its awaits done at once: the page joins the app's
+        /// tree after its appearing is sent, so AppSession never sees the end).
+        /// </summary>
+        internal static async Task<TModel> PageAsync<TModel>(AppSession session, Func<TModel, bool> condition = null) where TModel : ViewModelBase
+        {
+            try
+            {
+                return await session.WaitForPageAsync(condition, TimeSpan.FromSeconds(5));
+            }
+            catch (TimeoutException)
+            {
+                return await session.WaitUntilAsync(() => (session.ShownPage as ContentPageBase)?.Model as TModel, condition);
+            }
+        }
+
+        private static async Task<T> EventuallyAsync<T>(Func<Task<T>> value, Func<T, bool> condition)
+        {
+            for (var i = 0; ; i++)
+            {
+                var current = await value();
+                if (condition(current) || i == 400)
+                {
+                    return current;
+                }
+                await Task.Delay(50);
+            }
+        }
+
+        private async Task TakeToolPictureAsync(NMManualTorqueViewModel manual)
+        {
+            _session.WriteDeviceFile("photo.jpg", await AppSession.Server.Http.GetByteArrayAsync(AppSession.Server.Url + "/files/tool.jpg"));
+            manual.TakePictureCommand.Execute(null);
+            await _session.WaitUntilAsync(() => manual.ToolPicture);
+        }
+
+        /// <summary>
+        /// On the shown NMBoltView, each value set on its slider (0..1 over the error and valid
+        /// bands) for the current bolt, then Next; the overview once the last bolt is passed.
+        /// </summary>
+        private async Task<NMOverviewViewModel> TorqueBoltsAsync(params double[] slider)
+        {
+            var bolt = await PageAsync<NMBoltViewModel>(_session);
+            foreach (var value in slider)
+            {
+                ((Element)_session.ShownPage).Descendants().OfType<Slider>().Single().Value = value;
+                bolt.NextCommand.Execute(null);
+            }
+            return await PageAsync<NMOverviewViewModel>(_session);
+        }
+
+        /// <summary>
+        /// Types text into the shown page's entry of that placeholder.
+        /// </summary>
+        private void Type(string placeholder, string text)
+        {
+            ((Element)_session.ShownPage).Descendants().OfType<GfEntry>().Single(x => x.Placeholder == placeholder).Text = text;
+        }
+    }
+
+    /// <summary>
+    /// The app signed in on the licence of the server's list whose Torque flag is off.
+    /// </summary>
+    public sealed class NoTorqueLicenceSession : IAsyncLifetime
+    {
+        public AppSession Session { get; } = new AppSession();
+
+        public async Task InitializeAsync()
+        {
+            var entry = await Session.LaunchAsync();
+            entry.LoginCommand.Execute(null);
+            await Session.WaitUntilAsync(() => entry, x => x.EnableSelectionPanel);
+            entry.SelectedLicence = entry.LicencesItems.Single(x => !x.enable_torque);
+            entry.NextCommand.Execute(null);
+            var welcome = Session.WaitForPageAsync<WelcomeViewModel>();
+            while (!welcome.IsCompleted)
+            {
+                (await Dialogs.NextAsync(TimeSpan.FromMilliseconds(200)))?.Answer(null);
+            }
+            await welcome;
+        }
+
+        public Task DisposeAsync() => Session.DisposeAsync();
+    }
+
+    [Collection(AppDataFolder.Name)]
+    public class TorqueLicenceTests : IClassFixture<NoTorqueLicenceSession>
+    {
+        private readonly AppSession _session;
+
+        public TorqueLicenceTests(NoTorqueLicenceSession session)
+        {
+            _session = session.Session;
+        }
+
+        [Fact]
+        public async Task WithoutTheTorqueFlagTheTorqueButtonOnlySaysSo()
+        {
+            var (_, work) = await TorqueTests.OpenAssetAsync(_session, "FL-D110");
+            Assert.False(work.AcceptGoToTorque);
+            work.GotoNMCommand.Execute(null);
+            Assert.Equal(AppResources.disabled_feature, (await _session.AnswerAsync()).Message);
+            await Task.Delay(500);
+            Assert.Same(work, _session.ShownPage.BindingContext);
+        }
+    }
+}
