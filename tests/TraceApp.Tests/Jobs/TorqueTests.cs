@@ -10,7 +10,6 @@ using TraceApp.Tests.Business;
 using TraceApp.UserControl;
 using TraceApp.ViewModels;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace TraceApp.Tests.Jobs
@@ -281,13 +280,7 @@ namespace TraceApp.Tests.Jobs
             entry.LoginCommand.Execute(null);
             await Session.WaitUntilAsync(() => entry, x => x.EnableSelectionPanel);
             entry.SelectedLicence = entry.LicencesItems.Single(x => !x.enable_torque);
-            entry.NextCommand.Execute(null);
-            var welcome = Session.WaitForPageAsync<WelcomeViewModel>();
-            while (!welcome.IsCompleted)
-            {
-                (await Dialogs.NextAsync(TimeSpan.FromMilliseconds(200)))?.Answer(null);
-            }
-            await welcome;
+            await Session.NextAsync(entry);
         }
 
         public Task DisposeAsync() => Session.DisposeAsync();
