@@ -10,8 +10,8 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Tests.Business;
-using TraceApp.Utils;
 using TraceApp.Tests.Server;
+using TraceApp.Utils;
 using TraceApp.ViewModels;
 using TraceApp.Views;
 using Xamarin.Forms.Platform.Android;
@@ -144,8 +144,6 @@ namespace TraceApp.Tests.Jobs
             _session = session;
         }
 
-        private static TraceServerFixture Server => AppSession.Server;
-
         [Fact]
         public async Task TheFirstSessionDownloadsEverythingAndTheNextOnlyWhatChanged()
         {
@@ -170,9 +168,18 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal((8, 50), (await torque.GetBoltNumberAsync("FL-D160"), await torque.GetReferenceTorqueAsync("GK-D160")));
             Assert.Equal(3, await _session.Resolve<IProductService>().GetTotalProductAsync());
         }
+    }
+
+    /// <summary>
+    /// J2's error paths, in a session of their own: they refuse every session's tokens.
+    /// </summary>
+    [Collection(AppDataFolder.Name)]
+    public class SessionStartErrorJobTests
+    {
+        private static TraceServerFixture Server => AppSession.Server;
 
         [Fact]
-        public async Task A401IsAnsweredByARefreshAndAnUnreachableServerTakesTheOfflineBranch()
+        public async Task A401IsAnsweredByARefreshARefusedOneByItsMessageAndAnUnreachableServerTakesTheOfflineBranch()
         {
             using (var session = await AppSession.StartAsync())
             {
@@ -183,6 +190,12 @@ namespace TraceApp.Tests.Jobs
                 await session.Resolve<INavigationService>().NavigateAsync<DownloadWaiterViewModel>();
                 await session.WelcomeAsync();
                 Assert.NotEqual(before, (await store.GetCredential()).TokenValue);
+
+                // The refresh refused too: the session says so, then goes on with what is kept.
+                await Server.Http.PostAsync(Server.Url + "/test/expire-tokens?refresh=true", null);
+                await session.Resolve<INavigationService>().NavigateAsync<DownloadWaiterViewModel>();
+                Assert.Equal(AppResources.wrong_login, (await session.AnswerAsync()).Message);
+                await session.WelcomeAsync();
 
                 await Server.Http.PostAsync(Server.Url + "/test/unreachable", null);
                 try
@@ -265,7 +278,7 @@ namespace TraceApp.Tests.Jobs
                 var sure = await session.WaitUntilAsync(() => Dialogs.Pending.FirstOrDefault());
                 Assert.NotNull(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
                 sure.Answer(AppResources.yes);
-                var entry = await session.WaitUntilAsync(() => (session.ShownPage as EntryPointView)?.Model, x => x.EnableLoginButton);
+                await session.WaitUntilAsync(() => (session.ShownPage as EntryPointView)?.Model, x => x.EnableLoginButton);
                 Assert.False(await session.Resolve<IAccountStoreService>().CheckCredentialAvailableAsync());
                 Assert.Null(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
                 Assert.Equal(0, await session.Resolve<IProductService>().GetTotalProductAsync());
