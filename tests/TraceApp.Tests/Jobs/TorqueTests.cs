@@ -45,8 +45,8 @@ namespace TraceApp.Tests.Jobs
             var settings = await PageAsync<NMSettingsViewModel>(_session);
             Assert.Equal(("8", true), (settings.NbBolts, settings.TorqueAssembly.FlangeInDatabase));
             Type(AppResources.gasket_ean, "GK-D110");
-            await _session.WaitUntilAsync(() => settings, x => x.TorqueValue == "35");
-            Assert.Equal("EPDM", settings.TorqueAssembly.GasketType);
+            // The torque is set first, the gasket's type after it.
+            await _session.WaitUntilAsync(() => settings, x => x.TorqueValue == "35" && x.TorqueAssembly.GasketType == "EPDM");
             settings.NextCommand.Execute(null);
             Assert.Equal(AppResources.torque_regulation_info, (await _session.AnswerAsync()).Message);
             var overview = await TorqueBoltsAsync(0.5, 0.5, 0.8, 0.5, 0.5, 0.5, 0.5, 0.5);
