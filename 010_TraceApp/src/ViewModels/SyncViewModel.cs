@@ -250,7 +250,9 @@ namespace TraceApp.ViewModels
                 })
                 .AddStubStep(new StepWorkflow().SetStepAction(async () =>
                 {
-                    await SendData("Tracking", _scanService.GetTrackingCountAsync, _scanService.SendTrackingDataAsync, Constant.Limit.Tracking).ConfigureAwait(false);
+                    await _torqueService.SyncTorque().ConfigureAwait(false);
+                    ProgressBar.ProgressTitle = AppResources.sync_torque;
+                    PerformOneStep();
                 }));
         }
 
