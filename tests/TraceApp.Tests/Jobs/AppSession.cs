@@ -40,6 +40,7 @@ namespace TraceApp.Tests.Jobs
         private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
         private readonly ConditionalWeakTable<Page, object> _watched = new ConditionalWeakTable<Page, object>();
         private readonly ConditionalWeakTable<Page, object> _late = new ConditionalWeakTable<Page, object>();
+        private EntryPointView _entry;
 
         // Set once the page's first OnNavigatingTo is over.
         private static readonly FieldInfo s_navigatedTo = typeof(ContentPageBase).GetField("_navigatedTo", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -166,7 +167,7 @@ namespace TraceApp.Tests.Jobs
         public async Task<WelcomeViewModel> WelcomeAsync()
         {
             var welcome = await WaitUntilAsync(() => ShownPage is WelcomeView || Dialogs.Pending.Count == 0
-                ? Appeared<WelcomeViewModel>()
+                ? EntryDone() ? Appeared<WelcomeViewModel>() : null
                 : throw new InvalidOperationException("Sign-in stopped on " + Dialogs.Pending[0]));
             var user = Resolve<IUiService>().GetProperty<User>("UserProperty");
             var certificates = await Resolve<IUserService>().GetCurrentCertificatesAsync(user.UserId);
@@ -195,6 +196,10 @@ namespace TraceApp.Tests.Jobs
         {
             return WaitUntilAsync(Appeared<TModel>, condition, timeout);
         }
+
+        // EntryPointView's first navigation ends a second after the start by clearing the history
+        // of the shell then shown, which would take pages a test had opened by then.
+        private bool EntryDone() => _entry == null || (bool)s_navigatedTo.GetValue(_entry);
 
         private TModel Appeared<TModel>() where TModel : ViewModelBase =>
             ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || _late.TryGetValue(page, out _) && (bool)s_navigatedTo.GetValue(page))
@@ -272,6 +277,7 @@ namespace TraceApp.Tests.Jobs
         private void Start()
         {
             Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
+            _entry = ShownPage as EntryPointView;
             App.DescendantAdded += (s, e) => Watch(e.Element, false);
             App.PageAppearing += (s, page) => Watch(page, true);
         }

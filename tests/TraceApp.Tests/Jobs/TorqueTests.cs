@@ -165,6 +165,7 @@ namespace TraceApp.Tests.Jobs
             ndt.NdtRef.Model = "NDT-2024-77";
             ndt.ValidateCommand.Execute(null);
             Assert.Equal((false, true), (ndt.IsValidVisible, ndt.IsDeleteVisible));
+            await EventuallyAsync(() => _session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.NDTRef), x => x != null);
 
             ndt.GoToWorkCommand.Execute(null);
             work = await PageAsync<WorkViewModel>(_session, x => x != work);
