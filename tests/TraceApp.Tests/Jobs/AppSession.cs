@@ -119,12 +119,6 @@ namespace TraceApp.Tests.Jobs
             Console.SetOut(_logWriter);
             Start();
             var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
-            // Its first navigation ends a second later by clearing the history of the Shell then
-            // shown (Welcome's, once signed in): waited for, as a user's sign-in would.
-            var page = (ContentPageBase)ShownPage;
-            var over = false;
-            page.OnPageAppearingDone += (s, e) => over |= (bool)s_navigatedTo.GetValue(page);
-            await WaitUntilAsync(() => over ? entry : null);
             var initialization = Resolve<IInitializationService>();
             await initialization.DeleteAllTable();
             await initialization.CreateAllTable();
