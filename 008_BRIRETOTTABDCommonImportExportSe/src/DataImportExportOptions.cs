@@ -79,7 +79,7 @@ namespace BRIRETO.TT.ABD.Common.ImportExportServices
         {
             TypeNameHandling = TypeNameHandling.Auto,
             MissingMemberHandling = MissingMemberHandling.Error,
-            MetadataPropertyHandling = MetadataPropertyHandling.Ignore,            
+            MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead,
         };
     }
 }

@@ -390,6 +390,10 @@ namespace TraceApp
                 {
                     CurrentApp.Container.Resolve<IIncomingUriParser>().HandleUri(new Uri($"tracktracescheme://com.teltalin.trace-app" + url));
                 }
+                else if (url.Length > 0)
+                {
+                    CurrentApp.Container.Resolve<IIncomingUriParser>().HandleUri(new Uri(url));
+                }
             }
              catch (Exception)
              {

@@ -310,7 +310,7 @@ app.MapGet("/api/v1/login-related-data", (HttpContext ctx) =>
     var regions = new JArray(state.Arr("regions").OfType<JObject>().Where(x => licences.Any(l => J.Same(J.Get(l, "region_id"), J.Get(x, "id")))).Select(x => x.DeepClone()));
     foreach (JObject region in regions)
     {
-        region["tracking_url"] = BaseUrl(ctx.Request);
+        region["tracking_url"] = BaseUrl(ctx.Request).TrimEnd('/');
     }
     var installers = state.Arr("installers").OfType<JObject>().Where(x => licences.Any(l => J.Same(J.Get(l, "id"), J.Get(x, "licence_id"))));
     return Json(ctx, new JObject { ["regions"] = regions, ["licences"] = new JArray(licences), ["installers"] = new JArray(installers) });

@@ -13,7 +13,7 @@ namespace TraceApp.Tests.Server
             var selection = await SignInAsync(10, 101);
 
             // The region's tracking_url is the server itself; the licence keeps its flags.
-            Assert.Equal(Server.Url + "/", selection.Region.tracking_url);
+            Assert.Equal(Server.Url, selection.Region.tracking_url);
             Assert.Equal(("Pipeworks Full", true, "South Crew"), (selection.Licence.name, selection.Licence.enable_torque, selection.Installer.name));
             var user = await Get<IUserService>().GetAndSaveUserAsync();
             Assert.Equal((42, "amartin"), (user.UserId, (await Get<IUserService>().CheckUserAsync("AMARTIN", true)).Login));
