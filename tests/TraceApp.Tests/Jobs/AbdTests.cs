@@ -3,15 +3,20 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Android.Content;
+using AndroidHost;
 using BRIRETO.TT.ABD.Common.DTO.Common;
 using BRIRETO.TT.ABD.Common.DTO.Data;
 using BRIRETO.TT.ABD.Common.ImportExportServices;
 using LanriVex.Extensions;
+using TraceApp.Abstract;
 using TraceApp.Business;
+using TraceApp.Business.Services;
+using TraceApp.Droid;
 using TraceApp.Resx;
 using TraceApp.Tests.Business;
 using TraceApp.Utils;
 using TraceApp.ViewModels;
+using TraceApp.Views;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 using Xunit;
@@ -35,7 +40,8 @@ namespace TraceApp.Tests.Jobs
                 session.WriteDeviceFile("packages.txt", DrawingApp + "\n");
                 ((AppShell)session.App.MainPage).AbdCommand.Execute(null);
                 var list = await session.WaitForPageAsync<ABDViewModel>(x => !x.IsRefreshing);
-                Assert.Equal("Harbour Road main line", Assert.Single(list.ABDItemList).DrawingName);
+                Assert.Equal("Harbour Road main line", list.ABDItemList.Single(x => x.Id == "sketch-0001").DrawingName);
+                var count = list.ABDItemList.Count;
 
                 list.GoToNewABDCommand.Execute(null);
                 var form = await session.WaitForPageAsync<NewABDViewModel>();
@@ -52,11 +58,10 @@ namespace TraceApp.Tests.Jobs
                 drawing.Measurements.POIs.Add(new AssetPoint { Id = "A1", AssetId = "GF1", LocalPosition = new Vector3 { X = 1, Z = 2 }, WorldPosition = new LatitudeLongitudeAltitude { Latitude = 47.5, Longitude = 8.7 } });
                 drawing.Measurements.POIs.Add(new ReferencePoint { Id = "R1", LocalPosition = new Vector3 { X = 3, Z = 4 }, WorldPosition = new LatitudeLongitudeAltitude { Latitude = 47.6, Longitude = 8.8 } });
                 drawing.Measurements.POIs.Add(new PointOfInterest { Id = "P1", LocalPosition = new Vector3 { X = 5, Z = 6 } });
-                var data = WebUtility.UrlEncode(new DataImportExportOptions().ExportSerialization(drawing).CompressGZip().ToBase64());
-                Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("com.teltalin.traceapp://ABD/sketch?data=" + data)));
+                Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(SketchLink(drawing))));
                 var shown = await session.WaitForPageAsync<ABDViewModel>(x => x != list && !x.IsRefreshing);
                 var item = shown.ABDItemList.Single(x => x.Id == drawing.DataId);
-                Assert.Equal(("Quay branch", 2), (item.DrawingName, shown.ABDItemList.Count));
+                Assert.Equal(("Quay branch", count + 1), (item.DrawingName, shown.ABDItemList.Count));
                 var posted = (await AppSession.Server.StateAsync())["Sketches"].Single(x => (string)x["DataId"] == drawing.DataId);
                 Assert.Equal(3, posted["Measurements"]["POIs"].Count());
                 Assert.Contains("Short\t" + AppResources.abddrawing_sent_to_server, session.DeviceLog("toasts.log"));
@@ -84,7 +89,7 @@ namespace TraceApp.Tests.Jobs
                 await session.WaitForPageAsync<ABDViewModel>();
                 shown.ABDItemList.Single(x => x.Id == "sketch-0001").DeleteCommand.Execute(null);
                 await session.AnswerAsync();
-                await session.WaitUntilAsync(() => shown, x => x.ABDItemList.Count == 1);
+                await session.WaitUntilAsync(() => shown, x => x.ABDItemList.Count == count);
                 shown.RetrieveAbdCommand.Execute(null);
                 var search = await session.WaitForPageAsync<ABDSearchViewModel>();
                 search.SearchRequest.SketchNumber = "SK-001";
@@ -93,10 +98,65 @@ namespace TraceApp.Tests.Jobs
                 Assert.Equal("Harbour Road main line", Assert.Single(results.Results).DrawingName);
                 results.Results[0].ClickCommand.Execute(null);
                 results.AddCommand.Execute(null);
-                await session.WaitForPageAsync<ABDViewModel>(x => x == shown && x.ABDItemList.Count == 2);
-                Assert.Equal(2, (await session.Resolve<IABDService>().GetAllABD()).Count);
+                await session.WaitForPageAsync<ABDViewModel>(x => x == shown && x.ABDItemList.Count == count + 1);
+                Assert.Equal(count + 1, (await session.Resolve<IABDService>().GetAllABD()).Count);
             }
         }
+
+        [Fact]
+        public async Task TheHandOffNeedsADrawingNameAndTheDrawingAppWhoseLinkStartsTheClosedAppAgain()
+        {
+            using (var session = await AppSession.StartAsync())
+            {
+                ((AppShell)session.App.MainPage).AbdCommand.Execute(null);
+                (await session.WaitForPageAsync<ABDViewModel>(x => !x.IsRefreshing)).GoToNewABDCommand.Execute(null);
+                var form = await session.WaitForPageAsync<NewABDViewModel>();
+                form.NextCommand.Execute(null);
+                Assert.Equal(AppResources.newABDMissingFields, (await session.AnswerAsync()).Message);
+                // The name alone will do; the drawing app is not installed: its store page.
+                form.DrawingName.Model = "Night shift";
+                form.NextCommand.Execute(null);
+                Assert.Equal(AppResources.abdapp_is_missing, (await session.AnswerAsync()).Message);
+                Assert.Equal(new[] { "market://details?id=" + DrawingApp }, session.DeviceLog("launches.log"));
+
+                // The app was closed meanwhile: the drawing app's link starts it, signed in again.
+                var drawing = new Data { DataId = Guid.NewGuid().ToString(), Name = "Night shift" };
+                session.Device.Stop();
+                session.Resolve<ILocalDataBase>().Dispose();
+                var device = AndroidDevice.Launch(typeof(MainActivity).Assembly, SketchLink(drawing));
+                try
+                {
+                    Assert.Equal(AppResources.caution, (await session.AnswerAsync()).Title);
+                    await session.WaitUntilAsync(() => session.App.MainPage is AppShell ? (session.ShownPage as ContentPageBase)?.Model as ABDViewModel : null,
+                        x => !x.IsRefreshing && x.ABDItemList.Any(y => y.Id == drawing.DataId));
+                    Assert.Contains((await AppSession.Server.StateAsync())["Sketches"], x => (string)x["DataId"] == drawing.DataId);
+                }
+                finally
+                {
+                    device.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task WithoutTheLicencesAbdFlagTheDrawingsStayShut()
+        {
+            using (var session = new AppSession())
+            {
+                var entry = await session.LaunchAsync();
+                entry.LoginCommand.Execute(null);
+                await session.WaitUntilAsync(() => entry, x => x.EnableSelectionPanel);
+                entry.SelectedLicence = entry.LicencesItems.Single(x => !x.enable_abd);
+                Assert.False((await session.NextAsync(entry)).AcceptGoToABD);
+                ((AppShell)session.App.MainPage).AbdCommand.Execute(null);
+                Assert.Equal(AppResources.disabled_feature, (await session.AnswerAsync()).Message);
+                Assert.IsType<WelcomeView>(session.ShownPage);
+            }
+        }
+
+        // The link the drawing app opens the app with: the drawing as gzip-compressed JSON in base64.
+        private static string SketchLink(Data drawing) =>
+            "com.teltalin.traceapp://ABD/sketch?data=" + WebUtility.UrlEncode(new DataImportExportOptions().ExportSerialization(drawing).CompressGZip().ToBase64());
 
         private static object Value(object item, string path) => item.GetType().GetProperty(path).GetValue(item);
     }

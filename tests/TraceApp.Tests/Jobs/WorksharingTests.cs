@@ -5,8 +5,10 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TraceApp.Business;
+using TraceApp.Resx;
 using TraceApp.Tests.Business;
 using TraceApp.ViewModels;
+using TraceApp.Views;
 using Xunit;
 
 namespace TraceApp.Tests.Jobs
@@ -64,6 +66,26 @@ namespace TraceApp.Tests.Jobs
                 selection = await session.WaitForPageAsync<WorksharingAssetSelectionViewModel>(x => !x.IsLoading);
                 Assert.Equal((19, 19), (selection.TotalAssetCount, selection.AssetList.Count));
                 Assert.DoesNotContain(selection.AssetList, x => chosen.Contains(x.Id));
+            }
+        }
+
+        [Fact]
+        public async Task TheFilterRefusesAReversedDateRangeAndSaysWhenNothingMatches()
+        {
+            using (var session = await AppSession.StartAsync())
+            {
+                (await session.WaitForPageAsync<WelcomeViewModel>()).FilterAssetsCommand.Execute(null);
+                var filter = await session.WaitForPageAsync<WorksharingFilterAssetViewModel>(x => !x.IsLoading);
+                var toasts = session.DeviceLog("toasts.log").Length;
+                filter.DateFrom = new DateTime(2024, 6, 2);
+                filter.DateTo = new DateTime(2024, 6, 1);
+                filter.NextCommand.Execute(null);
+                filter.DateTo = null;
+                filter.BatchNumber = "NO-SUCH-BATCH";
+                filter.NextCommand.Execute(null);
+                Assert.Equal(new[] { AppResources.worksharing_filter_InvalidDate, AppResources.worksharing_filter_zeroReturned },
+                    (await session.WaitUntilAsync(() => session.DeviceLog("toasts.log"), x => x.Length == toasts + 2)).Skip(toasts).Select(x => x.Split('\t')[1]));
+                Assert.IsType<WorksharingFilterAssetView>(session.ShownPage);
             }
         }
     }
