@@ -24,6 +24,7 @@ namespace TraceApp.Abstract
         private string _navigationParameterId;
         private bool _navigatedBack;
         private bool _navigatedTo;
+        private bool _parametersTaken;
 
         public ContentPageBase()
         {
@@ -165,10 +166,14 @@ namespace TraceApp.Abstract
                 return back;
             }
 
-            if (_navigatedTo)
+            // Taken once: an appearing while the first one's navigation runs (EntryPointView calls
+            // OnAppearing from its constructor too) gets none.
+            if (_navigatedTo || _parametersTaken)
             {
                 return null;
             }
+
+            _parametersTaken = true;
 
             var parameters = NavigationService.GetParameters(_navigationParameterId);
             NavigationService.DestroyParameters(_navigationParameterId);

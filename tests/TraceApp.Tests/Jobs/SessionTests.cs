@@ -10,8 +10,8 @@ using TraceApp.Model.SQLTableModel;
 using TraceApp.Resx;
 using TraceApp.Services.Interfaces;
 using TraceApp.Tests.Business;
-using TraceApp.Utils;
 using TraceApp.Tests.Server;
+using TraceApp.Utils;
 using TraceApp.ViewModels;
 using TraceApp.Views;
 using Xamarin.Forms.Platform.Android;
@@ -55,9 +55,11 @@ namespace TraceApp.Tests.Jobs
                 Assert.Equal((1, 11, 110, true), (selection.RegionId, selection.LicenceId, selection.InstallerId, selection.IsValid));
                 Assert.True(session.Resolve<IUiService>().GetProperty<bool>("BypassLogin"));
 
-                // Started again: the stored token is refreshed, no browser.
+                // Started again: the stored token is refreshed once, no browser.
+                var refreshTokens = (int)(await Server.StateAsync())["RefreshTokens"];
                 session.Restart();
                 await session.WelcomeAsync();
+                Assert.Equal(refreshTokens + 1, (int)(await Server.StateAsync())["RefreshTokens"]);
                 Assert.Single(session.DeviceLog("browser.log"));
                 var refreshed = await session.Resolve<IAccountStoreService>().GetCredential();
                 Assert.NotEqual((credential.TokenValue, credential.RefreshTokenValue), (refreshed.TokenValue, refreshed.RefreshTokenValue));
@@ -142,8 +144,6 @@ namespace TraceApp.Tests.Jobs
             _session = session;
         }
 
-        private static TraceServerFixture Server => AppSession.Server;
-
         [Fact]
         public async Task TheFirstSessionDownloadsEverythingAndTheNextOnlyWhatChanged()
         {
@@ -168,9 +168,18 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal((8, 50), (await torque.GetBoltNumberAsync("FL-D160"), await torque.GetReferenceTorqueAsync("GK-D160")));
             Assert.Equal(3, await _session.Resolve<IProductService>().GetTotalProductAsync());
         }
+    }
+
+    /// <summary>
+    /// J2's error paths, in a session of their own: they refuse every session's tokens.
+    /// </summary>
+    [Collection(AppDataFolder.Name)]
+    public class SessionStartErrorJobTests
+    {
+        private static TraceServerFixture Server => AppSession.Server;
 
         [Fact]
-        public async Task A401IsAnsweredByARefreshAndAnUnreachableServerTakesTheOfflineBranch()
+        public async Task A401IsAnsweredByARefreshARefusedOneByItsMessageAndAnUnreachableServerTakesTheOfflineBranch()
         {
             using (var session = await AppSession.StartAsync())
             {
@@ -181,6 +190,12 @@ namespace TraceApp.Tests.Jobs
                 await session.Resolve<INavigationService>().NavigateAsync<DownloadWaiterViewModel>();
                 await session.WelcomeAsync();
                 Assert.NotEqual(before, (await store.GetCredential()).TokenValue);
+
+                // The refresh refused too: the session says so, then goes on with what is kept.
+                await Server.Http.PostAsync(Server.Url + "/test/expire-tokens?refresh=true", null);
+                await session.Resolve<INavigationService>().NavigateAsync<DownloadWaiterViewModel>();
+                Assert.Equal(AppResources.wrong_login, (await session.AnswerAsync()).Message);
+                await session.WelcomeAsync();
 
                 await Server.Http.PostAsync(Server.Url + "/test/unreachable", null);
                 try
@@ -260,8 +275,10 @@ namespace TraceApp.Tests.Jobs
                 settings.ResetCommand.Execute(null);
                 Assert.Equal(AppResources.are_you_sure, (await session.AnswerAsync(AppResources.no)).Message);
                 settings.ResetCommand.Execute(null);
-                await session.AnswerAsync(AppResources.yes);
-                var entry = await session.WaitUntilAsync(() => (session.ShownPage as EntryPointView)?.Model, x => x.EnableLoginButton);
+                var sure = await session.WaitUntilAsync(() => Dialogs.Pending.FirstOrDefault());
+                Assert.NotNull(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
+                sure.Answer(AppResources.yes);
+                await session.WaitUntilAsync(() => (session.ShownPage as EntryPointView)?.Model, x => x.EnableLoginButton);
                 Assert.False(await session.Resolve<IAccountStoreService>().CheckCredentialAvailableAsync());
                 Assert.Null(await session.Resolve<IScanService>().GetScanByIdAsync("GF00000000000R001"));
                 Assert.Equal(0, await session.Resolve<IProductService>().GetTotalProductAsync());
