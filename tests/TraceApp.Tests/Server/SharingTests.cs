@@ -24,9 +24,11 @@ namespace TraceApp.Tests.Server
 
             await abd.SyncAll();
 
-            var posted = (await Server.StateAsync())["Sketches"].Single(x => (string)x["DataId"] == drawing.DataId);
+            var sketches = (await Server.StateAsync())["Sketches"];
+            var posted = sketches.Single(x => (string)x["DataId"] == drawing.DataId);
             Assert.Equal(("Quay branch", "North Crew"), ((string)posted["Name"], (string)posted["Measurements"]["Installer"]["Name"]));
-            Assert.Equal(new[] { drawing.DataId, "sketch-0001" }, (await abd.GetAllABD()).Select(x => x.DataId).OrderBy(x => x, StringComparer.Ordinal));
+            // The server's drawings, the seeded one and those other tests posted, are all here.
+            Assert.Equal(sketches.Select(x => (string)x["DataId"]).OrderBy(x => x, StringComparer.Ordinal), (await abd.GetAllABD()).Select(x => x.DataId).OrderBy(x => x, StringComparer.Ordinal));
             Assert.Equal("Trench along the quay", (await abd.GetAllABD()).Single(x => x.DataId == "sketch-0001").Measurements.InstallerNotes);
             var found = await abd.SearchAbds(new AbdRequest { Installer = selection.Installer });
             Assert.Equal(drawing.SketchNumber, found.Single().SketchNumber);
