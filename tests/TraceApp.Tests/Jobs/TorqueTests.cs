@@ -54,9 +54,8 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal(new[] { 3 }, overview.TorqueMeasurements.Where((x, i) => overview.Colors[i] == red).Select(x => x.Name));
             overview.SaveCommand.Execute(null);
             await _session.AnswerAsync();
-            work = await PageAsync<WorkViewModel>(_session, x => x != work);
+            work = await PageAsync<WorkViewModel>(_session, x => x != work && x.WorkViewButtonBindings.Any(b => b.SecondaryText == AppResources.completed + " : 1"));
             Assert.Contains(_session.DeviceLog("toasts.log"), x => x.EndsWith(AppResources.torque_seq_saved));
-            Assert.Contains(work.WorkViewButtonBindings, x => x.SecondaryText == AppResources.completed + " : 1");
 
             await SyncAsync(_session);
             var torque = (JObject)(await AppSession.Server.StateAsync())["Torques"].Single(x => (string)x["asset_id"] == id);
@@ -168,8 +167,9 @@ namespace TraceApp.Tests.Jobs
             await EventuallyAsync(() => _session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.NDTRef), x => x != null);
 
             ndt.GoToWorkCommand.Execute(null);
-            work = await PageAsync<WorkViewModel>(_session, x => x != work);
-            Assert.Equal(ViewBindingAggregators.WorkButtonStatus.Completed, work.WorkViewButtonBindings.Single(x => x.ButtonType == global::TraceApp.Model.SQLTableModel.FlowKey.Ndt).WorkButtonStatus);
+            // The module's badge is read after its buttons are shown.
+            work = await PageAsync<WorkViewModel>(_session, x => x != work
+                && x.WorkViewButtonBindings.Single(b => b.ButtonType == global::TraceApp.Model.SQLTableModel.FlowKey.Ndt).WorkButtonStatus == ViewBindingAggregators.WorkButtonStatus.Completed);
             await SyncAsync(_session);
             var tracking = (await AppSession.Server.StateAsync())["Trackings"].Single(x => (string)x["Id"] == id)["Tracking"];
             Assert.Contains(tracking["Data"], x => (int)x["Type"] == (int)GenericType.NDTRef && (string)x["Value"] == "NDT-2024-77");
