@@ -118,7 +118,7 @@ namespace TraceApp.Tests.Jobs
             Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(AppData));
             Console.SetOut(_logWriter);
             Start();
-            var entry = await EntryAsync();
+            var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
             var initialization = Resolve<IInitializationService>();
             await initialization.DeleteAllTable();
             await initialization.CreateAllTable();
@@ -141,16 +141,11 @@ namespace TraceApp.Tests.Jobs
         /// </summary>
         public async Task<WelcomeViewModel> SignInAsync()
         {
-            var entry = await EntryAsync();
+            var entry = await WaitUntilAsync(() => (ShownPage as ContentPageBase)?.Model as EntryPointViewModel, x => x.EnableLoginButton);
             entry.LoginCommand.Execute(null);
             await WaitUntilAsync(() => entry, x => x.EnableSelectionPanel || ShownPage?.BindingContext != x);
             return await NextAsync(entry);
         }
-
-        // EntryPointView offering the login once its first navigation is over: its OnNavigatedTo,
-        // a second after it appeared, clears the history of whichever Shell is shown then.
-        private Task<EntryPointViewModel> EntryAsync() => WaitUntilAsync(() => ShownPage is ContentPageBase page
-            && (bool)s_navigatedTo.GetValue(page) ? page.Model as EntryPointViewModel : null, x => x.EnableLoginButton);
 
         /// <summary>
         /// Next on EntryPointView unless the single choices moved on already, then WelcomeAsync.
