@@ -47,8 +47,6 @@ namespace TraceApp.ViewModels
 
         private bool _expiredWeldingCertificate;
 
-        private readonly Task _buttonBindingsFilled;
-
         private Color FailedColor => (Color)Application.Current.Resources["error_color"];
 
         private Color SuccessGreenColor => (Color)Application.Current.Resources["validated_color"];
@@ -310,8 +308,8 @@ namespace TraceApp.ViewModels
             GoToAssetDocsCommand = new Command(async () => await GoToAssetDocsCommandHandler());
 
             // The bindings are filled after the flow sequence has been read, so the list may still
-            // be empty when the constructor returns; the badges wait for them.
-            _buttonBindingsFilled = InitWorkViewButtonBindings();
+            // be empty when the constructor returns.
+            InitWorkViewButtonBindings();
         }
 
         #region Life cycle
@@ -336,7 +334,6 @@ namespace TraceApp.ViewModels
 
             // Badges are loaded only when a scan is selected, and all eight lookups run at the
             // same time.
-            await _buttonBindingsFilled;
             if (scanProperty?.Id != null)
             {
                 await Task.WhenAll(
