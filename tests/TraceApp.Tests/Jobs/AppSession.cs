@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
 using TraceApp.Abstract;
@@ -268,6 +269,13 @@ namespace TraceApp.Tests.Jobs
 
         public void Dispose()
         {
+            // Work the app left running (a page still being laid out) ends before another
+            // session's app takes Application.Current, whose resources it reads.
+            var until = DateTime.UtcNow.AddSeconds(5);
+            for (var length = -1; Log.Length != length && DateTime.UtcNow < until; Thread.Sleep(300))
+            {
+                length = Log.Length;
+            }
             Device?.Stop();
             Device = null;
             Console.SetOut(_console);
