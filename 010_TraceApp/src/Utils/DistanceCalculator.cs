@@ -9,9 +9,10 @@ namespace Dranelia.InterApp.Core
     public static class DistanceCalculator
     {
         /// <summary>
-        /// The initial bearing from one position to another, in degrees clockwise from north (0..360).
+        /// The initial bearing to the first position (the target) from the second (where one
+        /// stands), in degrees clockwise from north (0..360).
         /// </summary>
-        public static double Bearing(Position from, Position to)
+        public static double Bearing(Position to, Position from)
         {
             double lat1 = from.Latitude * Math.PI / 180, lat2 = to.Latitude * Math.PI / 180;
             double deltaLon = (to.Longitude - from.Longitude) * Math.PI / 180;

@@ -461,15 +461,15 @@ namespace TraceApp.ViewModels
         }
 
         /// <summary>
-        /// Turns off beeping, the Bluetooth feed and the wake lock. It also nulls the position
-        /// command and the audio service. After this, anything that calls the audio service, such
-        /// as FillGPSIndicator or StopBeeping, throws NullReferenceException. Because it is called
-        /// from both Back and OnNavigatedFrom, a second call reaches the audio service after it has
-        /// been nulled.
+        /// Turns off beeping, the compass feed, the Bluetooth feed and the wake lock. It also nulls
+        /// the position command and the audio service. After this, anything that calls the audio
+        /// service, such as FillGPSIndicator or StopBeeping, throws NullReferenceException. Back
+        /// and OnNavigatedFrom both call it, so the second call finds the audio service gone.
         /// </summary>
         private void Stop()
         {
-            _audioService.Stop();
+            _audioService?.Stop();
+            Compass.ReadingChanged -= Compass_ReadingChanged;
 
             if (_bluetoothLeicaService != null)
             {
@@ -590,6 +590,8 @@ namespace TraceApp.ViewModels
                     IsLoading = true;
                     IsRunning = true;
 
+                    Compass.ReadingChanged += Compass_ReadingChanged;
+                    Compass.Start(SensorSpeed.UI);
                     await GetCurrentPosition();
 
                     // Added after the first fix so the pin colour can use the current Distance.
@@ -611,6 +613,9 @@ namespace TraceApp.ViewModels
 
         private void Compass_ReadingChanged(object sender, CompassChangedEventArgs e)
         {
+            _lastestCompassReading = e;
+            CompassProp = e.Reading.HeadingMagneticNorth;
+            CalculateBearing();
         }
 
         private void CalculateBearing()

@@ -248,9 +248,8 @@ namespace TraceApp.ViewModels
                 })
                 .AddStubStep(new StepWorkflow().SetStepAction(async () =>
                 {
-                    await _torqueService.SyncTorque().ConfigureAwait(false);
-                    ProgressBar.ProgressTitle = AppResources.sync_torque;
-                    PerformOneStep();
+                    ProgressBar.ProgressTitle = AppResources.sync_step_tracking;
+                    await SendData("Tracking", _scanService.GetTrackingCountAsync, _scanService.SendTrackingDataAsync, 10).ConfigureAwait(false);
                 }));
         }
 
