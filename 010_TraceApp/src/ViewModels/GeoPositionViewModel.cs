@@ -381,7 +381,8 @@ namespace TraceApp.ViewModels
                 ButtonVisibiltyManagement();
 
                // Runs after the source is chosen; it does nothing unless that source is GnssRtk.
-               await FillNmeaDeviceSource();
+               // As a source change does, it sets whether a receiver measures for this asset.
+               LeicaControllerTest.AntennaOrNot = await FillNmeaDeviceSource();
             }
             else if (SelectedSource == null)
             {
@@ -424,7 +425,7 @@ namespace TraceApp.ViewModels
                 GLocation = Location[Plugin.Permissions.Abstractions.Permission.Location];
             }
         }
-        public override async void OnPropertyChanged(string propertyName = null)
+        public override async void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
         }

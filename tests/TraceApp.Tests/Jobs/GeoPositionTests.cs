@@ -46,7 +46,7 @@ namespace TraceApp.Tests.Jobs
         /// </summary>
         private static string Nmea(string body) => $"${body}*{body.Aggregate(0, (sum, c) => sum ^ c):X2}";
 
-        private string[] Toasts => _session.DeviceLog("toasts.log");
+        private string[] Toasts => _session.DeviceLog("toasts.log").Select(x => x.Split('\t')[1]).ToArray();
 
         /// <summary>
         /// A new asset recorded through the scan service and made current as Welcome does, WorkView,
@@ -117,5 +117,40 @@ namespace TraceApp.Tests.Jobs
             var location = sent["Tracking"]["Geolocations"].Single();
             Assert.Equal(((int)GpsMeasurementType.Mobile, 47.6951), ((int)location["Source"], (double)location["Latitude"]));
         }
-    }
+
+        [Fact]
+        public async Task GnssReceiverPositionIsRecordedFromItsNmeaSentencesWithHeightAndAccuracy()
+        {
+            _session.WriteDeviceFile("gps.txt", "47.6951;8.6348;402.5;4\n");
+            _session.WriteDeviceFile("bluetooth.txt", "Headset\nGS18 T 3471\n");
+            // RTK fixed at 47 41.7100 N, 8 38.0900 E, 403.25 m; GST errors 0.012 and 0.016 m.
+            _session.WriteDeviceFile("nmea.txt", string.Join("\r\n",
+                Nmea("GPGST,101500.00,0.020,0.015,0.010,30.0,0.012,0.016,0.025"),
+                Nmea("GPGGA,101500.00,4741.7100,N,00838.0900,E,4,14,0.7,403.25,M,47.9,M,1.0,0000"),
+                "$GPGGA,garbled*00"));
+            var (id, geo) = await OpenGeoPositionAsync();
+            geo.SelectedSource = geo.SourceItems.Single(x => x.Source == GpsMeasurementType.GnssRtk);
+            await _session.WaitUntilAsync(() => geo.NmeaDevice, x => geo.IsPreciseGeoPosition);
+            Assert.Equal(new[] { "Headset", "GS18 T 3471" }, geo.NmeaDevices.Select(x => x.DisplayName));
+            geo.NmeaDevice = geo.NmeaDevices[1];
+            geo.FittingCommand.Execute(null);
+            var gps = await _session.WaitForPageAsync<GpsMeasurementViewModel>(x => x.GeoPosition.Model != null);
+            Assert.Contains("Connecting with GS18 T 3471", Toasts);
+            var precise = Assert.IsType<PrecisePosition>(gps.GeoPosition.Model);
+            Assert.Equal((47.695167, 8.634833, 403.25, 0.02), (Math.Round(precise.Latitude, 6), Math.Round(precise.Longitude, 6), precise.Altitude, Math.Round(precise.PositionAccuracy.Value, 6)));
+            gps.SubmitCommand.Execute(null);
+            var stored = await StoredAsync(id, GpsMeasurementType.GnssRtk);
+            Assert.Equal((403.25, 0.02), (stored.High, Math.Round(stored.HighAccuracy.Value, 6)));
+            gps.BackCommand.Execute(null);
+            geo = await _session.WaitForPageAsync<GeoPositionViewModel>(x => x.GeoPosition is PrecisePosition);
+            Assert.Equal(403.25, ((PrecisePosition)geo.GeoPosition).Altitude);
+
+            // The next asset opens on the phone's GPS, whose plain position is saved as such.
+            (id, geo) = await OpenGeoPositionAsync();
+            geo.FittingCommand.Execute(null);
+            gps = await _session.WaitForPageAsync<GpsMeasurementViewModel>(x => x.GeoPosition.Model != null);
+            gps.SubmitCommand.Execute(null);
+            Assert.Equal(47.6951, (await StoredAsync(id, GpsMeasurementType.Mobile)).Latitude);
+        }
+}
 }
