@@ -40,6 +40,7 @@ namespace TraceApp.Tests.Jobs
         private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
         private readonly ConditionalWeakTable<Page, object> _watched = new ConditionalWeakTable<Page, object>();
         private readonly ConditionalWeakTable<Page, object> _late = new ConditionalWeakTable<Page, object>();
+        private Task _entryNavigated;
 
         // Set once the page's first OnNavigatingTo is over.
         private static readonly FieldInfo s_navigatedTo = typeof(ContentPageBase).GetField("_navigatedTo", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -105,7 +106,8 @@ namespace TraceApp.Tests.Jobs
 
         /// <summary>
         /// Starts the app over the fresh app data folder and waits for EntryPointView to offer the
-        /// login, then empties the database that other tests of the process may have filled.
+        /// login, then empties the database that other tests of the process may have filled and
+        /// waits for EntryPointView's first navigation to end.
         /// </summary>
         public async Task<EntryPointViewModel> LaunchAsync()
         {
@@ -121,6 +123,7 @@ namespace TraceApp.Tests.Jobs
             var initialization = Resolve<IInitializationService>();
             await initialization.DeleteAllTable();
             await initialization.CreateAllTable();
+            await _entryNavigated.WaitAsync(Timeout);
             return entry;
         }
 
@@ -274,6 +277,18 @@ namespace TraceApp.Tests.Jobs
             Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
             App.DescendantAdded += (s, e) => Watch(e.Element, false);
             App.PageAppearing += (s, page) => Watch(page, true);
+            // EntryPointView's first navigation ends a second after the start by clearing the
+            // history of the Shell shown then, which would take the pages a test opened by then.
+            var entry = (ContentPageBase)ShownPage;
+            var navigated = new TaskCompletionSource<bool>();
+            entry.OnPageAppearingDone += (m, a) =>
+            {
+                if ((bool)s_navigatedTo.GetValue(entry))
+                {
+                    navigated.TrySetResult(true);
+                }
+            };
+            _entryNavigated = navigated.Task;
         }
 
         // Pages added later are watched for the end of each appearing. A page the Shell pushes is

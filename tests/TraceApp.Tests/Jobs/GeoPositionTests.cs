@@ -52,15 +52,19 @@ namespace TraceApp.Tests.Jobs
         /// A new asset recorded through the scan service and made current as Welcome does, WorkView,
         /// then its geo-position button.
         /// </summary>
-        private async Task<(string Id, GeoPositionViewModel Model)> OpenGeoPositionAsync()
+        private Task<(string Id, GeoPositionViewModel Model)> OpenGeoPositionAsync() => OpenGeoPositionAsync(_session);
+
+        internal static async Task<(string Id, GeoPositionViewModel Model)> OpenGeoPositionAsync(AppSession session)
         {
             var id = "GF" + Guid.NewGuid().ToString("N").Substring(0, 15).ToUpperInvariant();
-            var ui = _session.Resolve<IUiService>();
-            await _session.Resolve<IScanService>().AddNewScanAsync(ui.GetProperty<User>("UserProperty").UserId, "device", id, "753911106", null, id, null);
+            var ui = session.Resolve<IUiService>();
+            await session.Resolve<IScanService>().AddNewScanAsync(ui.GetProperty<User>("UserProperty").UserId, "device", id, "753911106", null, id, null);
             await ui.SavePropertyAsync("ScanProperty", new ScanProperty { Id = id, Art = "753911106", QR = id }, false);
-            await _session.Resolve<INavigationService>().NavigateAsync<WorkViewModel>();
-            (await _session.WaitForPageAsync<WorkViewModel>()).GotoGeoPositionCommand.Execute(null);
-            return (id, await _session.WaitForPageAsync<GeoPositionViewModel>());
+            await session.Resolve<INavigationService>().NavigateAsync<WorkViewModel>();
+            // Its new navigation clears the history (WorkView's OnNavigatedTo) before its buttons go on.
+            (await session.WaitForPageAsync<WorkViewModel>(x => Shell.Current.Navigation.NavigationStack.Count == 2
+                && Shell.Current.Navigation.NavigationStack[1] == session.ShownPage)).GotoGeoPositionCommand.Execute(null);
+            return (id, await session.WaitForPageAsync<GeoPositionViewModel>());
         }
 
         private Task<Geolocation> StoredAsync(string id, GpsMeasurementType source) =>
@@ -152,5 +156,123 @@ namespace TraceApp.Tests.Jobs
             gps.SubmitCommand.Execute(null);
             Assert.Equal(47.6951, (await StoredAsync(id, GpsMeasurementType.Mobile)).Latitude);
         }
-}
+
+        [Fact]
+        public async Task ManualPositionIsTappedOnTheMapWithoutGpsAndFindingItNeedsTheGps()
+        {
+            var (id, geo) = await OpenGeoPositionAsync();
+            geo.SelectedSource = geo.SourceItems.Single(x => x.Source == GpsMeasurementType.Manual);
+            geo.FittingCommand.Execute(null);
+            // No GPS: said, and the map still takes a tap.
+            var gps = await _session.WaitForPageAsync<GpsMeasurementViewModel>(x => x.IsManualGPS);
+            Assert.Equal(new[] { AppResources.gps_not_available }, Toasts);
+            var map = ((Grid)((ContentPageBase)_session.ShownPage).FlowContent).Children.OfType<CustomMap>().Single();
+            Renderer(new CustomMapRenderer(Android.App.Application.Context), map, out var native);
+            native.Click(new LatLng(47.7002, 8.6401));
+            Assert.Equal((47.7002, 8.6401), (gps.GeoPosition.Model.Latitude, gps.GeoPosition.Model.Longitude));
+            Assert.Equal(47.7002, Assert.Single(native.Markers).Position.Latitude);
+            gps.SubmitCommand.Execute(null);
+            Assert.Equal(8.6401, (await StoredAsync(id, GpsMeasurementType.Manual)).Longitude);
+            // The recorded point is locked.
+            native.Click(new LatLng(47.8, 8.7));
+            Assert.Equal(47.7002, gps.GeoPosition.Model.Latitude);
+            gps.BackCommand.Execute(null);
+            geo = await _session.WaitForPageAsync<GeoPositionViewModel>(x => x.GeoPosition != null);
+
+            _session.WriteDeviceFile("compass.txt", "0\n");
+            geo.FindCommand.Execute(null);
+            await _session.WaitUntilAsync(() => Toasts.Length == 2 ? Toasts : null);
+            Assert.Equal(AppResources.gps_compass_not_available, Toasts.Last());
+            await _session.WaitForPageAsync<GeoPositionViewModel>();
+        }
+
+        [Fact]
+        public async Task RefusedLocationPermissionEndsThePhoneMeasurement()
+        {
+            _session.WriteDeviceFile("gps.txt", "47.6951;8.6348;402.5;4\n");
+            _session.WriteDeviceFile("permissions.txt", "Location\n");
+            var (_, geo) = await OpenGeoPositionAsync();
+            geo.FittingCommand.Execute(null);
+            await _session.WaitUntilAsync(() => Toasts.Length == 2 ? Toasts : null);
+            Assert.Equal(new[] { AppResources.gps_not_available, AppResources.gps_not_available }, Toasts);
+            await _session.WaitUntilAsync(() => _session.ShownPage as GeoPositionView);
+        }
+
+        [Fact]
+        public async Task GnssReceiverNeedsBluetoothPermissionAPairedReceiverAndItsData()
+        {
+            _session.WriteDeviceFile("gps.txt", "47.6951;8.6348;402.5;4\n");
+            _session.WriteDeviceFile("permissions.txt", "BLUETOOTH_CONNECT\n");
+            var (_, geo) = await OpenGeoPositionAsync();
+            var rtk = geo.SourceItems.Single(x => x.Source == GpsMeasurementType.GnssRtk);
+            geo.SelectedSource = rtk;
+            await _session.WaitUntilAsync(() => Toasts.FirstOrDefault());
+            Assert.Equal((AppResources.bluetooth_perm_required, 0), (Toasts.Single(), geo.NmeaDevices.Count));
+            geo.TrenchDepth.Model = 1.1;
+            geo.SubmitCommand.Execute(null);
+            Assert.Contains("APPLICATION_DETAILS_SETTINGS", await _session.WaitUntilAsync(() => _session.DeviceLog("launches.log").LastOrDefault()));
+
+            // Granted, no receiver paired.
+            File.Delete(Path.Combine(_session.AppData, "device", "permissions.txt"));
+            geo.SelectedSource = geo.SourceItems[0];
+            geo.SelectedSource = rtk;
+            await _session.WaitUntilAsync(() => Toasts.Length == 3 ? Toasts : null);
+            Assert.Equal((AppResources.nmea_warning, false), (Toasts.Last(), geo.IsPreciseGeoPosition));
+
+            // Paired, but it sends nothing.
+            _session.WriteDeviceFile("bluetooth.txt", "GS18 T 3471\n");
+            geo.SelectedSource = geo.SourceItems[0];
+            geo.SelectedSource = rtk;
+            await _session.WaitUntilAsync(() => geo.NmeaDevice, x => geo.IsPreciseGeoPosition);
+            geo.FittingCommand.Execute(null);
+            await _session.WaitUntilAsync(() => Toasts.Length == 5 ? Toasts : null);
+            Assert.Equal(new[] { "Connecting with GS18 T 3471", AppResources.check_nmea_connection }, Toasts.Skip(3));
+            Assert.IsType<GeoPositionViewModel>(((ContentPageBase)_session.ShownPage).Model);
+        }
+
+        [Fact]
+        public async Task TrenchDepthIsSavedAndRestoredAndDeletedAfterAsking()
+        {
+            var (id, geo) = await OpenGeoPositionAsync();
+            geo.SelectedSource = geo.SourceItems.Single(x => x.Source == GpsMeasurementType.Trenchdepth);
+            geo.TrenchDepth.Model = 1.25;
+            Assert.Equal((false, true), (geo.IsFittingVisible, geo.IsSubmitVisible));
+            geo.SubmitCommand.Execute(null);
+            var data = _session.Resolve<IGenericDataService>();
+            // Saved: Delete takes Submit's place.
+            await _session.WaitUntilAsync(() => geo, x => !x.IsSubmitVisible);
+            Assert.Equal("1.25", await data.GetGenericDataAsync(id, GenericType.Trenchdepth));
+
+            await _session.Resolve<INavigationService>().GoBackAsync();
+            (await _session.WaitForPageAsync<WorkViewModel>()).GotoGeoPositionCommand.Execute(null);
+            geo = await _session.WaitForPageAsync<GeoPositionViewModel>(x => x.TrenchDepth.Model == 1.25);
+            Assert.Equal(GpsMeasurementType.Trenchdepth, geo.SelectedSource.Source);
+            geo.DeleteCommand.Execute(null);
+            Assert.Equal(AppResources.are_you_sure, (await _session.AnswerAsync()).Message);
+            await _session.WaitUntilAsync(() => geo, x => x.IsSubmitVisible);
+            Assert.Null(await data.GetGenericDataAsync(id, GenericType.Trenchdepth));
+        }
+    }
+
+    /// <summary>
+    /// J9 under a licence without the GNSS-RTK feature.
+    /// </summary>
+    [Collection(AppDataFolder.Name)]
+    public class GeoPositionLicenceTests
+    {
+        [Fact]
+        public async Task WithoutTheGnssRtkFeatureNoReceiverIsOffered()
+        {
+            using (var session = new AppSession())
+            {
+                var entry = await session.LaunchAsync();
+                entry.LoginCommand.Execute(null);
+                await session.WaitUntilAsync(() => entry, x => x.EnableSelectionPanel);
+                entry.SelectedLicence = entry.LicencesItems.Single(x => !x.enable_gnss_rtk_geo_position);
+                await session.NextAsync(entry);
+                var (_, geo) = await GeoPositionTests.OpenGeoPositionAsync(session);
+                Assert.Equal(new[] { GpsMeasurementType.Manual, GpsMeasurementType.Mobile, GpsMeasurementType.Trenchdepth }, geo.SourceItems.Select(x => x.Source));
+            }
+        }
+    }
 }
