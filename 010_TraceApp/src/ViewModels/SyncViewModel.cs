@@ -250,8 +250,9 @@ namespace TraceApp.ViewModels
                 })
                 .AddStubStep(new StepWorkflow().SetStepAction(async () =>
                 {
-                    ProgressBar.ProgressTitle = AppResources.sync_step_tracking;
-                    await SendData("Tracking", _scanService.GetTrackingCountAsync, _scanService.SendTrackingDataAsync, 10).ConfigureAwait(false);
+                    await _torqueService.SyncTorque().ConfigureAwait(false);
+                    ProgressBar.ProgressTitle = AppResources.sync_torque;
+                    PerformOneStep();
                 }));
         }
 
