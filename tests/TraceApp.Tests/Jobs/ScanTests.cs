@@ -511,7 +511,10 @@ namespace TraceApp.Tests.Jobs
             Assert.True(Session.Resolve<IFlowModel>().CanNavigateToNextStep());
             job.SelectedJob = job.JobsList.Single(x => x.Name == "NP-511 Basic job");
             job.ValidateCommand.Execute(null);
-            await Session.WaitUntilAsync(() => Session.Resolve<IGenericDataService>().GetGenericDataAsync(CurrentScan.Id, GenericType.JobId).Result, x => x == "511");
+            // Saved after the id: the job's name, which WorkView's job-data badge counts.
+            var data = Session.Resolve<IGenericDataService>();
+            await Session.WaitUntilAsync(() => data.GetGenericDataAsync(CurrentScan.Id, GenericType.Job).Result);
+            Assert.Equal("511", await data.GetGenericDataAsync(CurrentScan.Id, GenericType.JobId));
 
             // The flow ends here; the buttons in the sequence's order, job data done.
             job.GoToWorkCommand.Execute(null);

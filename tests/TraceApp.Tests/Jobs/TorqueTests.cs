@@ -165,6 +165,8 @@ namespace TraceApp.Tests.Jobs
             ndt.NdtRef.Model = "NDT-2024-77";
             ndt.ValidateCommand.Execute(null);
             Assert.Equal((false, true), (ndt.IsValidVisible, ndt.IsDeleteVisible));
+            // Saved after the buttons changed.
+            await _session.WaitUntilAsync(() => _session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.NDTRef).Result);
 
             ndt.GoToWorkCommand.Execute(null);
             work = await PageAsync<WorkViewModel>(_session, x => x != work);
