@@ -40,7 +40,7 @@ namespace TraceApp.Tests.Jobs
         private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
         private readonly ConditionalWeakTable<Page, object> _watched = new ConditionalWeakTable<Page, object>();
         private readonly ConditionalWeakTable<Page, object> _late = new ConditionalWeakTable<Page, object>();
-        private Task _entryNavigated;
+        private EntryPointView _entry;
 
         // Set once the page's first OnNavigatingTo is over.
         private static readonly FieldInfo s_navigatedTo = typeof(ContentPageBase).GetField("_navigatedTo", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -106,8 +106,7 @@ namespace TraceApp.Tests.Jobs
 
         /// <summary>
         /// Starts the app over the fresh app data folder and waits for EntryPointView to offer the
-        /// login, then empties the database that other tests of the process may have filled and
-        /// waits for EntryPointView's first navigation to end.
+        /// login, then empties the database that other tests of the process may have filled.
         /// </summary>
         public async Task<EntryPointViewModel> LaunchAsync()
         {
@@ -123,7 +122,6 @@ namespace TraceApp.Tests.Jobs
             var initialization = Resolve<IInitializationService>();
             await initialization.DeleteAllTable();
             await initialization.CreateAllTable();
-            await _entryNavigated.WaitAsync(Timeout);
             return entry;
         }
 
@@ -169,7 +167,7 @@ namespace TraceApp.Tests.Jobs
         public async Task<WelcomeViewModel> WelcomeAsync()
         {
             var welcome = await WaitUntilAsync(() => ShownPage is WelcomeView || Dialogs.Pending.Count == 0
-                ? Appeared<WelcomeViewModel>()
+                ? EntryDone() ? Appeared<WelcomeViewModel>() : null
                 : throw new InvalidOperationException("Sign-in stopped on " + Dialogs.Pending[0]));
             var user = Resolve<IUiService>().GetProperty<User>("UserProperty");
             var certificates = await Resolve<IUserService>().GetCurrentCertificatesAsync(user.UserId);
@@ -198,6 +196,10 @@ namespace TraceApp.Tests.Jobs
         {
             return WaitUntilAsync(Appeared<TModel>, condition, timeout);
         }
+
+        // EntryPointView's first navigation ends a second after the start by clearing the history
+        // of the shell then shown, which would take pages a test had opened by then.
+        private bool EntryDone() => _entry == null || (bool)s_navigatedTo.GetValue(_entry);
 
         private TModel Appeared<TModel>() where TModel : ViewModelBase =>
             ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || _late.TryGetValue(page, out _) && (bool)s_navigatedTo.GetValue(page))
@@ -275,20 +277,9 @@ namespace TraceApp.Tests.Jobs
         private void Start()
         {
             Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
+            _entry = ShownPage as EntryPointView;
             App.DescendantAdded += (s, e) => Watch(e.Element, false);
             App.PageAppearing += (s, page) => Watch(page, true);
-            // EntryPointView's first navigation ends a second after the start by clearing the
-            // history of the Shell shown then, which would take the pages a test opened by then.
-            var entry = (ContentPageBase)ShownPage;
-            var navigated = new TaskCompletionSource<bool>();
-            entry.OnPageAppearingDone += (m, a) =>
-            {
-                if ((bool)s_navigatedTo.GetValue(entry))
-                {
-                    navigated.TrySetResult(true);
-                }
-            };
-            _entryNavigated = navigated.Task;
         }
 
         // Pages added later are watched for the end of each appearing. A page the Shell pushes is
