@@ -47,6 +47,8 @@ namespace TraceApp.ViewModels
 
         private bool _expiredWeldingCertificate;
 
+        private readonly Task _buttonBindingsFilled;
+
         private Color FailedColor => (Color)Application.Current.Resources["error_color"];
 
         private Color SuccessGreenColor => (Color)Application.Current.Resources["validated_color"];
@@ -308,8 +310,8 @@ namespace TraceApp.ViewModels
             GoToAssetDocsCommand = new Command(async () => await GoToAssetDocsCommandHandler());
 
             // The bindings are filled after the flow sequence has been read, so the list may still
-            // be empty when the constructor returns.
-            InitWorkViewButtonBindings();
+            // be empty when the constructor returns; the badges wait for them.
+            _buttonBindingsFilled = InitWorkViewButtonBindings();
         }
 
         #region Life cycle
@@ -334,6 +336,7 @@ namespace TraceApp.ViewModels
 
             // Badges are loaded only when a scan is selected, and all eight lookups run at the
             // same time.
+            await _buttonBindingsFilled;
             if (scanProperty?.Id != null)
             {
                 await Task.WhenAll(
