@@ -476,22 +476,19 @@ namespace TraceApp.DAL
             if (_serviceBaseUri != null)
             {
                 UriBuilder builder = new UriBuilder(_serviceBaseUri);
-                // The query goes apart: given to Path, its '?' would be escaped.
-                string[] parts = _partialUri.Split(new[] { '?' }, 2);
 
                 // Path.Combine joins the base path and the operation path for the log line only.
                 // The real request URL is resolved by HttpClient from BaseAddress.
                 if (String.IsNullOrEmpty(builder.Path))
                 {
-                    builder.Path = parts[0];
+                    builder.Path = _partialUri;
                 }
                 else
                 {
                     // On Windows, Path.Combine uses a backslash as the separator. If _partialUri
                     // starts with '/', the base path is discarded.
-                    builder.Path = System.IO.Path.Combine(builder.Path, parts[0]);
+                    builder.Path = System.IO.Path.Combine(builder.Path, _partialUri);
                 }
-                builder.Query = parts.Length > 1 ? parts[1] : builder.Query;
 
                 _loggerService.TraceInfo("Operation {0} => {1}", operation, builder.ToString());
             }

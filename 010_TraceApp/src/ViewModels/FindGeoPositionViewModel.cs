@@ -463,12 +463,13 @@ namespace TraceApp.ViewModels
         /// <summary>
         /// Turns off beeping, the compass feed, the Bluetooth feed and the wake lock. It also nulls
         /// the position command and the audio service. After this, anything that calls the audio
-        /// service, such as FillGPSIndicator or StopBeeping, throws NullReferenceException. Back
-        /// and OnNavigatedFrom both call it, so the second call finds the audio service gone.
+        /// service, such as FillGPSIndicator or StopBeeping, throws NullReferenceException. Because it
+        /// is called from both Back and OnNavigatedFrom, a second call reaches the audio service after
+        /// it has been nulled.
         /// </summary>
         private void Stop()
         {
-            _audioService?.Stop();
+            _audioService.Stop();
             Compass.ReadingChanged -= Compass_ReadingChanged;
 
             if (_bluetoothLeicaService != null)

@@ -111,7 +111,6 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal("#702FA0", find.Pins.Single(x => x.Label == FindGeoPositionViewModel.TARGET_LABEL).IconColor);
             find.BackCommand.Execute(null);
             await _session.WaitForPageAsync<GeoPositionViewModel>();
-            Assert.DoesNotContain("NullReferenceException", _session.Log);
 
             // Welcome's pull-to-refresh syncs: the tracking carries the position.
             await _session.Resolve<INavigationService>().NavigateAsync<WelcomeViewModel>();

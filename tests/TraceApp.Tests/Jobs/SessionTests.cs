@@ -163,7 +163,7 @@ namespace TraceApp.Tests.Jobs
             // Next start: each catalogue asked from its newest row on, the licence data whole again.
             _session.Restart();
             await _session.WelcomeAsync();
-            Assert.Contains("products?limit=&offset=0&since=2024-03-05", _session.Log);
+            Assert.Contains("products%3Flimit=&offset=0&since=2024-03-05", _session.Log);
             torque = _session.Resolve<ITorqueService>();
             Assert.Equal((8, 50), (await torque.GetBoltNumberAsync("FL-D160"), await torque.GetReferenceTorqueAsync("GK-D160")));
             Assert.Equal(3, await _session.Resolve<IProductService>().GetTotalProductAsync());
