@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
+using SkiaSharp;
 using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.Business.Services;
@@ -19,6 +21,7 @@ using TraceApp.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using ZXing;
 
 namespace TraceApp.Tests.Jobs
 {
@@ -45,6 +48,8 @@ namespace TraceApp.Tests.Jobs
 
         // Set once the page's first OnNavigatingTo is over.
         private static readonly FieldInfo s_navigatedTo = typeof(ContentPageBase).GetField("_navigatedTo", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        private static int s_frame;
 
         public AppSession()
         {
@@ -200,10 +205,25 @@ namespace TraceApp.Tests.Jobs
 
         // EntryPointView's first navigation ends a second after the start by clearing the history
         // of the shell then shown, which would take pages a test had opened by then.
-        private bool EntryDone() => _entry == null || (bool)s_navigatedTo.GetValue(_entry);
+        private bool EntryDone() => _entry == null || FirstNavigationOver(_entry);
+
+        /// <summary>
+        /// The page's first OnNavigatingTo is over.
+        /// </summary>
+        public static bool FirstNavigationOver(ContentPageBase page) => (bool)s_navigatedTo.GetValue(page);
+
+        /// <summary>
+        /// The Shell's navigation to the shown page is over: its stack and location end with it.
+        /// </summary>
+        public bool ShellNavigationOver()
+        {
+            var page = ShownPage;
+            var stack = Shell.Current.Navigation.NavigationStack;
+            return stack[stack.Count - 1] == page && Shell.Current.CurrentState.Location.OriginalString.EndsWith("/" + Routing.GetRoute(page));
+        }
 
         private TModel Appeared<TModel>() where TModel : ViewModelBase =>
-            ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || _late.TryGetValue(page, out _) && (bool)s_navigatedTo.GetValue(page))
+            ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || _late.TryGetValue(page, out _) && FirstNavigationOver(page))
                 ? page.Model as TModel : null;
 
         /// <summary>
@@ -251,6 +271,28 @@ namespace TraceApp.Tests.Jobs
         }
 
         public string WriteDeviceFile(string name, string text) => WriteDeviceFile(name, System.Text.Encoding.UTF8.GetBytes(text));
+
+        /// <summary>
+        /// A barcode of the text, drawn with ZXing.Net, put before the camera as its next frame.
+        /// </summary>
+        public void ShowCamera(BarcodeFormat format, string text)
+        {
+            var square = format == BarcodeFormat.QR_CODE || format == BarcodeFormat.DATA_MATRIX;
+            var writer = new BarcodeWriterPixelData
+            {
+                Format = format,
+                Options = new ZXing.Common.EncodingOptions { Width = square ? 300 : 600, Height = square ? 300 : 200, Margin = 10 }
+            };
+            var pixels = writer.Write(text);
+            using (var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
+            {
+                Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+                using (var png = bitmap.Encode(SKEncodedImageFormat.Png, 100))
+                {
+                    WriteDeviceFile($"camera/{++s_frame:D5}.png", png.ToArray());
+                }
+            }
+        }
 
         /// <summary>
         /// The lines a device stand-in wrote (browser.log, launches.log, toasts.log); none when absent.

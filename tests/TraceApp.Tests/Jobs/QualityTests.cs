@@ -49,28 +49,20 @@ namespace TraceApp.Tests.Jobs
         private Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready = null) where TModel : ViewModelBase =>
             Session.WaitUntilAsync(() => Settled() ? (Session.ShownPage as ContentPageBase)?.Model as TModel : null, ready);
 
-        // The Shell's navigation to the shown page is over: its stack and location end with it.
-        private bool Settled()
-        {
-            var page = Session.ShownPage;
-            var stack = Shell.Current.Navigation.NavigationStack;
-            return stack.Count == 1 || stack[stack.Count - 1] == page && Shell.Current.CurrentState.Location.OriginalString.EndsWith("/" + Routing.GetRoute(page));
-        }
+        private bool Settled() => Shell.Current.Navigation.NavigationStack.Count == 1 || Session.ShellNavigationOver();
 
         private Task UntilAsync(Func<Task<bool>> condition) => Session.WaitUntilAsync(() => condition().Result ? "" : null);
-
-        private static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
 
         /// <summary>
         /// A row of the shown step list, made by the page's item template, tapped.
         /// </summary>
         private string TapStep(int index)
         {
-            var list = All(Session.ShownPage).OfType<CollectionView>().Single();
+            var list = Session.ShownPage.Descendants().OfType<CollectionView>().Single();
             var row = (View)list.ItemTemplate.CreateContent();
             row.BindingContext = ((IList<StepDataModel>)list.ItemsSource)[index];
             Assert.True(Xamarin.CommunityToolkit.Effects.TouchEffect.Tap(row));
-            return All(row).OfType<Label>().Single().Text;
+            return row.Descendants().OfType<Label>().Single().Text;
         }
 
         /// <summary>
@@ -116,7 +108,7 @@ namespace TraceApp.Tests.Jobs
         {
             var toasts = Session.DeviceLog("toasts.log").Length;
             await HomeAsync();
-            All(Session.ShownPage).OfType<RefreshView>().Single().IsRefreshing = true;
+            Session.ShownPage.Descendants().OfType<RefreshView>().Single().IsRefreshing = true;
             Assert.Equal(AppResources.are_you_sure, (await Session.AnswerAsync()).Message);
             var sync = await PageAsync<SyncViewModel>();
             await Session.WaitUntilAsync(() => Session.DeviceLog("toasts.log").Skip(toasts).FirstOrDefault(x => x.EndsWith(AppResources.sync_done)));

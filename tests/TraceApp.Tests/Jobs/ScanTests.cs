@@ -4,9 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using SkiaSharp;
 using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.Model;
@@ -30,8 +28,6 @@ namespace TraceApp.Tests.Jobs
     [Collection(Business.AppDataFolder.Name)]
     public abstract class ScanJobTest
     {
-        private static int s_frame;
-
         protected ScanJobTest(AppSession session)
         {
             Session = session;
@@ -118,42 +114,20 @@ namespace TraceApp.Tests.Jobs
         protected Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready) where TModel : ViewModelBase =>
             Session.WaitUntilAsync(() => (Session.ShownPage as ContentPageBase)?.Model as TModel, x => ready(x) && Settled());
 
-        private bool Settled()
-        {
-            var page = Session.ShownPage;
-            var stack = Shell.Current.Navigation.NavigationStack;
-            return stack.Count == 1 ? ((ContentPageBase)page).Model == Root
-                : stack[stack.Count - 1] == page && Shell.Current.CurrentState.Location.OriginalString.EndsWith("/" + Routing.GetRoute(page));
-        }
+        private bool Settled() => Shell.Current.Navigation.NavigationStack.Count == 1
+            ? ((ContentPageBase)Session.ShownPage).Model == Root : Session.ShellNavigationOver();
 
         /// <summary>
         /// Puts the code before the camera and lets the shown scanner view read it.
         /// </summary>
         protected void Scan(BarcodeFormat format, string text)
         {
-            var square = format == BarcodeFormat.QR_CODE || format == BarcodeFormat.DATA_MATRIX;
-            var writer = new BarcodeWriterPixelData
-            {
-                Format = format,
-                Options = new ZXing.Common.EncodingOptions { Width = square ? 300 : 600, Height = square ? 300 : 200, Margin = 10 }
-            };
-            var pixels = writer.Write(text);
-            using (var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
-            {
-                Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-                using (var png = bitmap.Encode(SKEncodedImageFormat.Png, 100))
-                {
-                    Session.WriteDeviceFile($"camera/{++s_frame:D5}.png", png.ToArray());
-                }
-            }
+            Session.ShowCamera(format, text);
             var page = (ContentPage)Session.ShownPage;
             var scanner = (page as NewScanAllView)?.ScannerView ?? page.FindByName<ZXingScannerView>("ScannerView");
             var result = Assert.Single(scanner.ScanNow());
             Assert.Equal((format, text), (result.BarcodeFormat, result.Text));
         }
-
-        protected static IEnumerable<T> Descendants<T>(Element element) =>
-            ((IElementController)element).LogicalChildren.SelectMany(x => Descendants<Element>(x).Prepend(x)).OfType<T>();
 
         /// <summary>
         /// The session's log, read while the app's console writer (synchronized on itself) waits.
@@ -320,7 +294,7 @@ namespace TraceApp.Tests.Jobs
             await Session.Resolve<IScanService>().AddNewScanAsync(42, "device-1", added, "753911106", null, AssetQr(added), null);
             await Session.Resolve<IGenericDataService>().AddGenericDataAsync(42, "device-1", added, GenericType.WP, AssetQr(added));
             var reloaded = ReloadedAsync(welcome);
-            Descendants<RefreshView>(Session.ShownPage).Single().IsRefreshing = true;
+            Session.ShownPage.Descendants().OfType<RefreshView>().Single().IsRefreshing = true;
             Assert.Equal(AppResources.tv_sync, (await Session.AnswerAsync(AppResources.yes)).Title);
             await reloaded;
             Assert.Contains(added, welcome.ProductList.Select(x => x.Id));
@@ -456,7 +430,7 @@ namespace TraceApp.Tests.Jobs
             // The sync exchanges the device's id for one the server hands out.
             var welcome = await HomeAsync();
             var reloaded = ReloadedAsync(welcome);
-            Descendants<RefreshView>(Session.ShownPage).Single().IsRefreshing = true;
+            Session.ShownPage.Descendants().OfType<RefreshView>().Single().IsRefreshing = true;
             await Session.AnswerAsync(AppResources.yes);
             await reloaded;
             var id = CurrentScan.Id;

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using SkiaSharp;
 using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.DAL;
@@ -17,7 +15,6 @@ using Xamarin.Forms;
 using Xunit;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
-using ZXing.Rendering;
 
 namespace TraceApp.Tests.Jobs
 {
@@ -30,7 +27,6 @@ namespace TraceApp.Tests.Jobs
     public class WeldingTests : IClassFixture<AppSession>
     {
         private const string WeldingApp = "eu.aton.mobiscan.weldinair";
-        private static int s_frame;
 
         private readonly AppSession _session;
 
@@ -235,23 +231,12 @@ namespace TraceApp.Tests.Jobs
         // The shown page's view model once its first OnNavigatingTo is over and ready holds (the
         // session's watch of appearing pages can start after a page pushed in the Shell appeared).
         private Task<TModel> PageAsync<TModel>(Func<TModel, bool> ready = null, Page after = null) where TModel : ViewModelBase =>
-            _session.WaitUntilAsync(() => _session.ShownPage is ContentPageBase page && page != after && (bool)s_navigatedTo.GetValue(page) ? page.Model as TModel : null, ready);
-
-        private static readonly System.Reflection.FieldInfo s_navigatedTo =
-            typeof(ContentPageBase).GetField("_navigatedTo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            _session.WaitUntilAsync(() => _session.ShownPage is ContentPageBase page && page != after && AppSession.FirstNavigationOver(page) ? page.Model as TModel : null, ready);
 
         // Puts the code before the camera and lets the shown scanner view read it.
         private void Scan(BarcodeFormat format, string text)
         {
-            var pixels = new BarcodeWriterPixelData { Format = format, Options = new ZXing.Common.EncodingOptions { Width = 600, Height = 200, Margin = 10 } }.Write(text);
-            using (var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
-            {
-                Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-                using (var png = bitmap.Encode(SKEncodedImageFormat.Png, 100))
-                {
-                    _session.WriteDeviceFile($"camera/{++s_frame:D5}.png", png.ToArray());
-                }
-            }
+            _session.ShowCamera(format, text);
             Assert.Single(((ContentPage)_session.ShownPage).FindByName<ZXingScannerView>("ScannerView").ScanNow());
         }
     }
