@@ -34,7 +34,7 @@ namespace TraceApp.Tests.Jobs
             AppSession.Server.RequireAzurite();
             var (id, work) = await OpenAssetAsync(_session, "FL-D110");
             work.GotoNMCommand.Execute(null);
-            var manual = await PageAsync<NMManualTorqueViewModel>(_session);
+            var manual = await _session.WaitForPageAsync<NMManualTorqueViewModel>();
             Type(AppResources.torque_brand, "TorqueCo");
             Type(AppResources.torque_model, "TW-200");
             Type(AppResources.torque_serialnumber, "SN-1");
@@ -42,7 +42,7 @@ namespace TraceApp.Tests.Jobs
             manual.NextCommand.Execute(null);
 
             // The asset is a flange of list-flanges (8 bolts); the gasket typed in sets the torque.
-            var settings = await PageAsync<NMSettingsViewModel>(_session);
+            var settings = await _session.WaitForPageAsync<NMSettingsViewModel>();
             Assert.Equal(("8", true), (settings.NbBolts, settings.TorqueAssembly.FlangeInDatabase));
             Type(AppResources.gasket_ean, "GK-D110");
             // The torque is set first, the gasket's type after it.
@@ -54,7 +54,7 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal(new[] { 3 }, overview.TorqueMeasurements.Where((x, i) => overview.Colors[i] == red).Select(x => x.Name));
             overview.SaveCommand.Execute(null);
             await _session.AnswerAsync();
-            work = await PageAsync<WorkViewModel>(_session, x => x != work && x.WorkViewButtonBindings.Any(b => b.SecondaryText == AppResources.completed + " : 1"));
+            work = await _session.WaitForPageAsync<WorkViewModel>(x => x != work && x.WorkViewButtonBindings.Any(b => b.SecondaryText == AppResources.completed + " : 1"));
             Assert.Contains(_session.DeviceLog("toasts.log"), x => x.EndsWith(AppResources.torque_seq_saved));
 
             await SyncAsync(_session);
@@ -69,10 +69,10 @@ namespace TraceApp.Tests.Jobs
 
             // Torqued already: the torque button opens the history of the joint.
             work.GotoNMCommand.Execute(null);
-            var history = await PageAsync<NMHistoryViewModel>(_session);
+            var history = await _session.WaitForPageAsync<NMHistoryViewModel>();
             Assert.Equal(("Alex Martin", "TorqueCo", 43.1), (history.CurrentUsername, history.CurrentMeasurement.ToolBrand, history.TorqueMeasurements.Single(x => x.Name == 3).Value));
             history.InfoCommand.Execute(null);
-            var info = await PageAsync<NMInfoViewModel>(_session);
+            var info = await _session.WaitForPageAsync<NMInfoViewModel>();
             Assert.Equal(("TW-200", "SN-1"), (info.Model, info.SerialNumber));
             Assert.NotNull(info.ToolPicture);
         }
@@ -83,29 +83,29 @@ namespace TraceApp.Tests.Jobs
             AppSession.Server.RequireAzurite();
             var (_, work) = await OpenAssetAsync(_session, "FL-D110");
             work.GotoNMCommand.Execute(null);
-            var manual = await PageAsync<NMManualTorqueViewModel>(_session);
+            var manual = await _session.WaitForPageAsync<NMManualTorqueViewModel>();
             await TakeToolPictureAsync(manual);
             manual.NextCommand.Execute(null);
-            var settings = await PageAsync<NMSettingsViewModel>(_session);
+            var settings = await _session.WaitForPageAsync<NMSettingsViewModel>();
             settings.TorqueValue = "50";
             settings.NextCommand.Execute(null);
             await _session.AnswerAsync();
             (await TorqueBoltsAsync(Enumerable.Repeat(0.5, 8).ToArray())).SaveCommand.Execute(null);
             await _session.AnswerAsync();
-            (await PageAsync<WorkViewModel>(_session, x => x != work)).GotoNMCommand.Execute(null);
+            (await _session.WaitForPageAsync<WorkViewModel>(x => x != work)).GotoNMCommand.Execute(null);
 
             // New from the history: the tool is kept and the bolts of the last torque come back.
-            (await PageAsync<NMHistoryViewModel>(_session)).NewCommand.Execute(null);
-            manual = await PageAsync<NMManualTorqueViewModel>(_session, x => x != manual && x.ToolPicture != null);
+            (await _session.WaitForPageAsync<NMHistoryViewModel>()).NewCommand.Execute(null);
+            manual = await _session.WaitForPageAsync<NMManualTorqueViewModel>(x => x != manual && x.ToolPicture != null);
             manual.NextCommand.Execute(null);
-            var bolt = await PageAsync<NMBoltViewModel>(_session);
+            var bolt = await _session.WaitForPageAsync<NMBoltViewModel>();
             Assert.Equal((1, 8, 50.0), (bolt.CurrentMeasurement.Name, bolt.TorqueMeasurements.Count, bolt.TorqueLimits[TorqueMeasurement.LimitLevel.VALID_LEVEL].Target));
             bolt.NextCommand.Execute(null);
             Assert.Equal(2, bolt.CurrentMeasurement.Name);
             (await TorqueBoltsAsync(Enumerable.Repeat(0.8, 7).ToArray())).SaveCommand.Execute(null);
             await _session.AnswerAsync();
-            (await PageAsync<WorkViewModel>(_session, x => x != work)).GotoNMCommand.Execute(null);
-            var history = await PageAsync<NMHistoryViewModel>(_session);
+            (await _session.WaitForPageAsync<WorkViewModel>(x => x != work)).GotoNMCommand.Execute(null);
+            var history = await _session.WaitForPageAsync<NMHistoryViewModel>();
             Assert.Equal((1, 0), (history.TorqueNavigation.Previous, history.TorqueNavigation.Next));
             history.PreviousCommand.Execute(null);
             Assert.Equal((0, 1, 50.0), (history.TorqueNavigation.Previous, history.TorqueNavigation.Next, history.TorqueMeasurements[1].Value));
@@ -117,7 +117,7 @@ namespace TraceApp.Tests.Jobs
             AppSession.Server.RequireAzurite();
             var (_, work) = await OpenAssetAsync(_session, "753911106");
             work.GotoNMCommand.Execute(null);
-            var manual = await PageAsync<NMManualTorqueViewModel>(_session);
+            var manual = await _session.WaitForPageAsync<NMManualTorqueViewModel>();
             manual.ClearCommand.Execute(null);
             manual.NextCommand.Execute(null);
             Assert.Equal(AppResources.tool_picture, (await _session.AnswerAsync()).Message);
@@ -126,7 +126,7 @@ namespace TraceApp.Tests.Jobs
 
             // The asset is in none of the reference lists: the user is asked what it is.
             Assert.Equal(new[] { "Flange", "Adaptor", "Gasket" }, (await _session.AnswerAsync("cancel")).Buttons);
-            var settings = await PageAsync<NMSettingsViewModel>(_session);
+            var settings = await _session.WaitForPageAsync<NMSettingsViewModel>();
             var refusals = new[]
             {
                 ("", "", AppResources.manualTorque + " " + AppResources.numberofbolts + " " + AppResources.empty),
@@ -147,7 +147,7 @@ namespace TraceApp.Tests.Jobs
             await _session.WaitUntilAsync(() => settings, x => x.TorqueValue == "60");
             settings.NextCommand.Execute(null);
             await _session.AnswerAsync();
-            var bolt = await PageAsync<NMBoltViewModel>(_session);
+            var bolt = await _session.WaitForPageAsync<NMBoltViewModel>();
             Assert.Equal("2", bolt.TorqueAssembly.Side);
             Assert.Equal(new[] { 1, 3, 2, 4 }, bolt.TorqueMeasurements.Select(x => x.Name));
         }
@@ -157,7 +157,7 @@ namespace TraceApp.Tests.Jobs
         {
             var (id, work) = await OpenAssetAsync(_session, "753911106");
             work.GotoNDTCommand.Execute(null);
-            var ndt = await PageAsync<NDTViewModel>(_session);
+            var ndt = await _session.WaitForPageAsync<NDTViewModel>();
             Assert.Equal((true, false), (ndt.IsValidVisible, ndt.IsDeleteVisible));
             ndt.ValidateCommand.Execute(null);
             Assert.EndsWith(AppResources.enter_ndt_ref, _session.DeviceLog("toasts.log").Last());
@@ -168,14 +168,14 @@ namespace TraceApp.Tests.Jobs
 
             ndt.GoToWorkCommand.Execute(null);
             // The module's badge is read after its buttons are shown.
-            work = await PageAsync<WorkViewModel>(_session, x => x != work
+            work = await _session.WaitForPageAsync<WorkViewModel>(x => x != work
                 && x.WorkViewButtonBindings.Single(b => b.ButtonType == global::TraceApp.Model.SQLTableModel.FlowKey.Ndt).WorkButtonStatus == ViewBindingAggregators.WorkButtonStatus.Completed);
             await SyncAsync(_session);
             var tracking = (await AppSession.Server.StateAsync())["Trackings"].Single(x => (string)x["Id"] == id)["Tracking"];
             Assert.Contains(tracking["Data"], x => (int)x["Type"] == (int)GenericType.NDTRef && (string)x["Value"] == "NDT-2024-77");
 
             work.GotoNDTCommand.Execute(null);
-            ndt = await PageAsync<NDTViewModel>(_session, x => x != ndt);
+            ndt = await _session.WaitForPageAsync<NDTViewModel>(x => x != ndt);
             Assert.Equal(("NDT-2024-77", true), (ndt.NdtRef.Model, ndt.IsDeleteVisible));
             ndt.DeleteCommand.Execute(null);
             await _session.AnswerAsync();
@@ -192,9 +192,9 @@ namespace TraceApp.Tests.Jobs
             await session.Resolve<IScanService>().AddNewScanAsync(42, "device", id, artRef, "", "", "");
             await session.Resolve<IGenericDataService>().AddGenericDataAsync(42, "device", id, GenericType.WP, $"HTTP://QR-UT.COM?{id}&ART={artRef}&TR1=&TR2=&BAT=&FU1=&TR3=&TR4=&FU2=");
             ((AppShell)Shell.Current).HomeCommand.Execute(null);
-            var welcome = await PageAsync<WelcomeViewModel>(session);
+            var welcome = await session.WaitForPageAsync<WelcomeViewModel>();
             welcome.ProductClickCommand.Execute(await session.WaitUntilAsync(() => welcome.ProductList.FirstOrDefault(x => x.Id == id)));
-            return (id, await PageAsync<WorkViewModel>(session));
+            return (id, await session.WaitForPageAsync<WorkViewModel>());
         }
 
         /// <summary>
@@ -205,23 +205,6 @@ namespace TraceApp.Tests.Jobs
             var toasts = session.DeviceLog("toasts.log").Length;
             ((AppShell)Shell.Current).SyncCommand.Execute(null);
             await session.WaitUntilAsync(() => session.DeviceLog("toasts.log").Skip(toasts).FirstOrDefault(x => x.EndsWith(AppResources.sync_done)));
-        }
-
-        /// <summary>
-        /// AppSession.WaitForPageAsync, or the shown page's view model once its appearing ended
-        /// before AppSession watched it (all its awaits done at once: the page joins the app's
-        /// tree after its appearing is sent, so AppSession never sees the end).
-        /// </summary>
-        internal static async Task<TModel> PageAsync<TModel>(AppSession session, Func<TModel, bool> condition = null) where TModel : ViewModelBase
-        {
-            try
-            {
-                return await session.WaitForPageAsync(condition, TimeSpan.FromSeconds(5));
-            }
-            catch (TimeoutException)
-            {
-                return await session.WaitUntilAsync(() => (session.ShownPage as ContentPageBase)?.Model as TModel, condition);
-            }
         }
 
         private static async Task<T> EventuallyAsync<T>(Func<Task<T>> value, Func<T, bool> condition)
@@ -250,13 +233,13 @@ namespace TraceApp.Tests.Jobs
         /// </summary>
         private async Task<NMOverviewViewModel> TorqueBoltsAsync(params double[] slider)
         {
-            var bolt = await PageAsync<NMBoltViewModel>(_session);
+            var bolt = await _session.WaitForPageAsync<NMBoltViewModel>();
             foreach (var value in slider)
             {
                 ((Element)_session.ShownPage).Descendants().OfType<Slider>().Single().Value = value;
                 bolt.NextCommand.Execute(null);
             }
-            return await PageAsync<NMOverviewViewModel>(_session);
+            return await _session.WaitForPageAsync<NMOverviewViewModel>();
         }
 
         /// <summary>
