@@ -146,9 +146,22 @@ namespace TraceApp.Abstract
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// The device's back returns as the pages' own back commands do, through GoBackAsync, so
+        /// the page below hears of the return (OnNavigatingTo with NavigationMode.Back).
+        /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            return (Model?.OnBackButtonPressed() ?? false) || base.OnBackButtonPressed();
+            if ((Model?.OnBackButtonPressed() ?? false) || base.OnBackButtonPressed())
+            {
+                return true;
+            }
+            if (Model == null || Navigation.NavigationStack.Count < 2)
+            {
+                return false;
+            }
+            App.CurrentApp.Container.Resolve<INavigationService>().GoBackAsync();
+            return true;
         }
 
         /// <summary>

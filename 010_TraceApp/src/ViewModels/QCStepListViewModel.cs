@@ -62,7 +62,7 @@ namespace TraceApp.ViewModels
 
         /// <summary>
         /// Async void event handler; any property change named SelectedQcStep navigates, passing
-        /// only the step id under "step".
+        /// the list id under "list" and the step id under "step" (step ids repeat from list to list).
         /// </summary>
         private async void QCStepListViewModel_PropertyChangedAsync(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -70,6 +70,7 @@ namespace TraceApp.ViewModels
             {
                 LoggerService.TraceInfo(SelectedQcStep.Name);
                 var nav = new NavigationParameters();
+                nav.Add("list", qcList.Id);
                 nav.Add("step", SelectedQcStep.StepId);
                 await NavigationService.NavigateAsync<PictureRefViewModel>(nav);
             }

@@ -35,6 +35,17 @@ namespace Xamarin.Forms.Platform.Android
             Refresh();
         }
 
+        // The device's back goes to the page on top (a modal, else the main page); unhandled, the
+        // activity's own back ends it.
+        public override void OnBackPressed()
+        {
+            var page = _application?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? _application?.MainPage;
+            if (!(page?.SendBackButtonPressed() ?? false))
+            {
+                base.OnBackPressed();
+            }
+        }
+
         protected override void OnStart()
         {
             base.OnStart();
