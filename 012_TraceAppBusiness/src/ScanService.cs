@@ -979,6 +979,11 @@ namespace TraceApp.Business
                     {
                         picture.Sent = oldPicture.Sent;
                     }
+                    else
+                    {
+                        // A picture that came from the server is sent already.
+                        picture.Sent = true;
+                    }
                 }
                 // The delete comes after the Sent flags have been copied. Swapping the order would
                 // read nothing back.

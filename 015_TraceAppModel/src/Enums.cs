@@ -43,11 +43,12 @@ namespace TraceApp.Model
     }
 
     /// <summary>
-    /// The names 012 gives GenericType values when it reads them as GenericData kinds.
+    /// The names 012 gives GenericType values when it reads them as GenericData kinds. The kind
+    /// that holds the scan id in its text is the scanned QR text, stored as WP.
     /// </summary>
     public static class GenericDataType
     {
-        public const GenericType PinLocation = GenericType.PinLocation;
+        public const GenericType PinLocation = GenericType.WP;
     }
 
     public static class DataModelTypeEnum

@@ -356,9 +356,12 @@ namespace TraceApp.ViewModels
             {
                 ToolPicture = null;
             }
-            // The ToolPicture record is rebuilt even when the file is missing, with the current
-            // time, not the time the photo was taken. user is assumed non-null and would throw
-            // otherwise.
+            // The photo taken keeps its record, whose date names the file that Next uploads.
+            if (_currentToolPicture != null)
+                return;
+
+            // Otherwise the ToolPicture record is built even when the file is missing, with the
+            // current time. user is assumed non-null and would throw otherwise.
             var user = UiService.GetProperty<User>("UserProperty");
             var deviceId = _deviceIdentifierService.GetDeviceId();
 

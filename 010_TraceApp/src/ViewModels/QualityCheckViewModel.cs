@@ -633,18 +633,17 @@ namespace TraceApp.ViewModels
             var task = await _qualityCheckService.GetAllQcStepsByListAsync(SelectedQcList);
             ScanProperty scan = UiService.GetProperty<ScanProperty>("ScanProperty");
 
+            var rows = new List<StepDataModel>();
             if (task != null && task.Any())
             {
 
-                // Sorted by Rank so slots are written in step order; the index comes from the rank
-                // itself, so order only matters for which write happens last on duplicate ranks.
+                // Sorted by Rank so the rows stand in step order.
                 foreach (var item in task.OrderBy(x => x.Rank))
                 {
                     var stepData = new StepDataModel();
 
                     // ConfigureAwait(false) lets the rest of the loop run off the UI thread, and
-                    // the later QcStepItems write then changes a bound collection from that
-                    // thread.
+                    // the QcStepItems write below then changes a bound property from that thread.
                     var stepPicture = await _picturesModelService.GetPictureStep(item.Rank, scan.Id).ConfigureAwait(false);
 
 
@@ -656,20 +655,16 @@ namespace TraceApp.ViewModels
                     stepData.PictureDate = stepPicture != null ? stepPicture.Date : DateTime.UtcNow;
                     stepData.QcStep = item;
 
-                    // Replaces steps in place, so QcStepItems must already hold at least as many
-                    // entries as the list has steps, and ranks must start at 1 and be contiguous;
-                    // FirstBuildListStepAsync is what fills the collection first. A list with more
-                    // steps than the first list, or a rank of 0, throws
-                    // ArgumentOutOfRangeException. Example: ranks 1..5 write slots 0..4.
-                    QcStepItems[item.Rank - 1] = stepData;
+                    rows.Add(stepData);
                 }
             }
+            // The rows are those of the chosen list, however many steps the list shown before had.
+            QcStepItems = new ObservableCollection<StepDataModel>(rows);
         }
 
         /// <summary>
         /// Seeds QcStepItems by appending one entry per step of the first list, in the order the
-        /// service returns them. Later builds only overwrite by rank, so this sets how many rows
-        /// the screen can show.
+        /// service returns them, until a list is chosen.
         /// </summary>
         private async Task FirstBuildListStepAsync()
         {

@@ -118,7 +118,7 @@ namespace TraceApp.ViewModels
                 break;
             }
         }
-        string fileContent = this._weldinAirSerializer.SerializeButtFusion("0", jobnumber);
+        string fileContent = this._weldinAirSerializer.SerializeButtFusion(certificateId, jobnumber);
 
         // Millisecond UTC timestamp plus device id makes the weld reference, e.g.
         // 20240101093015123_abc for 09:30:15.123.

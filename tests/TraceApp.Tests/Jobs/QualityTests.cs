@@ -159,6 +159,8 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal(new[] { "Electrofusion joint", "Flange joint" }, qc.QcListItems.Select(x => x.Name));
             qc.SelectedQcList = qc.QcListItems[1];
             await Session.WaitUntilAsync(() => qc.QcStepItems[0].QcStep.Name == "Gasket seated" ? qc : null);
+            // The rows are the chosen list's two steps, none left from the first list's three.
+            Assert.Equal(new[] { "Gasket seated", "Bolts tightened crosswise" }, qc.QcStepItems.Select(x => x.QcStep.Name));
 
             // The first step carries the photo another device took, approved on the server.
             Assert.Equal("Gasket seated", TapStep(0));
@@ -185,8 +187,9 @@ namespace TraceApp.Tests.Jobs
             step.SyncStepCommand.Execute(null);
             var pictures = Session.Resolve<IPicturesService>();
             await UntilAsync(async () => (await pictures.GetPictureStep(2, A01)).Sent && !step.IsLoading);
-            var sent = (await ServerListAsync("QcSteps", A01)).Single(x => (int)x["Picture"]["Rank"] == 2)["Picture"];
-            Assert.Equal((42, 0), ((int)sent["AuthorId"], (int)sent["Status"]));
+            // Only the photo taken here is sent: the one that came from the server is sent already.
+            var sent = Assert.Single(await ServerListAsync("QcSteps", A01))["Picture"];
+            Assert.Equal((2, 42, 0), ((int)sent["Rank"], (int)sent["AuthorId"], (int)sent["Status"]));
             Assert.Equal(File.ReadAllBytes(photo), await BlobAsync(Session.Resolve<IUploadService>(), A01 + "_picture_2.jpg"));
 
             step.PictureRefClickedCommand.Execute(null);

@@ -437,9 +437,10 @@ namespace TraceApp.Tests.Jobs
             Assert.Contains(id, (await AppSession.Server.StateAsync())["VirtualQrIds"].Select(x => (string)x));
             Assert.Null(await products.GetVirualQrCode(temporary));
 
-            // Its product info, read from WorkView, edited and saved again.
-            await Session.Resolve<INavigationService>().NavigateAsync(nameof(WorkViewModel));
-            (await WorkAsync()).GotoProductInfoCommand.Execute(null);
+            // Opened from the list under that id, its product info read from WorkView, edited and
+            // saved again.
+            welcome.ProductClickCommand.Execute(welcome.ProductList.Single(x => x.Id == id));
+            (await WorkAsync(x => CurrentScan.Id == id)).GotoProductInfoCommand.Execute(null);
             info = await PageAsync<ProductInfoViewModel>(x => x.IsResetEditVisible);
             Assert.Equal(("PX-77", "5901234123457", "A12345"), (info.ArtRef, info.EAN.Model, info.Traceability.BatchNumber));
             info.EditCommand.Execute(null);

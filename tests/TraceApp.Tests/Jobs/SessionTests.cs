@@ -310,7 +310,7 @@ namespace TraceApp.Tests.Jobs
                 ((AppShell)session.App.MainPage).UserInfoCommand.Execute(null);
                 var info = await session.WaitForPageAsync<InstallerPageViewModel>();
                 Assert.Equal(("amartin", "Alex Martin", "North Crew", "Pipeworks Full"), (info.Login, info.UserName, info.InstallerName, info.CustomerName));
-                Assert.Equal(new[] { ("BF-2021-0042", true, false), ("EF-2024-0042", false, false), ("SF-2023-0042", false, true) },
+                Assert.Equal(new[] { ("BF/2021/00042", true, false), ("EF/2024/00042", false, false), ("SF/2023/00042", false, true) },
                     info.Certificates.Select(x => (x.Number, x.Expired, x.ExpiringSoon)).OrderBy(x => x.Number));
             }
         }

@@ -35,10 +35,16 @@ namespace TraceApp.Tests.Jobs
             var (id, work) = await OpenAssetAsync(_session, "FL-D110");
             work.GotoNMCommand.Execute(null);
             var manual = await _session.WaitForPageAsync<NMManualTorqueViewModel>();
+            await TakeToolPictureAsync(manual);
+            // The photo viewed a moment later: back from it, the photo taken is still the one Next
+            // uploads.
+            await Task.Delay(1100);
+            manual.PictureClickedCommand.Execute(null);
+            (await _session.WaitForPageAsync<NMToolPictureViewModel>(x => x.ToolPicture != null)).GoBackCommand.Execute(null);
+            await _session.WaitForPageAsync<NMManualTorqueViewModel>();
             Type(AppResources.torque_brand, "TorqueCo");
             Type(AppResources.torque_model, "TW-200");
             Type(AppResources.torque_serialnumber, "SN-1");
-            await TakeToolPictureAsync(manual);
             manual.NextCommand.Execute(null);
 
             // The asset is a flange of list-flanges (8 bolts); the gasket typed in sets the torque.

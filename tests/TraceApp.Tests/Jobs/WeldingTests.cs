@@ -98,7 +98,8 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal(WeldingStatus.ButtFusionExecuting, progress.Welding.Satus);
             var launch = await _session.WaitUntilAsync(() => _session.DeviceLog("launches.log").LastOrDefault(x => x.Contains("WELDINGCNC")));
             Assert.Contains($"\"titleID\":\"{id}Bf_1\"", launch);
-            Assert.True(File.Exists(SharedFile(id + "Bf_1.xml")));
+            // The operator code is the user's butt-fusion certificate number.
+            Assert.StartsWith("<oc>BF/2021/00042</oc>", File.ReadAllText(SharedFile(id + "Bf_1.xml")));
 
             // The CNC protocol is one line: the machine's serial number in cell 12, the fusion
             // number in 6, the error code in 46.

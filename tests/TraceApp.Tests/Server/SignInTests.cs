@@ -24,8 +24,8 @@ namespace TraceApp.Tests.Server
             await Get<IUserService>().GetAndSaveCertificatesAsync();
 
             var certificates = await Get<IUserService>().GetCurrentCertificatesAsync(42);
-            Assert.Equal(new[] { "BF-2021-0042", "EF-2024-0042", "SF-2023-0042" }, certificates.Select(x => x.Number).OrderBy(x => x));
-            Assert.Equal(new[] { "BF-2021-0042" }, certificates.Where(x => x.Expired).Select(x => x.Number));
+            Assert.Equal(new[] { "BF/2021/00042", "EF/2024/00042", "SF/2023/00042" }, certificates.Select(x => x.Number).OrderBy(x => x));
+            Assert.Equal(new[] { "BF/2021/00042" }, certificates.Where(x => x.Expired).Select(x => x.Number));
             // The refresh replaced both tokens.
             var after = await store.GetCredential();
             Assert.StartsWith("Bearer ", after.TokenValue);
