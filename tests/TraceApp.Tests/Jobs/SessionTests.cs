@@ -242,6 +242,8 @@ namespace TraceApp.Tests.Jobs
                     // Settings is opened again in French.
                     var again = await session.WaitForPageAsync<SettingViewModel>(x => x != settings);
                     Assert.Equal(("fr", "fr"), (session.Resolve<ILocalize>().GetCurrentCultureInfo().Name, AppResources.Culture.Name));
+                    // The texts are the French ones.
+                    Assert.Equal("Aide", AppResources.help);
                     Assert.Equal(Lang.FR, session.Resolve<IUiService>().GetProperty<Lang>("CurrentLang"));
                     // Welcome heard of it: the shell and its pages are made again.
                     again.GoToWelcomeCommand.Execute(null);
