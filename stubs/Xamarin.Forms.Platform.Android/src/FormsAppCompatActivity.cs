@@ -32,6 +32,9 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (s, e) => Refresh();
             application.ModalPopped += (s, e) => Refresh();
             application.DescendantAdded += (s, e) => Follow(e.Element);
+            // A page the Shell presents (pushed, or shown again by a pop) appears before the Shell
+            // tells of its navigation, which may come late or not at all when navigations overlap.
+            application.PageAppearing += (s, e) => Refresh();
             Refresh();
         }
 
@@ -101,9 +104,12 @@ namespace Xamarin.Forms.Platform.Android
         // Navigation of the containers the app shows.
         private void Follow(Element element)
         {
-            if (!_followed.Add(element))
+            lock (_followed)
             {
-                return;
+                if (!_followed.Add(element))
+                {
+                    return;
+                }
             }
             switch (element)
             {
@@ -130,7 +136,16 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        // One at a time (as Follow): the app navigates from several threads.
         private void Refresh()
+        {
+            lock (_followed)
+            {
+                RefreshShown();
+            }
+        }
+
+        private void RefreshShown()
         {
             var root = _application?.MainPage;
             if (root != _root)

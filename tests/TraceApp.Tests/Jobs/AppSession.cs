@@ -43,7 +43,7 @@ namespace TraceApp.Tests.Jobs
         private readonly TextWriter _logWriter;
         private readonly ConditionalWeakTable<Page, object> _appeared = new ConditionalWeakTable<Page, object>();
         private readonly ConditionalWeakTable<Page, object> _watched = new ConditionalWeakTable<Page, object>();
-        private readonly ConditionalWeakTable<Page, object> _late = new ConditionalWeakTable<Page, object>();
+        private readonly ConditionalWeakTable<Page, object> _disappeared = new ConditionalWeakTable<Page, object>();
         private EntryPointView _entry;
 
         // Set once the page's first OnNavigatingTo is over.
@@ -222,8 +222,11 @@ namespace TraceApp.Tests.Jobs
             return stack[stack.Count - 1] == page && Shell.Current.CurrentState.Location.OriginalString.EndsWith("/" + Routing.GetRoute(page));
         }
 
+        // A page not seen leaving since it was made may have appeared before it was watched: its
+        // first navigation being over stands for its appearing. One seen leaving has its next
+        // appearing seen.
         private TModel Appeared<TModel>() where TModel : ViewModelBase =>
-            ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || _late.TryGetValue(page, out _) && FirstNavigationOver(page))
+            ShownPage is ContentPageBase page && (_appeared.TryGetValue(page, out _) || !_disappeared.TryGetValue(page, out _) && FirstNavigationOver(page))
                 ? page.Model as TModel : null;
 
         /// <summary>
@@ -328,14 +331,12 @@ namespace TraceApp.Tests.Jobs
         {
             Device = AndroidDevice.Launch(typeof(MainActivity).Assembly);
             _entry = ShownPage as EntryPointView;
-            App.DescendantAdded += (s, e) => Watch(e.Element, false);
-            App.PageAppearing += (s, page) => Watch(page, true);
+            App.DescendantAdded += (s, e) => Watch(e.Element);
+            App.PageAppearing += (s, page) => Watch(page);
         }
 
-        // Pages added later are watched for the end of each appearing. A page the Shell pushes is
-        // added after it appeared: its first appearing may be over unseen, its first navigation
-        // being over then stands for it.
-        private void Watch(Element element, bool appearing)
+        // Pages added later are watched for the end of each appearing and for their leaving.
+        private void Watch(Element element)
         {
             if (!(element is ContentPageBase page))
             {
@@ -349,15 +350,11 @@ namespace TraceApp.Tests.Jobs
                 }
                 _watched.Add(page, null);
             }
-            if (appearing)
-            {
-                _late.AddOrUpdate(page, null);
-            }
             page.OnPageAppearingDone += (m, a) => _appeared.AddOrUpdate(page, null);
             page.Disappearing += (p, a) =>
             {
                 _appeared.Remove(page);
-                _late.Remove(page);
+                _disappeared.AddOrUpdate(page, null);
             };
         }
 

@@ -486,9 +486,10 @@ namespace TraceApp.Tests.Jobs
             Assert.True(Session.Resolve<IFlowModel>().CanNavigateToNextStep());
             job.SelectedJob = job.JobsList.Single(x => x.Name == "NP-511 Basic job");
             job.ValidateCommand.Execute(null);
-            // Saved after the id: the job's name, which WorkView's job-data badge counts.
+            // Saved after the id: the job's name, which WorkView's job-data badge counts (empty
+            // while there is none).
             var data = Session.Resolve<IGenericDataService>();
-            await Session.WaitUntilAsync(() => data.GetGenericDataAsync(CurrentScan.Id, GenericType.Job).Result);
+            await Session.WaitUntilAsync(() => data.GetGenericDataAsync(CurrentScan.Id, GenericType.Job).Result, x => x != "");
             Assert.Equal("511", await data.GetGenericDataAsync(CurrentScan.Id, GenericType.JobId));
 
             // The flow ends here; the buttons in the sequence's order, job data done.

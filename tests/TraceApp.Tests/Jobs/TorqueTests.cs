@@ -170,7 +170,7 @@ namespace TraceApp.Tests.Jobs
             ndt.NdtRef.Model = "NDT-2024-77";
             ndt.ValidateCommand.Execute(null);
             Assert.Equal((false, true), (ndt.IsValidVisible, ndt.IsDeleteVisible));
-            await EventuallyAsync(() => _session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.NDTRef), x => x != null);
+            await EventuallyAsync(() => _session.Resolve<IGenericDataService>().GetGenericDataAsync(id, GenericType.NDTRef), x => x != "");
 
             ndt.GoToWorkCommand.Execute(null);
             // The module's badge is read after its buttons are shown.
