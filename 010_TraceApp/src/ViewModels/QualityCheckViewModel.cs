@@ -618,7 +618,8 @@ namespace TraceApp.ViewModels
 
             NavigationParameters navParams = new NavigationParameters();
 
-            navParams.Add("QCList", SelectedQcList);
+            // Until a list is chosen the rows shown are those of the first list.
+            navParams.Add("QCList", SelectedQcList ?? QcListItems.FirstOrDefault());
             // SelectedQcStep is null when the tapped item is not a StepDataModel, and this line
             // then throws.
             navParams.Add("QCStep", SelectedQcStep.QcStep);
@@ -663,8 +664,8 @@ namespace TraceApp.ViewModels
         }
 
         /// <summary>
-        /// Seeds QcStepItems by appending one entry per step of the first list, in the order the
-        /// service returns them, until a list is chosen.
+        /// Seeds QcStepItems with one entry per step of the first list, in the order the service
+        /// returns them, until a list is chosen.
         /// </summary>
         private async Task FirstBuildListStepAsync()
         {
@@ -674,6 +675,7 @@ namespace TraceApp.ViewModels
                 var taskList = task?.ToList();
                 ScanProperty scan = UiService.GetProperty<ScanProperty>("ScanProperty");
 
+                this.QcStepItems.Clear();
                 if (taskList != null && taskList.Any())
                 {
                     foreach (var item in taskList)

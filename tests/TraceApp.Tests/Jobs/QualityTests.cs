@@ -11,6 +11,7 @@ using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using TraceApp.Abstract;
 using TraceApp.Business;
+using TraceApp.Droid;
 using TraceApp.Helpers;
 using TraceApp.Model;
 using TraceApp.Model.RestModel;
@@ -200,9 +201,18 @@ namespace TraceApp.Tests.Jobs
         public async Task J10TheListOfAPhotographedAssetIsFixedAndOnlyNewOrRetakenPhotosAreSentAgain()
         {
             (await OpenAssetAsync(B02)).GotoQualityCheckCommand.Execute(null);
-            var qc = await PageAsync<QualityCheckViewModel>(x => x.QcStepItems.Count == 3);
+            var qc = await PageAsync<QualityCheckViewModel>(x => x.QcStepItems.Count == 3 && x.StatusImg != null);
             Assert.False(qc.IsSelected);
-            qc.SelectedQcList = qc.QcListItems[0];
+            Assert.Null(qc.SelectedQcList);
+
+            // No list chosen: a row is a step of the first list, whose rows are shown, and shown once
+            // again after the device's back.
+            TapStep(0);
+            await PageAsync<QualityCheckStepViewModel>(x => x.StepTitle == "Pipe ends scraped" && x.ListTitle == "Electrofusion joint");
+            var badge = qc.StatusImg;
+            MainActivity.Current.OnBackPressed();
+            await PageAsync<QualityCheckViewModel>(x => x == qc && x.StatusImg != badge);
+            Assert.Equal(new[] { "Pipe ends scraped", "Clamps in place", "Fusion indicators out" }, qc.QcStepItems.Select(x => x.QcStep.Name));
             TapStep(0);
             var step = await PageAsync<QualityCheckStepViewModel>(x => x.StepTitle == "Pipe ends scraped");
             CameraPhoto();
