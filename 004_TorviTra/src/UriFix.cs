@@ -47,6 +47,10 @@ namespace TorviTra
 			{
 				var builder = new UriBuilder(url);
 				builder.Scheme = FixSchemeMap[scheme];
+				if (uri.IsDefaultPort)
+				{
+					builder.Port = -1;
+				}
 				// Rebuilding may normalise the url, so output can differ beyond the scheme.
 				return builder.Uri.ToString();
 			}
