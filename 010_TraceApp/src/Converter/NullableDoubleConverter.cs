@@ -44,7 +44,7 @@ namespace TraceApp.Converter
         {
             var tryUnderlyingType = Nullable.GetUnderlyingType(objectType);
             var underlyingType = tryUnderlyingType ?? objectType;
-            return underlyingType == typeof(double?);
+            return underlyingType == typeof(double);
         }
     }
 }
