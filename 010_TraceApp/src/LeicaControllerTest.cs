@@ -42,13 +42,13 @@ public static class LeicaControllerTest
     {
         // Converts on assignment, so HemisphereLongitude and Longitude must already hold the
         // current reading; setting them afterwards does not update the stored result.
-        set { _LongitudeFixed = ConvertToMapDataLongitude(value.ToString()); }
+        set { _LongitudeFixed = ConvertToMapDataLongitude(value.ToString(Longitude < 100 ? "0000.###############" : "00000.###############")); }
         get { return _LongitudeFixed; }
     }
 
     public static double LatitudeFixed
     {
-        set { _latitudeFixed = ConvertToMapDataLatitude(value.ToString()); }
+        set { _latitudeFixed = ConvertToMapDataLatitude(value.ToString(Latitude < 100 ? "0000.###############" : "00000.###############")); }
         get { return _latitudeFixed; }
     }
 
@@ -110,8 +110,8 @@ public static class LeicaControllerTest
         double minutesAndDegrees, result;
         int degreeLength;
         // The degree digit count comes from the current Longitude, not from the string passed in:
-        // below 100 the first two characters are degrees, otherwise three. A string shorter than
-        // that count throws ArgumentOutOfRangeException.
+        // below 100 the first two characters are degrees, otherwise three; the setters pad the
+        // value to that many digits.
         if (Longitude < 100)
         {
             degreeLength = 2;
