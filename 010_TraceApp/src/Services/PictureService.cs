@@ -205,8 +205,8 @@ namespace TraceApp.Services
                         {
                             // The mirror is applied after the rotation; the translate and then the
                             // negative x scale flip the drawing about the vertical middle, using
-                            // the rotated width.
-                            canvasRotated.Translate(width, 0);
+                            // the image width.
+                            canvasRotated.Translate(image.Width, 0);
                             canvasRotated.Scale(-1, 1, 0, 0);
                         }
 
