@@ -17,6 +17,9 @@ namespace TraceApp.Services
 
         private const string FILENAME = "UnpersistData.txt";
 
+        private readonly object _saveLock = new object();
+        private string _latestContent = null;
+
         public UnpersistDataService(IFileHelper fileHelperService)
         {
             _fileHelperService = fileHelperService ?? throw new ArgumentNullException(nameof(fileHelperService));
@@ -75,8 +78,19 @@ namespace TraceApp.Services
                 _properties.Add(key, JsonConvert.SerializeObject(data));
             }
 
-            // The dictionary is written on a background task while callers may still change it.
-            return Task.Run(() => SaveProperties());
+            // The dictionary is serialized here and the newest content is written on a background task.
+            var serializeObject = JsonConvert.SerializeObject(_properties);
+            lock (_saveLock)
+            {
+                _latestContent = serializeObject;
+            }
+            return Task.Run(() =>
+            {
+                lock (_saveLock)
+                {
+                    _fileHelperService.SaveText(FILENAME, _latestContent);
+                }
+            });
         }
 
         private void LoadPropertiesIfNeed()
@@ -99,7 +113,11 @@ namespace TraceApp.Services
         private void SaveProperties()
         {
             var serializeObject = JsonConvert.SerializeObject(_properties);
-            _fileHelperService.SaveText(FILENAME, serializeObject);
+            lock (_saveLock)
+            {
+                _latestContent = serializeObject;
+                _fileHelperService.SaveText(FILENAME, serializeObject);
+            }
         }
     }
 }
