@@ -106,13 +106,17 @@ namespace TraceApp.UserControl
             var contentButton = (ContentButton) bindable;
             var command = (ICommand) newValue;
 
-            // Setting the command to null neither resets Opacity nor removes the handler added for
-            // the previous command.
+            if (oldValue is ICommand oldCommand)
+            {
+                oldCommand.CanExecuteChanged -= contentButton.Command_CanExecuteChanged;
+            }
+
+            // Setting the command to null does not reset Opacity.
             if (command == null) return;
 
             contentButton.ToggleDisableButton(command);
-            // Added every time a non-null command is assigned; the old command's handler is never
-            // removed, so it can still change this button's opacity.
+            // Added every time a non-null command is assigned; the old command's handler is
+            // removed above.
             contentButton.Command.CanExecuteChanged += contentButton.Command_CanExecuteChanged;
         }
 
