@@ -22,9 +22,8 @@ namespace TraceApp.UserControl
         {
             if (collection == null) throw new ArgumentNullException(nameof(collection));
             foreach (var i in collection) Items.Remove(i);
-            // The Remove notice carries the whole input list with no index; it is raised even when
-            // some items were not in the collection.
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, collection));
+            // A Reset notice is raised even when some items were not in the collection.
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void InsertRange(int startIndex, IEnumerable<T> collection)
