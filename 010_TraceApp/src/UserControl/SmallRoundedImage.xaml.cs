@@ -42,9 +42,8 @@ namespace TraceApp.UserControl
            );
 
         /// <summary>
-        /// Default binding mode is OneTime: a binding on ModuleStatus is read once when the context
-        /// is set, so later source changes never reach the tile unless the property is set
-        /// directly.
+        /// Default binding mode is OneWay: a binding on ModuleStatus follows later source changes
+        /// after the context is set, so the tile always reflects the current status.
         /// </summary>
         public static readonly BindableProperty ModuleStatusProperty =
             BindableProperty.Create(
@@ -53,7 +52,7 @@ namespace TraceApp.UserControl
                 typeof(SmallRoundedImage),
                 propertyChanged: (bindable, oldValue, newValue) =>
                     ((SmallRoundedImage)bindable).StatusChanged((ModuleStatus)oldValue, (ModuleStatus)newValue),
-                defaultBindingMode: BindingMode.OneTime);
+                defaultBindingMode: BindingMode.OneWay);
 
         /// <summary>
         /// Drives both the fade and the status bar: with ModuleStatus None the bar is hidden and
