@@ -142,7 +142,7 @@ namespace TraceApp.UserControl
 
         public static readonly BindableProperty TextProperty =
             BindableProperty.Create("Text", typeof(string), typeof(ValidateEntry2),
-                string.Empty, BindingMode.OneWay, propertyChanged: OnTextChanged);
+                string.Empty, BindingMode.TwoWay, propertyChanged: OnTextChanged);
 
         public string Text
         {
