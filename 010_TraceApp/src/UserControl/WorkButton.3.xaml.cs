@@ -23,7 +23,7 @@ namespace TraceApp.UserControl
 
             BadgeNumberSourceProperty = BindableProperty.Create(nameof(BadgeNumberSource), typeof(string), typeof(WorkButton));
 
-            CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(ICommand), typeof(WorkButton));
+            CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(WorkButton));
 
             // Defaults to true, so a tile with no binding stays usable.
             IsAllowedProperty = BindableProperty.Create(nameof(IsAllowed), typeof(bool), typeof(WorkButton), true);
