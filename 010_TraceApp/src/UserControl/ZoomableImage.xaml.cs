@@ -18,7 +18,8 @@ namespace TraceApp.UserControl
                 typeof(string),
                 typeof(ZoomableImage),
                 "http://www.deelay.me/2500/https://www.outbrain.com/techblog/wp-content/uploads/2017/05/road-sign-361513_960_720.jpg",
-                defaultBindingMode: BindingMode.TwoWay);
+                defaultBindingMode: BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((ZoomableImage)bindable).ErrorLoadingImage = false);
 
         private bool errorLoadingImage;
 
@@ -56,8 +57,7 @@ namespace TraceApp.UserControl
 
         private void CachedImage_OnError(object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs e)
         {
-            // Never reset here, so the error panel stays visible even after a later ImageSource
-            // loads successfully.
+            // Not reset here; the flag is cleared when ImageSource changes.
             ErrorLoadingImage = true;
         }
     }
