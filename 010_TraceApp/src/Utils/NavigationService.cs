@@ -180,7 +180,7 @@ namespace TraceApp.Utils
             }
         }
 
-        public Task<bool> GoBackAsync(NavigationParameters parameters = null, bool? useModalNavigation = null,
+        public async Task<bool> GoBackAsync(NavigationParameters parameters = null, bool? useModalNavigation = null,
             bool animated = true, int numberOfPageToSkip = 1)
         { 
             if (parameters == null)
@@ -204,8 +204,8 @@ namespace TraceApp.Utils
             }
 
             var response = $"{pagesToPop.ToString()}?{NAVIGATED_BACK}={true.ToString()}";
-            Shell.Current.GoToAsync(new ShellNavigationState(response));
-            return Task.FromResult(true);
+            await Shell.Current.GoToAsync(new ShellNavigationState(response));
+            return true;
         }
 
         public async Task NavigateAsync(string name, NavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true)
