@@ -194,7 +194,7 @@ namespace TraceApp.ViewModels
     /// </summary>
     public override async Task OnNavigatedTo(NavigationParameters parameters)
     {
-      await base.OnNavigatedFrom(parameters);
+      await base.OnNavigatedTo(parameters);
       if (parameters.ContainsKey("Data"))
       {
         _abdData = parameters["Data"] as BRIRETO.TT.ABD.Common.DTO.Data.Data;
