@@ -199,7 +199,7 @@ namespace TraceApp.ViewModels
         /// </summary>
         public override async System.Threading.Tasks.Task OnNavigatedTo(NavigationParameters parameters)
         {
-            await base.OnNavigatedFrom(parameters);
+            await base.OnNavigatedTo(parameters);
             try
             {
                 Results.CollectionChanged += AbdsOnCollectionChanged;
