@@ -367,6 +367,8 @@ namespace TraceApp.ViewModels
                     _abds[item] = abd;
                     ABDItemList.Add(abd);
                 }
+
+                IsAccessGranted = true;
             }
             catch (UnauthorizedAccessException ex) {
                 IsAccessGranted = false;
