@@ -139,9 +139,8 @@ namespace TraceApp.ViewModels
                 // Points with no world position or an invalid one are skipped, since a pin needs
                 // coordinates.
                 AddPins(data.Measurements.POIs.Where(x => x.WorldPosition?.IsValid() == true));
-                // Takes the first point from the unfiltered list, so it can be one without a valid
-                // position.
-                var findParam = data.Measurements.POIs.FirstOrDefault();
+                // Falls back to the first point that got a pin, so it has a valid position.
+                var findParam = data.Measurements.POIs.FirstOrDefault(x => x.WorldPosition?.IsValid() == true);
 
                 if (!zoomed && findParam != null)
                 {
