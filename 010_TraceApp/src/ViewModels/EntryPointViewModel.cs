@@ -375,11 +375,11 @@ namespace TraceApp.ViewModels
                 else
                 {
                     EnableLoginButton = false;
-                    // Uses ConfigureAwait(false), so the code after this may continue off the UI
-                    // thread while it sets bound properties.
-                    await _accountStoreService.SaveCredentialAsync(_credential).ConfigureAwait(false);
+                    // Resumes on the captured context, so the bound properties below are set on
+                    // the UI thread.
+                    await _accountStoreService.SaveCredentialAsync(_credential);
 
-                    await FetchLoginInformations().ConfigureAwait(false);
+                    await FetchLoginInformations();
                     // Skips the selection panel only when the login data holds exactly one region,
                     // one licence and one installer. For example, 1/1/1 moves straight on, while
                     // 1/2/1 shows the panel.
@@ -410,10 +410,10 @@ namespace TraceApp.ViewModels
                 // Logs out on the server only when the server version check passes. A cancelled
                 // check is ignored, and the local credential and selection are cleared in every
                 // case.
-                bool IsAvailable = await _monitorService.ValidateServerVersion().ConfigureAwait(false);
+                bool IsAvailable = await _monitorService.ValidateServerVersion();
                 if (IsAvailable)
                 {
-                    await Authenticator.ProcessLogout().ConfigureAwait(false);
+                    await Authenticator.ProcessLogout();
                 }
             }
             catch (TaskCanceledException)
@@ -515,7 +515,7 @@ namespace TraceApp.ViewModels
 
         private async Task FetchLoginInformations()
         {
-        LoginData logindata = await _loginService.GetLoginData().ConfigureAwait(false);
+        LoginData logindata = await _loginService.GetLoginData();
             // LoginData must be assigned before SelectedRegion, because the region setter filters
             // LoginData.licences.
             LoginData = logindata;
