@@ -392,9 +392,7 @@ namespace TraceApp.ViewModels
             }
             else
             {
-                // ConfigureAwait(false) means the GeoPosition assignment below may run off the UI
-                // thread.
-                Geolocation existingGeolocation = await _geolocationService.GetGeolocationAsync(ScanProperty.Id, SelectedSource.Source).ConfigureAwait(false);
+                Geolocation existingGeolocation = await _geolocationService.GetGeolocationAsync(ScanProperty.Id, SelectedSource.Source);
                 if (existingGeolocation != null)
                 {
                     // Altitude is null when coming from old page
@@ -431,7 +429,8 @@ namespace TraceApp.ViewModels
         }
         /// <summary>
         /// Returns true only when the GnssRtk source is selected and at least one device entry was
-        /// listed; any exception is swallowed and yields false, and IsLoading is always reset.
+        /// listed; any exception shows the receiver warning and yields false, and IsLoading is
+        /// always reset.
         /// </summary>
         private async Task<bool> FillNmeaDeviceSource()
         {
@@ -445,8 +444,15 @@ namespace TraceApp.ViewModels
                     // A one-second location fix is used only to detect whether a mock provider is
                     // active; if so a simulated device entry is listed first and becomes the
                     // default choice.
-                    Xamarin.Essentials.Location mock =
-                         await Xamarin.Essentials.Geolocation.GetLocationAsync(new Xamarin.Essentials.GeolocationRequest { Timeout = TimeSpan.FromMilliseconds(1000) });
+                    Xamarin.Essentials.Location mock = null;
+                    try
+                    {
+                        mock = await Xamarin.Essentials.Geolocation.GetLocationAsync(new Xamarin.Essentials.GeolocationRequest { Timeout = TimeSpan.FromMilliseconds(1000) });
+                    }
+                    catch (Exception)
+                    {
+                        // Without a location fix no simulated device is listed; receivers still are.
+                    }
 
                     System.Collections.Generic.List<BluetoothNMEADevice> devices = _bluetoothLeicaService.GetDevices();
                     if (mock is not null && mock.IsFromMockProvider)
@@ -474,7 +480,7 @@ namespace TraceApp.ViewModels
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { _messageService.LongAlert(AppResources.nmea_warning); }
             finally { IsLoading = false; }
             return false;
         }
@@ -490,11 +496,10 @@ namespace TraceApp.ViewModels
             Geolocation measurementSourceGnssRtk =
                 await _geolocationService.GetGeolocationAsync(
                         ScanProperty.Id,
-                        GpsMeasurementType.GnssRtk)
-                    .ConfigureAwait(false);
-            if (measurementSourceGnssRtk != null)
+                        GpsMeasurementType.GnssRtk);
+            if (measurementSourceGnssRtk != null && !measurementSourceGnssRtk.High.HasValue)
             {
-                // The stored height of a saved RTK location is always replaced by
+                // A saved RTK location without a height takes
                 // LeicaControllerTest.Altitude.
                 measurementSourceGnssRtk.High = LeicaControllerTest.Altitude;
             }
@@ -516,8 +521,7 @@ namespace TraceApp.ViewModels
                 Geolocation measurementSourceMobile =
                     await _geolocationService.GetGeolocationAsync(
                             ScanProperty.Id,
-                            GpsMeasurementType.Mobile)
-                        .ConfigureAwait(false);
+                            GpsMeasurementType.Mobile);
                 if (measurementSourceMobile != null)
                 {
                     GeoPosition = new Position(measurementSourceMobile.Longitude.Value, measurementSourceMobile.Latitude.Value, measurementSourceMobile.Accuracy);
@@ -530,8 +534,7 @@ namespace TraceApp.ViewModels
                     Geolocation measureMentSourceManual =
                         await _geolocationService.GetGeolocationAsync(
                                 ScanProperty.Id,
-                                GpsMeasurementType.Manual)
-                            .ConfigureAwait(false);
+                                GpsMeasurementType.Manual);
                     if (measureMentSourceManual != null)
                     {
                         GeoPosition = new Position(measureMentSourceManual.Longitude.Value, measureMentSourceManual.Latitude.Value, measureMentSourceManual.Accuracy);
@@ -601,6 +604,11 @@ namespace TraceApp.ViewModels
                         IsPreciseGeoPosition = true;
                         LeicaControllerTest.AntennaOrNot = true;
                         Geolocation measurementSourceGnssRtk = await _geolocationService.GetGeolocationAsync(ScanProperty.Id, SelectedSource.Source);
+                        if (measurementSourceGnssRtk != null && !measurementSourceGnssRtk.High.HasValue)
+                        {
+                            // Altitude is null when coming from old page
+                            measurementSourceGnssRtk.High = LeicaControllerTest.Altitude;
+                        }
                         if (measurementSourceGnssRtk != null)
                         {
                             GeoPosition = new PrecisePosition(measurementSourceGnssRtk.Longitude.Value, measurementSourceGnssRtk.Latitude.Value, measurementSourceGnssRtk.High.Value,
