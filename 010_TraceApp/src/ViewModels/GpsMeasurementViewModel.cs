@@ -47,6 +47,12 @@ namespace TraceApp.ViewModels
         /// </summary>
         private CancellationTokenSource _gpsTask;
 
+        /// <summary>
+        /// Set once this view model has navigated back or the user has left the page, so that a
+        /// pending fetch does not navigate back a second time.
+        /// </summary>
+        private bool _wentBack;
+
         private bool autoRefresh;
         private bool isPreciseGeoPosition;
         private bool stopUpdating;
@@ -327,6 +333,9 @@ namespace TraceApp.ViewModels
         {
             StopUpdating = true;
             ProductFilter.stopUpdating = true;
+            // Any way of leaving keeps a fetch still pending from navigating back from the page
+            // then shown; OnNavigatingTo clears it.
+            _wentBack = true;
             return base.OnNavigatedFrom(parameters);
         }
 
@@ -338,6 +347,7 @@ namespace TraceApp.ViewModels
         public async override Task OnNavigatingTo(NavigationParameters parameters)
         {
             await base.OnNavigatingTo(parameters);
+            _wentBack = false;
             bool LocationCheck = false;
 
             if (parameters != null)
@@ -442,7 +452,7 @@ namespace TraceApp.ViewModels
 
                 // Manual mode may continue without a fix, because the user can place the point by
                 // hand.
-                if (!currentPositionavailable && !IsManualGPS)
+                if (!currentPositionavailable && !IsManualGPS && !_wentBack)
                 {
                     _messageService.LongAlert(Resx.AppResources.gps_not_available);
                     LoggerService.TraceInfo("No current position available");
@@ -595,6 +605,15 @@ namespace TraceApp.ViewModels
         {
             ProductFilter.stopUpdating = true;
             StopUpdating = true;
+            _wentBack = true;
+            // The timeout first, so a pending fetch ends as a cancel without a toast; then the
+            // request.
+            try
+            {
+                _gpsTask.Cancel();
+            }
+            catch (ObjectDisposedException) { }
+            _tokenSource.Cancel();
             return this.NavigationService.GoBackAsync();
         }
 
@@ -618,8 +637,8 @@ namespace TraceApp.ViewModels
 
         /// <summary>
         /// Gets one fix from the antenna or from the phone, with a 20 second timeout. A timeout or
-        /// cancel goes back to the previous page, except in manual mode. Returns true only when a
-        /// position was set.
+        /// cancel goes back to the previous page, except in manual mode or once the page has been
+        /// left. Returns true only when a position was set.
         /// </summary>
         private async Task<bool> GetCurrentPosition()
         {
@@ -713,8 +732,11 @@ namespace TraceApp.ViewModels
                 this.LoggerService.TraceException(ex);
                 // In manual mode a failed fix is not fatal, because the user can still tap the
                 // map.
-                if (GpsMeasurementType != GpsMeasurementType.Manual)
+                if (GpsMeasurementType != GpsMeasurementType.Manual && !_wentBack)
+                {
+                    _wentBack = true;
                     await this.NavigationService.GoBackAsync();
+                }
             }
             catch (Exception ex) { Console.WriteLine(ex); }
             finally
