@@ -424,10 +424,15 @@ namespace TraceApp.ViewModels
                         }
                     }
 
-                    // Runs before the sketch values are set, so the job name and site shown come
-                    // from the job record and not from the free text saved under GenericType.Job.
-                    // If no job was found, FillFromJob does nothing.
+                    // Runs before the sketch values are set, so when a job was found the job name
+                    // and site shown come from the job record and not from the free text saved
+                    // under GenericType.Job. If no job was found, FillFromJob does nothing and the
+                    // saved name is shown as it was stored.
                     FillFromJob(SelectedJob);
+                    if(SelectedJob == null && !string.IsNullOrEmpty(jobNameStr))
+                    {
+                        JobName.Model = jobNameStr;
+                    }
 
                     var sketchnum = await _genericDataService.GetGenericDataAsync(_scanId, GenericType.Sketch).ConfigureAwait(true);
                     if(!string.IsNullOrEmpty(sketchnum))
