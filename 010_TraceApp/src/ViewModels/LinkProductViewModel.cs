@@ -159,8 +159,8 @@ namespace TraceApp.ViewModels
                     return !string.IsNullOrWhiteSpace(Model.Description);
                 }
             };
-            // Insertion order matters: the pending record is added last and
-            // DeleteLinkProductCommandHandler removes it with Last().
+            // The pending record has a blank Ref, and
+            // DeleteLinkProductCommandHandler finds and removes it by that.
             _linkedProductList = new Dictionary<Guid, LinkedProduct>();
         }
 
@@ -180,7 +180,7 @@ namespace TraceApp.ViewModels
             // their ranks.
             if (mode == NavigationMode.New)
             {
-                var linkedProductListFromDb = await _linkedProductService.GetLinkProductFromScanIdAsync(ScanProperty.Id).ConfigureAwait(false);
+                var linkedProductListFromDb = await _linkedProductService.GetLinkProductFromScanIdAsync(ScanProperty.Id);
                 foreach (var linkedProduct in linkedProductListFromDb.OrderBy(x => x.Rank))
                 {
 
@@ -281,7 +281,7 @@ namespace TraceApp.ViewModels
 
         private async Task DeleteLinkProductCommandHandler(ValidateModel<LinkedProductItem> linkedProduct)
         {
-            if (!await UiService.YesNoAlert(AppResources.caution, AppResources.are_you_sure).ConfigureAwait(false))
+            if (!await UiService.YesNoAlert(AppResources.caution, AppResources.are_you_sure))
                 return;
 
             int indexOfLinkedProduct = ProductList.IndexOf(linkedProduct);
@@ -314,7 +314,7 @@ namespace TraceApp.ViewModels
             _linkedProductList[supressKey].Synced = false;
 
             // Only saved records are sent; the pending row has no ScanId and is excluded.
-            await _linkedProductService.UpdateProductAsync(_linkedProductList.Where(x => !string.IsNullOrWhiteSpace(x.Value.ScanId)).Select(x => x.Value)).ConfigureAwait(false);
+            await _linkedProductService.UpdateProductAsync(_linkedProductList.Where(x => !string.IsNullOrWhiteSpace(x.Value.ScanId)).Select(x => x.Value));
 
             ProductList.Remove(linkedProduct);
             _linkedProductList.Remove(supressKey);
@@ -324,7 +324,7 @@ namespace TraceApp.ViewModels
             // count.
             if (_linkedProductList.Any(x => string.IsNullOrWhiteSpace(x.Value.Ref)))
             {
-                _linkedProductList.Remove(_linkedProductList.Last());
+                _linkedProductList.Remove(_linkedProductList.First(x => string.IsNullOrWhiteSpace(x.Value.Ref)));
                 if (ProductList.Any())
                 {
                     ProductList.Remove(ProductList.Last());
