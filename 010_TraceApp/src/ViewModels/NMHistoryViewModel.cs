@@ -369,9 +369,9 @@ namespace TraceApp.ViewModels
             BoltData.Clear();
 
             { // current measurement
-                // Indexes the unsorted Measurements list, while the bounds checks in Next/Previous
-                // use the sorted MeasurementHistory. The two orders can differ.
-                CurrentMeasurement = _torqueHistory.Measurements[currentIndex.Value];
+                // Indexes the sorted MeasurementHistory, the same list the bounds checks in
+                // Next/Previous use.
+                CurrentMeasurement = MeasurementHistory[currentIndex.Value];
                 // An unknown UserId leaves CurrentUsername null instead of throwing.
                 CurrentUsername = Users.FirstOrDefault(u => u.UserId == CurrentMeasurement?.UserId)?.Name;
 
