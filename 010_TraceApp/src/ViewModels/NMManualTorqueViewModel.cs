@@ -304,8 +304,8 @@ namespace TraceApp.ViewModels
                 await UiService.SavePropertyAsync("NMLastTool", tool);
 
                 // SyncStep only queues the upload on the main thread and returns. Navigation below
-                // does not wait for the upload to finish, and upload errors raised inside the
-                // queued delegate are not caught by SyncStep's handlers.
+                // does not wait for the upload to finish; upload errors are shown from inside the
+                // queued delegate.
                 await SyncStep();
 
                 var torque = await _torqueService.GetTorqueAsync(ScanProperty.Id);
@@ -473,18 +473,31 @@ namespace TraceApp.ViewModels
         {
             try
             {
-                // IsLoading is reset only inside the queued delegate. If the upload throws there,
-                // the loading state stays on.
+                // IsLoading is reset only inside the queued delegate, whether the upload succeeds
+                // or throws.
                 IsLoading = true;
 
                 UiService.BeginInvokeOnMainThread(async () =>
                 {
-                    // ConfigureAwait(false) lets UploadToolPicture and the IsLoading reset
-                    // continue off the main thread.
-                    var container = await _uploadService.GetContainerUrlToken().ConfigureAwait(false);
-                    await _uploadService.UploadToolPicture(_currentToolPicture, container);
-
-                    IsLoading = false;
+                    try
+                    {
+                        // ConfigureAwait(false) lets UploadToolPicture and the IsLoading reset
+                        // continue off the main thread.
+                        var container = await _uploadService.GetContainerUrlToken().ConfigureAwait(false);
+                        await _uploadService.UploadToolPicture(_currentToolPicture, container);
+                    }
+                    catch (NoNetWorkException)
+                    {
+                        await UiService.OkAlert(AppResources.caution, AppResources.no_network);
+                    }
+                    catch (Exception)
+                    {
+                        await UiService.OkAlert(AppResources.caution, AppResources.errorServerUnreachable);
+                    }
+                    finally
+                    {
+                        IsLoading = false;
+                    }
                 });
             }
             catch (NoNetWorkException)

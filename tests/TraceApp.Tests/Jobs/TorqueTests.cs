@@ -118,6 +118,28 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
+        public async Task AToolPictureSentWhileTheServerIsUnreachableShowsTheAlertAndEndsLoading()
+        {
+            var (_, work) = await OpenAssetAsync(_session, "FL-D110");
+            work.GotoNMCommand.Execute(null);
+            var manual = await _session.WaitForPageAsync<NMManualTorqueViewModel>();
+            await TakeToolPictureAsync(manual);
+            await AppSession.Server.Http.PostAsync(AppSession.Server.Url + "/test/unreachable", null);
+            try
+            {
+                // Next goes on to the settings while the tool picture it sends fails.
+                manual.NextCommand.Execute(null);
+                Assert.Equal(AppResources.errorServerUnreachable, (await _session.AnswerAsync()).Message);
+                await _session.WaitUntilAsync(() => manual, x => !x.IsLoading);
+                await _session.WaitForPageAsync<NMSettingsViewModel>();
+            }
+            finally
+            {
+                await AppSession.Server.Http.PostAsync(AppSession.Server.Url + "/test/unreachable?on=false", null);
+            }
+        }
+
+        [Fact]
         public async Task TheSettingsRefuseWhatCannotBeTorquedAndATwoSidedFlangeTakesItsSide()
         {
             AppSession.Server.RequireAzurite();
