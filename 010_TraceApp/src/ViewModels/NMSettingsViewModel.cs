@@ -382,7 +382,7 @@ namespace TraceApp.ViewModels
                     // A stored article without a bolt count leaves any value already typed in.
                     if (articleRefBoltsNmb.HasValue)
                     {
-                        NbBolts = articleRefBoltsNmb.ToString();
+                        Device.BeginInvokeOnMainThread(() => NbBolts = articleRefBoltsNmb.ToString());
                     }
                 }
             }
@@ -409,7 +409,7 @@ namespace TraceApp.ViewModels
 
             if (articleRefBoltsNmb.HasValue)
             {
-                NbBolts = articleRefBoltsNmb.ToString();
+                Device.BeginInvokeOnMainThread(() => NbBolts = articleRefBoltsNmb.ToString());
             }
         }
 
@@ -431,7 +431,7 @@ namespace TraceApp.ViewModels
             // still replaced.
             if (articleRefTorque.HasValue)
             {
-                TorqueValue = articleRefTorque.ToString();
+                Device.BeginInvokeOnMainThread(() => TorqueValue = articleRefTorque.ToString());
             }
 
             //Update gasketType
@@ -458,13 +458,19 @@ namespace TraceApp.ViewModels
             // Any side value other than the two labels leaves the fields unchanged.
             if (TorqueAssembly.Side == Side1)
             {
-                NbBolts = wagaProduct.BoltNumber1.ToString();
-                TorqueValue = wagaProduct.Torque1.ToString();
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    NbBolts = wagaProduct.BoltNumber1.ToString();
+                    TorqueValue = wagaProduct.Torque1.ToString();
+                });
             }
             else if (TorqueAssembly.Side == Side2)
             {
-                NbBolts = wagaProduct.BoltNumber2.ToString();
-                TorqueValue = wagaProduct.Torque2.ToString();
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    NbBolts = wagaProduct.BoltNumber2.ToString();
+                    TorqueValue = wagaProduct.Torque2.ToString();
+                });
             }
         }
 
