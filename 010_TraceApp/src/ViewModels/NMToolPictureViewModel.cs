@@ -144,6 +144,16 @@ namespace TraceApp.ViewModels
 
                     // The picture only gets its stamp when the camera reports success; a cancelled
                     // or failed capture leaves it unchanged.
+                    if (picture == null)
+                    {
+                        // Opened without a record (no photo yet): the photo gets its own record
+                        // for this scan, as NMManualTorqueViewModel builds it.
+                        picture = new ToolPicture
+                        {
+                            ScanId = scanProperty.Id,
+                            Status = QualityCheckStatus.Pending,
+                        };
+                    }
                     picture.AuthorId = user.UserId;
                     picture.UserId = user.UserId;
                     picture.DeviceId = deviceId;
@@ -196,7 +206,7 @@ namespace TraceApp.ViewModels
             try
             {
                 // This comes from the navigation parameters and stays null if none was passed;
-                // TakePicture depends on it being set.
+                // TakePicture then makes a record for the photo it takes.
                 picture = parameters.GetValue<ToolPicture>("Picture");
                 if (picture != null)
                 {

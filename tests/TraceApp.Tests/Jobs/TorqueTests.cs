@@ -6,6 +6,7 @@ using TraceApp.Abstract;
 using TraceApp.Business;
 using TraceApp.Model;
 using TraceApp.Resx;
+using TraceApp.Services.Interfaces;
 using TraceApp.Tests.Business;
 using TraceApp.UserControl;
 using TraceApp.ViewModels;
@@ -137,6 +138,23 @@ namespace TraceApp.Tests.Jobs
             {
                 await AppSession.Server.Http.PostAsync(AppSession.Server.Url + "/test/unreachable?on=false", null);
             }
+        }
+
+        [Fact]
+        public async Task AFirstToolPhotoTakenOnThePhotoPageIsShown()
+        {
+            // No tool photo taken on the device yet: the manual entry and its photo page open without one.
+            await _session.Resolve<IUiService>().DeletePropertyAsync("NMLastToolPicture");
+            var (_, work) = await OpenAssetAsync(_session, "FL-D110");
+            work.GotoNMCommand.Execute(null);
+            var manual = await _session.WaitForPageAsync<NMManualTorqueViewModel>();
+            Assert.Null(manual.ToolPicture);
+            manual.PictureClickedCommand.Execute(null);
+            var photo = await _session.WaitForPageAsync<NMToolPictureViewModel>();
+            Assert.Null(photo.ToolPicture);
+            _session.WriteDeviceFile("photo.jpg", await AppSession.Server.Http.GetByteArrayAsync(AppSession.Server.Url + "/files/tool.jpg"));
+            photo.TakePictureCommand.Execute(null);
+            await _session.WaitUntilAsync(() => photo.ToolPicture);
         }
 
         [Fact]
