@@ -139,9 +139,9 @@ namespace TraceApp.ViewModels
             {
                 _scanId = UiService.GetProperty<ScanProperty>("ScanProperty").Id;
 
-                // ConfigureAwait(false) means the lines after it may run off the UI thread while
-                // they set bound properties.
-                var ndtValue = await _genericDataService.GetGenericDataAsync(_scanId, GenericType.NDTRef).ConfigureAwait(false);
+                // The await resumes on the calling context, so the lines after it set bound
+                // properties on the UI thread.
+                var ndtValue = await _genericDataService.GetGenericDataAsync(_scanId, GenericType.NDTRef);
                 if (!string.IsNullOrEmpty(ndtValue))
                 {
                     NdtRef.Model = ndtValue;
