@@ -302,13 +302,13 @@ namespace TraceApp.ViewModels
 
         private async Task NextCommandHandler()
         {
-            // All three fields are validated so each shows its state, yet only the drawing name
-            // stops the hand-off.
+            // All three fields are validated so each shows its state, and any invalid one stops
+            // the hand-off.
             JobName.RaiseValidation();
             DrawingName.RaiseValidation();
             SketchNumber.RaiseValidation();
 
-            if (DrawingName.IsValidate)
+            if (JobName.IsValidate && DrawingName.IsValidate && SketchNumber.IsValidate)
             {
                 try
                 {

@@ -104,7 +104,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task TheHandOffNeedsADrawingNameAndTheDrawingAppWhoseLinkStartsTheClosedAppAgain()
+        public async Task TheHandOffNeedsEveryFieldAndTheDrawingAppWhoseLinkStartsTheClosedAppAgain()
         {
             using (var session = await AppSession.StartAsync())
             {
@@ -113,8 +113,13 @@ namespace TraceApp.Tests.Jobs
                 var form = await session.WaitForPageAsync<NewABDViewModel>();
                 form.NextCommand.Execute(null);
                 Assert.Equal(AppResources.newABDMissingFields, (await session.AnswerAsync()).Message);
-                // The name alone will do; the drawing app is not installed: its store page.
+                // The name alone will not do; with every field filled, the drawing app is not
+                // installed: its store page.
                 form.DrawingName.Model = "Night shift";
+                form.NextCommand.Execute(null);
+                Assert.Equal(AppResources.newABDMissingFields, (await session.AnswerAsync()).Message);
+                form.JobName.Model = form.JobList.First().Name;
+                form.SketchNumber.Model = "SK-901";
                 form.NextCommand.Execute(null);
                 Assert.Equal(AppResources.abdapp_is_missing, (await session.AnswerAsync()).Message);
                 Assert.Equal(new[] { "market://details?id=" + DrawingApp }, session.DeviceLog("launches.log"));
