@@ -936,7 +936,7 @@ namespace TraceApp.ViewModels
 
             _scanId = UiService.GetProperty<ScanProperty>("ScanProperty").Id;
 
-            CurrentNotification = await _notificationService.GetNotification(_scanId).ConfigureAwait(false);
+            CurrentNotification = await _notificationService.GetNotification(_scanId);
 
             if (!EqualityComparer<Notification>.Default.Equals(CurrentNotification, null))
             {
