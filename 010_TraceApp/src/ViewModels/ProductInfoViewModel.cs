@@ -418,9 +418,7 @@ namespace TraceApp.ViewModels
             switch (parameters?.NavigationMode)
             {
                 case NavigationMode.Back:
-                    // ConfigureAwait(false) can resume off the UI thread, so the property-changed
-                    // events raised afterwards may fire from a worker thread.
-                    await NavigationBackBehavior(parameters).ConfigureAwait(false);
+                    await NavigationBackBehavior(parameters);
                     break;
 
                 case NavigationMode.New:
@@ -497,7 +495,7 @@ namespace TraceApp.ViewModels
                     case VQRMode.GF:
                         Manufacturer = i18n.tv_virtualLabel_productGf;
 
-                        var gfProduct = await ProductService.GetProductByArticleRefOrEANAsync<GFProduct>(virtualQrInfo.ArtRef, virtualQrInfo.EAN, lang).ConfigureAwait(false);
+                        var gfProduct = await ProductService.GetProductByArticleRefOrEANAsync<GFProduct>(virtualQrInfo.ArtRef, virtualQrInfo.EAN, lang);
                         if (gfProduct != null)
                         {
                             EAN.Model = gfProduct.EAN ?? string.Empty;
@@ -532,7 +530,7 @@ namespace TraceApp.ViewModels
                         break;
 
                     case VQRMode.RefGF:
-                        var refGfProduct = await ProductService.GetProductByArticleRefOrEANAsync<ProductRef>(virtualQrInfo.ArtRef, virtualQrInfo.EAN, lang).ConfigureAwait(false);
+                        var refGfProduct = await ProductService.GetProductByArticleRefOrEANAsync<ProductRef>(virtualQrInfo.ArtRef, virtualQrInfo.EAN, lang);
                         if (refGfProduct != null)
                         {
                             EAN.Model = refGfProduct.EAN ?? string.Empty;
@@ -546,7 +544,7 @@ namespace TraceApp.ViewModels
                         break;
 
                     case VQRMode.Other:
-                        var otherProduct = await ProductService.GetProductByArticleRefOrEANAsync<OtherProduct>(virtualQrInfo.ArtRef, virtualQrInfo.EAN, lang).ConfigureAwait(false);
+                        var otherProduct = await ProductService.GetProductByArticleRefOrEANAsync<OtherProduct>(virtualQrInfo.ArtRef, virtualQrInfo.EAN, lang);
                         if (otherProduct != null)
                         {
                             EAN.Model = otherProduct.EAN ?? string.Empty;
@@ -657,9 +655,9 @@ namespace TraceApp.ViewModels
                         Func<Task> actionWhenProductNull = async () =>
                         {
                             var refGfProduct = await ProductService.GetProductByArticleRefOrEANAsync<ProductRef>(ScanProperty.Art, ScanProperty.EAN, lang);
-                            // If no reference product is found either, refGfProduct is null and
-                            // this line throws.
-                            EAN = new ValidateModel<string>(refGfProduct.EAN);
+                            // If no reference product is found either, the EAN stored with the
+                            // virtual label is shown, as for other manufacturers below.
+                            EAN = new ValidateModel<string>(refGfProduct?.EAN ?? virtualQr.Ean);
                             _VQRMode = VQRMode.RefGF;
                         };
 
@@ -811,7 +809,7 @@ namespace TraceApp.ViewModels
                 var scanResultTracability = (ScanCallBackModel)parameters["Tracability"];
                 if (!string.IsNullOrEmpty(scanResultTracability.Type))
                 {
-                    var tracability = await _decoderFactory.CreateForType(scanResultTracability.Type, 1).DecodeWholeAsync(scanResultTracability.Value).ConfigureAwait(false);
+                    var tracability = await _decoderFactory.CreateForType(scanResultTracability.Type, 1).DecodeWholeAsync(scanResultTracability.Value);
 
                     // In BRIRETO mode the product's manufacturer label is kept. In other modes the
                     // manufacturer comes from the decoded code.
@@ -915,10 +913,8 @@ namespace TraceApp.ViewModels
                     tr1 = Traceability.TraceabilityCode.Substring(0, 9);
                     batch = Traceability.TraceabilityCode.Substring(9, 6);
 
-                    // TR2 starts at index 15 and takes 10 characters, so it needs at least 25. A
-                    // code of 17 to 24 characters passes this length test but makes Substring
-                    // throw.
-                    if (Traceability.TraceabilityCode.Length > 16)
+                    // TR2 starts at index 15 and takes 10 characters, so it needs at least 25.
+                    if (Traceability.TraceabilityCode.Length >= 25)
                     {
                         tr2 = Traceability.TraceabilityCode.Substring(15, 10);
                     }
