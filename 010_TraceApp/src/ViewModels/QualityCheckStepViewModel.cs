@@ -360,27 +360,35 @@ namespace TraceApp.ViewModels
                 // the main thread.
                 UiService.BeginInvokeOnMainThread(async () =>
                 {
-                    if (refreshStepsOK && refreshQCOK)
+                    try
                     {
-                        // This uploads every unsent picture on the device, not only those of this
-                        // scan. One container token is fetched and reused for all of them.
-                        if (await _picturesModelService.GetCountNotSentPictures() > 0)
+                        if (refreshStepsOK && refreshQCOK)
                         {
-                            IEnumerable<Picture> pics = await _picturesModelService.GetNotSentPictures();
-                            var container = await _uploadService.GetContainerUrlToken();
-                            foreach (var pic in pics)
+                            // This uploads every unsent picture on the device, not only those of this
+                            // scan. One container token is fetched and reused for all of them.
+                            if (await _picturesModelService.GetCountNotSentPictures() > 0)
                             {
+                                IEnumerable<Picture> pics = await _picturesModelService.GetNotSentPictures();
+                                var container = await _uploadService.GetContainerUrlToken();
+                                foreach (var pic in pics)
+                                {
 
-                                await _uploadService.UploadPicture(pic, container);
+                                    await _uploadService.UploadPicture(pic, container);
+                                }
                             }
                         }
-                        // The loading indicator is cleared here only when both refreshes
-                        // succeeded. The catch blocks clear it through ManageException.
+                        // The step is rebuilt whatever the sync result, so status and author reflect
+                        // what is now stored locally.
+                        await BuildSteps();
+                        // The loading indicator is cleared once the sync ends, whatever its result.
+                        // The catch blocks clear it through ManageException.
                         IsLoading = false;
                     }
-                    // The step is rebuilt whatever the sync result, so status and author reflect
-                    // what is now stored locally.
-                    await BuildSteps();
+                    catch (Exception e)
+                    {
+                        ManageException(e);
+                        await UiService.OkAlert(AppResources.caution, AppResources.errorServerUnreachable);
+                    }
                 });
             }
             catch (NoNetWorkException ex)
