@@ -25,8 +25,8 @@ namespace TraceApp.ViewModels
         {
             if(scan.BarcodeFormat == BarcodeFormat.ITF)
             {
-                // A shorter ITF read is rejected; analysis is left on here, so the warning can be
-                // shown again for each further short read.
+                // A shorter ITF read is rejected; analysis pauses while the warning is shown and
+                // resumes once it is dismissed.
                 if(scan.Text.Length >= 24)
                 {
                     IsAnalyzing = false;
@@ -39,9 +39,11 @@ namespace TraceApp.ViewModels
                 }
                 else
                 {
+                    IsAnalyzing = false;
                     UiService.BeginInvokeOnMainThread(async () =>
                     {
                         await UiService.OkAlert(AppResources.caution, AppResources.fusion_decode_invalid);
+                        IsAnalyzing = true;
                     });
                 }
             }
