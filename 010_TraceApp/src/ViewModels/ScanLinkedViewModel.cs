@@ -99,9 +99,10 @@ namespace TraceApp.ViewModels
                     }
                     else
                     {
-                        // Unlike the Code 128 branch, analysis is not resumed after a successful
-                        // traceability read here.
+                        // As in the Code 128 branch, analysis is resumed after the traceability
+                        // read here.
                         ExtractTraceability(result);
+                        IsAnalyzing = true;
                     }
                     break;
                 case BarcodeFormat.ITF:
