@@ -89,7 +89,7 @@ namespace TraceApp.ViewModels
                     _weldingInprogress = weldingInprogressEnum.First();
                     Welding = new WeldingItem
                     {
-                        UserName = _weldingInprogress.UserId.HasValue ? await GetUserName(_weldingInprogress.UserId.Value).ConfigureAwait(false) : string.Empty,
+                        UserName = _weldingInprogress.UserId.HasValue ? await GetUserName(_weldingInprogress.UserId.Value) : string.Empty,
                         Satus = _weldingInprogress.Status,
                         CreatedDate = _weldingInprogress.Created,
                     };
@@ -99,10 +99,12 @@ namespace TraceApp.ViewModels
 
         /// <summary>
         /// Relies on OnNavigatingTo having found a welding; without one, _weldingInprogress is null
-        /// and ending it fails.
+        /// and nothing is ended.
         /// </summary>
         private async Task ForcedToEndCommandHandler()
         {
+            if (_weldingInprogress == null)
+                return;
             var user = UiService.GetProperty<User>("UserProperty");
             // The status is written before navigating, so the welding list opened next sees the
             // welding as Ended.
