@@ -165,9 +165,9 @@ namespace TraceApp.ViewModels
       string num;
       if (this._weldingInprogress.UserId.HasValue)
       {
-        // ConfigureAwait(false) leaves the following assignments, and the Welding change
-        // notification, possibly off the UI thread.
-        num = await this.GetUserName(this._weldingInprogress.UserId.Value).ConfigureAwait(false);
+        // The await resumes on the captured context, so the following assignments and the
+        // Welding change notification stay on the UI thread.
+        num = await this.GetUserName(this._weldingInprogress.UserId.Value);
       }
       else
       {
