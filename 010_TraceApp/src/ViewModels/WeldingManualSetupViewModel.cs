@@ -260,11 +260,10 @@ namespace TraceApp.ViewModels
             // The handler is removed while the list loads and added again afterwards. Without
             // this, repeated navigation would subscribe it more than once.
             PropertyChanged -= WeldingManualSetupViewModel_PropertyChanged;
-            // ConfigureAwait(false) lets the loop continue off the UI thread, so the
-            // ObservableCollection can be changed from a background thread. Entries are added to
-            // the existing list, so a second visit appends the machines again. Blank machine names
-            // are skipped.
-            foreach (var machine in await WeldingService.GetAllWeldingMachine().ConfigureAwait(false))
+            // The loop resumes on the calling context, so the ObservableCollection is changed on
+            // the UI thread. Entries are added to the existing list, so a second visit appends the
+            // machines again. Blank machine names are skipped.
+            foreach (var machine in await WeldingService.GetAllWeldingMachine())
             {
                 if (!string.IsNullOrWhiteSpace(machine))
                 {
@@ -506,15 +505,14 @@ namespace TraceApp.ViewModels
                             }
                             else
                             {
-                                // This branch looks up the main scanned part's article rather than
-                                // the linked product's, and prints the trench depth instead of the
-                                // linked length, so it repeats the main product's block with an
-                                // empty rank.
-                                var gfProduct = await ProductService.GetProductByArticleRefOrEANAsync<GFProduct>(ScanProperty.Art, string.Empty, lang);
+                                // This branch looks up the linked product's reference as an EAN, as
+                                // LinkProductViewModel does, and prints its block with the linked
+                                // length and rank.
+                                var gfProduct = await ProductService.GetProductByArticleRefOrEANAsync<GFProduct>(null, linkedProduct.Ref, lang);
                                 if (gfProduct != null)
                                 {
-                                    report.AppendLine(string.Format("Lenght {0}:,Manufacturer {0}:,Compenent Type {0}:,Dimension {0},Batch No {0}:,SDR {0}:,Material S {0}:", string.Empty));
-                                    report.AppendLine($"{(trenchDepth ?? "----").Replace(",", ".")},{gfProduct.Manufacturer},{gfProduct.Name},{gfProduct.Dimension},{ScanProperty.Bat},{gfProduct.SDR},{gfProduct.Material}");
+                                    report.AppendLine(string.Format("Lenght {0}:,Manufacturer {0}:,Compenent Type {0}:,Dimension {0},Batch No {0}:,SDR {0}:,Material S {0}:", linkedProduct.Rank));
+                                    report.AppendLine($"{linkedProduct.Length},{gfProduct.Manufacturer},{gfProduct.Name},{gfProduct.Dimension},----,{gfProduct.SDR},{gfProduct.Material}");
                                 }
                             }
                         }
