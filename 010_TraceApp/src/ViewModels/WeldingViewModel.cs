@@ -190,17 +190,17 @@ namespace TraceApp.ViewModels
             WeldingList.Clear();
             NavigationService.ClearHistory(typeof(WorkViewModel));
 
-            // The continuations after this point run with ConfigureAwait(false), so the collection
-            // and property updates below are not guaranteed to run on the UI thread.
-            IEnumerable<Connection> weldings = await WeldingService.GetWeldindListAsync(ScanProperty.Id).ConfigureAwait(false);
+            // The continuations after this point resume on the captured context, so the collection
+            // and property updates below run on the UI thread.
+            IEnumerable<Connection> weldings = await WeldingService.GetWeldindListAsync(ScanProperty.Id);
 
             // The automatic check is skipped once a CNC weld is known to be in progress, since
             // either one alone blocks new welding.
-            bool weldingIsInprogres = await WeldingService.CheckWeldingCNCInprogessAsync().ConfigureAwait(false);
+            bool weldingIsInprogres = await WeldingService.CheckWeldingCNCInprogessAsync();
 
             if (!weldingIsInprogres)
             {
-                weldingIsInprogres = await WeldingService.CheckWeldingAutoInprogessAsync().ConfigureAwait(false);
+                weldingIsInprogres = await WeldingService.CheckWeldingAutoInprogessAsync();
             }
 
             // Kept in a field so the command handlers can tell the user why they are blocked
@@ -217,7 +217,7 @@ namespace TraceApp.ViewModels
             {
                 foreach (var weldingItem in weldings.OrderByDescending(x => x.Date))
                 {
-                    string username = weldingItem.UserId.HasValue ? await GetUserName(weldingItem.UserId.Value).ConfigureAwait(false) : string.Empty;
+                    string username = weldingItem.UserId.HasValue ? await GetUserName(weldingItem.UserId.Value) : string.Empty;
 
                     WeldingList.Add(new WeldingItem
                     {
