@@ -418,7 +418,7 @@ namespace TraceApp.ViewModels
                                     // The continuation runs even if a count task faults. It adds
                                     // the counts only when all of them finished, so a partial
                                     // failure is meant to leave the count at zero.
-                                    if (t.IsCompleted && t.Result.Any())
+                                    if (t.Status == TaskStatus.RanToCompletion && t.Result.Any())
                                     {
                                         foreach (var count in t.Result)
                                         {
@@ -450,7 +450,7 @@ namespace TraceApp.ViewModels
             
             // The user lookup and the last-welding lookup run in parallel, and both results are
             // read only after this point, so the Result reads below do not block.
-            await Task.WhenAll(getUserTask, weldingTask).ConfigureAwait(false);
+            await Task.WhenAll(getUserTask, weldingTask);
             
             var currentUser = getUserTask.Result;
 
@@ -504,7 +504,7 @@ namespace TraceApp.ViewModels
                                _scanService.GetGeolocationCountAsync(scanId))
                                .ContinueWith(t =>
                                {
-                                   if (t.IsCompleted && t.Result.Any())
+                                   if (t.Status == TaskStatus.RanToCompletion && t.Result.Any())
                                    {
                                        foreach (var count in t.Result)
                                        {
