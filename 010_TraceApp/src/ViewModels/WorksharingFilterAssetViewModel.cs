@@ -142,9 +142,8 @@ namespace TraceApp.ViewModels
         }
 
         /// <summary>
-        /// Holds the same collection instance that Jobs gets in FillModelsFromDTO, so Jobs.Clear
-        /// and AddRange in FilterJobByConstructionSite change this list too; assigning it back
-        /// therefore restores the reference, not a separate full copy.
+        /// Holds a separate copy of the full job list made in FillModelsFromDTO, so Jobs.Clear
+        /// and AddRange in FilterJobByConstructionSite leave it intact; restoring copies it back.
         /// </summary>
         ObservableRangeCollection<JobDataFilteringItem> jobsTemp = new ObservableRangeCollection<JobDataFilteringItem>();
         public ObservableRangeCollection<JobDataFilteringItem> JobsTemp
@@ -191,8 +190,8 @@ namespace TraceApp.ViewModels
         }
 
         /// <summary>
-        /// Shares its instance with ConstructionSites after FillModelsFromDTO, so clearing
-        /// ConstructionSites also empties this collection.
+        /// Holds a separate copy of the full site list made in FillModelsFromDTO, so clearing
+        /// ConstructionSites leaves this collection intact.
         /// </summary>
         ObservableRangeCollection<BasicIdNameItem> constructionSitesTemp = new ObservableRangeCollection<BasicIdNameItem>();
         public ObservableRangeCollection<BasicIdNameItem> ConstructionSitesTemp
@@ -458,11 +457,10 @@ namespace TraceApp.ViewModels
             LastAssetNo = null;
             BatchNumber = null;
 
-            // Points the pickers back at the collections saved in FillModelsFromDTO; since those
-            // share instances with the filtered lists, they hold whatever the last filter left in
-            // them.
-            Jobs = JobsTemp;
-            ConstructionSites = ConstructionSitesTemp;
+            // Points the pickers at fresh copies of the collections saved in FillModelsFromDTO,
+            // so later filtering does not change the saved full lists.
+            Jobs = new ObservableRangeCollection<JobDataFilteringItem>(JobsTemp);
+            ConstructionSites = new ObservableRangeCollection<BasicIdNameItem>(ConstructionSitesTemp);
         }
         #endregion
 
@@ -584,8 +582,8 @@ namespace TraceApp.ViewModels
                     {
                         if (SelectedJob.Id == null)
                         {
-                            Jobs = JobsTemp;
-                            ConstructionSites = ConstructionSitesTemp;
+                            Jobs = new ObservableRangeCollection<JobDataFilteringItem>(JobsTemp);
+                            ConstructionSites = new ObservableRangeCollection<BasicIdNameItem>(ConstructionSitesTemp);
                         }
                     }
                 }
@@ -621,8 +619,8 @@ namespace TraceApp.ViewModels
                     if (SelectedConstructionSite != null && SelectedConstructionSite.Id != null)
                         return;
 
-                    Jobs = JobsTemp;
-                    ConstructionSites = ConstructionSitesTemp;
+                    Jobs = new ObservableRangeCollection<JobDataFilteringItem>(JobsTemp);
+                    ConstructionSites = new ObservableRangeCollection<BasicIdNameItem>(ConstructionSitesTemp);
                 }
             }
             catch
@@ -671,9 +669,9 @@ namespace TraceApp.ViewModels
                 Name = " "
             });
 
-            // Stores the reference, not a copy: later Clear and AddRange on ConstructionSites are
-            // visible through ConstructionSitesTemp as well.
-            ConstructionSitesTemp = ConstructionSites;
+            // Stores a copy, not the reference: later Clear and AddRange on ConstructionSites do
+            // not change ConstructionSitesTemp.
+            ConstructionSitesTemp = new ObservableRangeCollection<BasicIdNameItem>(ConstructionSites);
 
             _fullJobs = new List<JobDataFilteringItem>(filteringData.Jobs.Select(x => new JobDataFilteringItem
             {
@@ -691,7 +689,7 @@ namespace TraceApp.ViewModels
                 Name = " ",
                 SiteId = null
             });
-            JobsTemp = Jobs;
+            JobsTemp = new ObservableRangeCollection<JobDataFilteringItem>(Jobs);
         }
 
         private AssetFilterParameters FillSearchCriteriaForServerCall()
