@@ -18,7 +18,7 @@ using Xamarin.Forms.Xaml;
 
 namespace TraceApp.Views
 {
-    [FlowSequenceInfo(typeof(FindGeoPositionViewModel), typeof(GeoPositionView), FlowKey.FindPosition, false)]
+    [FlowSequenceInfo(typeof(FindGeoPositionViewModel), typeof(FindGeoPositionView), FlowKey.FindPosition, false)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FindGeoPositionView : TypedContentPageBase<FindGeoPositionViewModel>
     {
