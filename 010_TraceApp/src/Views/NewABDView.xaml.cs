@@ -17,8 +17,8 @@ namespace TraceApp.Views
         private void SfComboBox_OnSelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
             // Stores the chosen job as text in JobName.Model, the same property the job combo box
-            // binds two-way; a null value throws here.
-            Model.JobName.Model = e.Value.ToString();
+            // binds two-way; a null value clears it.
+            Model.JobName.Model = e.Value?.ToString();
         }
     }
 }
