@@ -8,7 +8,6 @@ using Xamarin.Forms;
 namespace TraceApp.Views
 {
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/QualityCheckView.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     [FlowSequenceInfo(typeof(QualityCheckViewModel), typeof(QualityCheckView), FlowKey.QualityCheck, true)]
     public partial class QualityCheckView : TypedContentPageBase<QualityCheckViewModel>
     {
