@@ -16,13 +16,13 @@ namespace TraceApp.Droid.ControlRenderer
             base.OnElementPropertyChanged(sender, e);
             if (this.Control == null || this.Element == null) return;
 
-            // Only changes to BarColor are handled. With SrcOver, the color filter draws the color
-            // over the progress drawable's pixels.
+            // Only changes to BarColor are handled. With SrcIn, the color filter tints the progress
+            // drawable's pixels while keeping their alpha.
             if (e.PropertyName == TraceApp.UserControl.CustomProgressBar.BarColorProperty.PropertyName)
             {
                 if (this.Element is UserControl.CustomProgressBar progressBar)
                 {
-                    this.Control.ProgressDrawable.SetColorFilter(progressBar.BarColor.ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcOver);
+                    this.Control.ProgressDrawable.SetColorFilter(progressBar.BarColor.ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcIn);
                 }
             }
         }
