@@ -35,7 +35,7 @@ namespace TraceApp.Droid.ControlRenderer
         private void Control_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
             // The null-conditional covers a position that has no child view.
-            Control.GetChildAt(e.Position)?.SetBackgroundColor(Color.White.ToAndroid());
+            Control.GetChildAt(e.Position - Control.FirstVisiblePosition)?.SetBackgroundColor(Color.White.ToAndroid());
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

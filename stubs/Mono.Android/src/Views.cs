@@ -383,6 +383,9 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
+        // Nothing scrolls here: the first child shows the first item.
+        public int FirstVisiblePosition => 0;
+
         public bool PerformItemClick(View view, int position, long id)
         {
             var handler = ItemClick;
