@@ -21,7 +21,10 @@ namespace TraceApp.Droid.Services
             await Task.Delay(500);
 
             if (_mediaPlayer != null)
+            {
                 _mediaPlayer.Completion -= _mediaPlayer_Completion;
+                _mediaPlayer.Release();
+            }
 
             _mediaPlayer = null;
 
@@ -49,6 +52,7 @@ namespace TraceApp.Droid.Services
                 else
                 {
                     _mediaPlayer.Reset();
+                    _mediaPlayer.Release();
 
                     _mediaPlayer = MediaPlayer.Create(Application.Context, id);
                     _mediaPlayer.SetVolume(5f,5f);
