@@ -78,6 +78,7 @@ namespace TraceApp.Droid.Services
                 if (_monitor == null || double.IsNaN(_monitor.HorizontalError))
                 {
                     _nmeaDevice = device;
+                    StopPreviousListeners();
                     await CreateListener(device);
                     _listener.MessageReceived += MainActivity.MainActivityInstance.Listener_MessageReceived;
                     await _listener.OpenAsync();
@@ -116,10 +117,11 @@ namespace TraceApp.Droid.Services
                 catch (Exception)
                 {
                     _socket.Dispose();
+                    _socket = bdevice.CreateRfcommSocketToServiceRecord(UUID.FromString("00001101-0000-1000-8000-00805f9b34fb"));
                     _socket.Connect();
                 }
-                // When no paired device matches the name, _listener keeps whatever value it had
-                // before.
+                // When no paired device matches the name, _listener stays null (the old one was
+                // stopped), so GetLocalization fails and only logs.
                 _listener = new StreamDevice(_socket.InputStream);
             }
         }
