@@ -89,6 +89,7 @@ namespace TraceApp.Droid.Services
 
                 var intent = new Intent(Intent.ActionView)
                     .SetData(Android.Net.Uri.Parse($"https://play.google.com/store/apps/details?id={appName}"));
+                intent.SetFlags(ActivityFlags.NewTask);
                 Android.App.Application.Context.StartActivity(intent);
             }
 
