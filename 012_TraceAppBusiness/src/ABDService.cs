@@ -89,15 +89,15 @@ namespace TraceApp.Business
 
             foreach (var file in files)
             {
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     try
                     {
                         var local = _dataImporter.Import(file);
                         local.DataId = Guid.NewGuid().ToString();
-                        // The insert is not awaited, so the file below can be deleted before the
-                        // row is written, and a failed write is not caught here.
-                        _localDataBase.InsertOrUpdateAsync(local);
+                        // The insert is awaited, so the file below is deleted only after the row
+                        // is written, and a failed write keeps the file.
+                        await _localDataBase.InsertOrUpdateAsync(local);
                         System.IO.File.Delete(file);
                     }
                     catch (Exception)
@@ -154,8 +154,8 @@ namespace TraceApp.Business
             {
                 TypeNameHandling = TypeNameHandling.All,
             };
-            // Assets and Products are not sent with the sketch body, and the copy saved locally
-            // below also lacks them.
+            // Assets and Products are not sent with the sketch body; the drawing saved locally
+            // below keeps them.
             dataToPost.Assets = null;
             dataToPost.Products = null;
             await _restHttpRequest.SetServiceBaseUri(new Uri(loginData.Region.tracking_url))
@@ -167,8 +167,8 @@ namespace TraceApp.Business
 
             // Marked Synced only after the POST returns. If the POST throws, nothing is saved and
             // the drawing stays NoSynced.
-            dataToPost.Status = AbdStatus.Synced;
-            await _localDataBase.InsertOrUpdateAsync(dataToPost);
+            data.Status = AbdStatus.Synced;
+            await _localDataBase.InsertOrUpdateAsync(data);
         }
 
         /// <summary>
@@ -412,8 +412,8 @@ namespace TraceApp.Business
 
                         if (!dataInLocalDb.Status.HasFlag(AbdStatus.Synced))
                         {
-                            // Sets Synced with |=, so the NoSynced flag stays set on this row.
-                            dataInLocalDb.Status |= AbdStatus.Synced;
+                            // Sets Synced alone, so the NoSynced flag is cleared on this row.
+                            dataInLocalDb.Status = AbdStatus.Synced;
                         }
                         await _localDataBase.InsertOrUpdateAsync(dataInLocalDb);
                     }
