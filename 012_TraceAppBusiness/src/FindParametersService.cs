@@ -75,8 +75,8 @@ namespace TraceApp.Business
             //Save FindParameters to Preference Preference
             Preferences.Set("GpsFindTxtGray", findParameters.GuideTextGrey);
             Preferences.Set("GpsFindTxtActive", findParameters.GuideTextActive);
-            // D1 to D3 are written as doubles, while GetSQLFindParameters reads the same keys back
-            // as strings.
+            // D1 to D3 are written as doubles, and GetSQLFindParameters reads the same keys back
+            // as doubles.
             Preferences.Set("GpsFindD1", findParameters.D1);
             Preferences.Set("GpsFindD2", findParameters.D2);
             Preferences.Set("GpsFindD3", findParameters.D3);
@@ -89,9 +89,9 @@ namespace TraceApp.Business
         public FindParameters GetSQLFindParameters()
         {
             //Get preference value
-            string D1 = Preferences.Get("GpsFindD1", null);
-            string D2 = Preferences.Get("GpsFindD2", null);
-            string D3 = Preferences.Get("GpsFindD3", null);
+            double D1 = Preferences.Get("GpsFindD1", 0.0);
+            double D2 = Preferences.Get("GpsFindD2", 0.0);
+            double D3 = Preferences.Get("GpsFindD3", 0.0);
 
             // Only D1 to D3 are filled in; the guide text settings stay at their defaults here.
             var findParameters = new FindParameters()

@@ -254,6 +254,8 @@ namespace TraceApp.Tests.Jobs
                     session.Restart();
                     await session.WelcomeAsync();
                     Assert.Equal(("fr", "fr"), (CultureInfo.CurrentCulture.Name, AppResources.Culture.Name));
+                    // The server's distances are read back as stored, whatever the language.
+                    Assert.Equal(0.5, session.Resolve<IFindParametersService>().GetSQLFindParameters().D3);
                 }
             }
             finally
