@@ -45,8 +45,8 @@ namespace TraceApp.Business
         }
 
         /// <summary>
-        /// Despite the name, this always inserts, so a second notification with the same ScanId
-        /// adds a row unless the table's keys reject it.
+        /// Inserts or replaces the row keyed by ScanId (Pk), so a new notification replaces the
+        /// scan's earlier one.
         /// </summary>
         public async Task AddOrUpdateNotification(Notification notification)
         {
@@ -149,10 +149,10 @@ namespace TraceApp.Business
                 .SetBody(notificationRequest)
                 .PostAsync<NewNotificationRequest>().ConfigureAwait(false);
 
-            if (notification != null)
+            if (notification?.Notification?.FirstOrDefault() != null)
             {
                 // Only the first notification in the response is kept, and it is bound to the
-                // returned Ids rather than the requested scanId. An empty list throws here.
+                // returned Ids rather than the requested scanId. An empty list saves nothing.
                 notification.Notification.FirstOrDefault().ScanId = notification.Ids;
                 notification.Notification.FirstOrDefault().Synced = true;
                 notification.Notification.FirstOrDefault().Status = CalculateNotificationStatus(notification.Notification.FirstOrDefault());
