@@ -159,11 +159,11 @@ namespace TraceApp.Business
         {
             StringBuilder stringBuilder = new StringBuilder();
             // Builds "select all from Scan order by LastUpdate desc limit N offset M", so the most
-            // recently updated scans come first. A null limit appends nothing after the limit
-            // keyword.
+            // recently updated scans come first. A null limit is written as -1, which SQLite
+            // reads as no limit.
             stringBuilder.Append(SQL.SelectAll).Append(SQL.From).Append("Scan")
                   .Append(SQL.Order).Append(SQL.GetSQLColumnName<Scan>(x => x.LastUpdate)).Append(SQL.Desc).Append(SQL.Limit)
-                  .Append(limit).Append(SQL.Offset).Append(offset);
+                  .Append(limit ?? -1).Append(SQL.Offset).Append(offset);
             var qcIds = new QualityCheckRequest();
             var datas = await SQLiteService.QueryAsync<Scan>(stringBuilder.ToString()).ConfigureAwait(false);
 
