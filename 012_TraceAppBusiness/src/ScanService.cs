@@ -167,7 +167,7 @@ namespace TraceApp.Business
         {
             var trackQuery = GetTrackingQuery(SQL.SelectAll);
             var scanCountByIDs = (await SQLiteService.QueryAsync<Scan>(trackQuery).ConfigureAwait(false))
-                                          .ToLookup(x => x.ScanId == scanID);
+                                          .Where(x => x.ScanId == scanID).ToLookup(x => x.ScanId);
 
             return scanCountByIDs.Count();
         }
