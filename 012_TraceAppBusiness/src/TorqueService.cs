@@ -283,6 +283,14 @@ namespace TraceApp.Business
                     foreach (Measurement measurement in torque.Measurements)
                     {
                         measurement.TorqueId = torque.Id;
+                        int torqueId = torque.Id;
+                        DateTime createdAt = measurement.CreatedAt;
+                        int userId = measurement.UserId;
+                        // A measurement already stored (same date and user) is not inserted again.
+                        if (await SQLiteService.ExistAsync<Measurement>(m => m.TorqueId == torqueId && m.CreatedAt == createdAt && m.UserId == userId))
+                        {
+                            continue;
+                        }
                         await SQLiteService.InsertWithChildrenAsync(measurement);
                     }
                 }
