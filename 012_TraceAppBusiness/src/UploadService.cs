@@ -440,11 +440,12 @@ namespace TraceApp.Business
                             byte[] blobBytes = new byte[blob.Properties.Length];
                             await blob.DownloadToByteArrayAsync(blobBytes, 0);
 
-                            // The existing file is opened without truncation. A download shorter
-                            // than the old file leaves the old trailing bytes in place.
+                            // The existing file is opened in place and cut to the new length after
+                            // the write, so no old trailing bytes remain.
                             using (System.IO.Stream stream = await fileLocal.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
                             {
                                 stream.Write(blobBytes, 0, blobBytes.Length);
+                                stream.SetLength(blobBytes.Length);
                             }
                         }
                     }
@@ -531,19 +532,25 @@ namespace TraceApp.Business
             }
             else
             {
-                // If the file does not exist, create it
-                file = await folder.CreateFileAsync(step.PhotoName, CreationCollisionOption.ReplaceExisting);
+                // If the file does not exist, it is created once the download succeeds
+                file = null;
             }
 
             // DownloadImageAsync returns null on a non-200 status or on any exception.
-            // imgBytes.Length would then throw on the null.
+            // In that case the step is left as it is.
             byte[] imgBytes = await DownloadImageAsync(step.PhotoLink, httpClient);
+            if (imgBytes == null)
+                return;
 
-            // The file is opened without truncation, so a smaller image leaves the old trailing
-            // bytes in the file.
+            if (file == null)
+                file = await folder.CreateFileAsync(step.PhotoName, CreationCollisionOption.ReplaceExisting);
+
+            // The file is cut to the new length after the write, so a smaller image leaves no
+            // old trailing bytes.
             using (var stream = await file.OpenAsync(FileAccess.ReadAndWrite))
             {
                 stream.Write(imgBytes, 0, imgBytes.Length);
+                stream.SetLength(imgBytes.Length);
             }
         }
 
@@ -620,11 +627,12 @@ namespace TraceApp.Business
                                 byte[] blobBytes = new byte[blob.Properties.Length];
                                 await blob.DownloadToByteArrayAsync(blobBytes, 0);
 
-                                // The file is overwritten in place without truncation, the same as
-                                // the tool path.
+                                // The file is overwritten in place and cut to the new length, the
+                                // same as the tool path.
                                 using (var stream = await fileLocal.OpenAsync(FileAccess.ReadAndWrite))
                                 {
                                     stream.Write(blobBytes, 0, blobBytes.Length);
+                                    stream.SetLength(blobBytes.Length);
                                 }
                             }
                         }

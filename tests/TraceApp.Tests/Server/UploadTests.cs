@@ -134,5 +134,25 @@ namespace TraceApp.Tests.Server
             Assert.Equal(new[] { 35.1, 34.9 }, measurement.MeasurementOrderedArray);
             Assert.Equal(s_jpeg, File.ReadAllBytes(Path.Combine(Pictures, tool)));
         }
+
+        [Fact]
+        public async Task ANewerToolPictureSmallerThanTheLocalOneReplacesItWhole()
+        {
+            Server.RequireAzurite();
+            await SignInAsync();
+            var id = NewScanId();
+            var taken = new DateTime(2030, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            var tool = Path.Combine(Pictures, $"{id}_{taken:yyyyMMddTHHmmss}_tool.jpg");
+            File.WriteAllBytes(tool, s_jpeg);
+            var upload = Get<IUploadService>();
+            var container = await upload.GetContainerUrlToken();
+            await upload.UploadToolPicture(new ToolPicture { ScanId = id, Date = taken }, container);
+
+            // An older and larger picture of the same name is on the device.
+            File.WriteAllBytes(tool, Enumerable.Repeat((byte)7, 32).ToArray());
+            File.SetLastWriteTimeUtc(tool, DateTime.UtcNow.AddHours(-1));
+            await upload.DownloadToolPicture(Path.GetFileName(tool), container);
+            Assert.Equal(s_jpeg, File.ReadAllBytes(tool));
+        }
     }
 }
