@@ -32,6 +32,10 @@ namespace TraceApp.DAL
 
         protected readonly ILoggerService _loggerService;
 
+        // One handler for every client, so connections are pooled; cookies stay off, as with a
+        // fresh handler per call, so none carry over between calls or users.
+        private static readonly HttpClientHandler _sharedHandler = new HttpClientHandler { UseCookies = false };
+
 
         public RestHttpRequest(ILoggerService loggerService)
         {
@@ -232,8 +236,11 @@ namespace TraceApp.DAL
         /// </summary>
         public Task<TResult> RetryPostAsync<TResult>(Int32 retryCount, params JsonConverter[] converters)
         {
+            Dictionary<string, string> headers = new Dictionary<string, string>(_headers);
+
             return new RetryPolicy(new InternalErrorStrategy(), retryCount).ExecuteAsync(async () =>
             {
+                _headers = new Dictionary<string, string>(headers);
                 return await PostAsync<TResult>(converters);
             });
         }
@@ -350,7 +357,7 @@ namespace TraceApp.DAL
         {
             // A new client is made for each call, so headers that were added cannot leak between
             // requests.
-            HttpClient httpClient = new HttpClient()
+            HttpClient httpClient = new HttpClient(_sharedHandler, false)
             {
                 BaseAddress = _serviceBaseUri,
                 // Increase the Timeout
