@@ -891,6 +891,9 @@ namespace TraceApp.Business
         /// </summary>
         public async Task<bool> ReplaceScanData(Tracking tracking)
         {
+            // Read on the shared connection before the transaction: inside it, such a read waits
+            // for the lock the transaction holds.
+            await CopyPictureSentFlags(tracking.Pictures, tracking.Id).ConfigureAwait(false);
             return await SQLiteService.RunInTransactionAsync(async x => {
                 await UpdateGenericData(tracking.Data, tracking.Id, x).ConfigureAwait(false);
                 await UpdateQuality(tracking.Quality, tracking.Id, x).ConfigureAwait(false);
@@ -960,38 +963,45 @@ namespace TraceApp.Business
         }
 
         /// <summary>
-        /// The local Sent flag is preserved across replacement. The server's pictures are matched
-        /// to the stored ones by scan and rank before the old rows are deleted, because the delete
-        /// would otherwise lose the flag.
+        /// The local Sent flag is preserved across replacement: CopyPictureSentFlags has matched
+        /// the server's pictures to the stored ones by scan and rank before the transaction.
         /// </summary>
         private async Task UpdatePictures(IEnumerable<Picture> newPictures, string scanId, TransactionObject transaction)
         {
             if (newPictures != null && newPictures.Any())
             {
-                //get old state
-                foreach (var picture in newPictures)
-                {
-                    // This read runs outside the transaction object, before the delete below.
-                    var oldPicture = (await SQLiteService.GetAsync<Picture>(x => x.ScanId == scanId && x.Rank == picture.Rank)
-                                                         .ConfigureAwait(false)).FirstOrDefault();
-                    //copy old state
-                    if (oldPicture != null)
-                    {
-                        picture.Sent = oldPicture.Sent;
-                    }
-                    else
-                    {
-                        // A picture that came from the server is sent already.
-                        picture.Sent = true;
-                    }
-                }
-                // The delete comes after the Sent flags have been copied. Swapping the order would
-                // read nothing back.
                 await SQLiteService.ExecuteAsync(GetDeleteQuery<Picture>(c => c.ScanId, scanId), transaction).ConfigureAwait(false);
                 Action<Picture> updateData = (Picture picture) => { picture.ScanId = scanId; picture.Synced = true; };
                 await UpdateData(newPictures, updateData, scanId, transaction).ConfigureAwait(false);
             }
 
+        }
+
+        /// <summary>
+        /// Copies the local Sent flag onto the server's pictures, matched by scan and rank.
+        /// </summary>
+        private async Task CopyPictureSentFlags(IEnumerable<Picture> newPictures, string scanId)
+        {
+            if (newPictures == null)
+            {
+                return;
+            }
+            //get old state
+            foreach (var picture in newPictures)
+            {
+                var oldPicture = (await SQLiteService.GetAsync<Picture>(x => x.ScanId == scanId && x.Rank == picture.Rank)
+                                                     .ConfigureAwait(false)).FirstOrDefault();
+                //copy old state
+                if (oldPicture != null)
+                {
+                    picture.Sent = oldPicture.Sent;
+                }
+                else
+                {
+                    // A picture that came from the server is sent already.
+                    picture.Sent = true;
+                }
+            }
         }
 
         private async Task UpdateDocuments(IEnumerable<AssetDocuments> newDocuments, string scanId, TransactionObject transaction)

@@ -176,11 +176,8 @@ namespace TraceApp.DAL
 			catch (SQLiteException E)
 			{
 				_loggerService.TraceException(E);
-				// Only a constraint violation yields false; any other SQLite error is logged and
-				// still reported as success.
-				if (E.Result == SQLite3.Result.Constraint)
-					return false;
-				return true;
+				// A constraint violation, like any other SQLite error, is logged and yields false.
+				return false;
 			}
 		}
 
@@ -242,24 +239,32 @@ namespace TraceApp.DAL
 		/// </summary>
 		public async Task<bool> RunInTransactionAsync(Func<TransactionObject, Task> action)
 		{
-			await _connection.RunInTransactionAsync(async x =>
+			await _connection.RunInTransactionAsync(x =>
 			{
-				await action(new TransactionObject(x));
+				action(new TransactionObject(x)).GetAwaiter().GetResult();
 			});
 			return true;
 		}
 
 		public async Task<bool> ReplaceAsync<T>(IEnumerable<T> models)
 		{
-			return await this.RunInTransactionAsync(async x =>
+			try
 			{
-				// Clears the table named after the type, then inserts the new set in the same
-				// transaction, so a failed delete leaves the old rows.
-				x.Sql.Execute("DELETE FROM " + typeof(T).Name);
-				// A non-constraint insert failure is swallowed and returns true, so the
-				// transaction still commits with the table cleared.
-				await this.InsertAsync(models, x);
-			});
+				return await this.RunInTransactionAsync(async x =>
+				{
+					// Clears the table named after the type, then inserts the new set in the same
+					// transaction, so a failed delete leaves the old rows.
+					x.Sql.Execute("DELETE FROM " + typeof(T).Name);
+					// A failed insert throws, so the transaction rolls back and the old rows stay.
+					if (!await this.InsertAsync(models, x))
+						throw new InvalidOperationException("Insert failed; the transaction is rolled back.");
+				});
+			}
+			catch (Exception e)
+			{
+				_loggerService.TraceException(e);
+				return false;
+			}
 		}
 
 		public async Task<bool> DeleteAsync<T>(Expression<Func<T, bool>> predicate) where T : new()
@@ -436,10 +441,14 @@ namespace TraceApp.DAL
 			{
 				try
 				{
-					// All deletes go in one string separated by "; "; on error the whole input is
+					// All deletes run in one transaction; on error the whole input is
 					// returned as failed.
-					var queries = string.Join("; ", types.Select(tableType => "DELETE FROM " + tableType.Name));
-					await _connection.ExecuteAsync(queries);
+					var queries = types.Select(tableType => "DELETE FROM " + tableType.Name).ToList();
+					await _connection.RunInTransactionAsync(c =>
+					{
+						foreach (var query in queries)
+							c.Execute(query);
+					});
 				}
 				catch (Exception e)
 				{
