@@ -38,7 +38,7 @@ namespace TraceApp.Factory
 
         /// <summary>
         /// Under 26 characters the digit is appended; at 26 or more the character at index 25 is
-        /// replaced, so the digit is computed over the whole string, old digit included.
+        /// replaced, and the digit is computed over the first 25 characters only.
         /// </summary>
         public static string TraceabilityCodeWithCheckDigit(string traceability)
         {
@@ -48,7 +48,7 @@ namespace TraceApp.Factory
             }
             else
             {
-                traceability = traceability.Remove(25, 1).Insert(25, System.Convert.ToString(ComputeCheckDigit(traceability)));
+                traceability = traceability.Remove(25, 1).Insert(25, System.Convert.ToString(ComputeCheckDigit(traceability.Substring(0, 25))));
             }
             return traceability;
         }
