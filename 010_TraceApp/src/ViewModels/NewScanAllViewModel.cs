@@ -154,7 +154,6 @@ namespace TraceApp.ViewModels
                     break;
                 case BarcodeFormat.ITF:
                     ExtractFusion(result);
-                    IsAnalyzing = true;
                     break;
                 default:
                     // Unsupported formats alert on the main thread and resume analysing only after
@@ -519,12 +518,15 @@ namespace TraceApp.ViewModels
             {
                 _fusion = result.Text;
                 FusionFound = true;
+                IsAnalyzing = true;
             }
             else
             {
+                // Analysis resumes once the warning is dismissed, so a short read warns once.
                 UiService.BeginInvokeOnMainThread(async () =>
                 {
                     await UiService.OkAlert(AppResources.caution, AppResources.fusion_decode_invalid);
+                    IsAnalyzing = true;
                 });
             }
         }
