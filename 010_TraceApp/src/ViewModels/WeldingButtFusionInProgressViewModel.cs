@@ -112,9 +112,7 @@ namespace TraceApp.ViewModels
             // UserId is nullable; a weld without a user shows an empty name rather than failing.
             if ((this._weldingInprogress?.UserId.HasValue).GetValueOrDefault())
             {
-                // ConfigureAwait(false) lets the rest run off the UI thread, so Welding may raise
-                // PropertyChanged from a background thread.
-                num = await this.GetUserName(this._weldingInprogress.UserId.Value).ConfigureAwait(false);
+                num = await this.GetUserName(this._weldingInprogress.UserId.Value);
             }
             else
             {
@@ -129,10 +127,12 @@ namespace TraceApp.ViewModels
 
         /// <summary>
         /// Ends the in-progress weld as the current user and returns to the welding list;
-        /// _weldingInprogress must have been found on navigation.
+        /// without one found on navigation, nothing is ended.
         /// </summary>
         private async Task ForcedToEndCommandHandler()
         {
+            if (this._weldingInprogress == null)
+                return;
             User user = this.UiService.GetProperty<User>("UserProperty");
             await this.WeldingService.UpdatdeWeldingStatusAsync(this._weldingInprogress.Ref, WeldingStatus.ENDED, new int?(user.UserId));
             await this.NavigationService.NavigateAsync<WeldingViewModel>(null, new bool?(), true);
