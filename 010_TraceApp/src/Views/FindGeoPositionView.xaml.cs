@@ -17,7 +17,7 @@ using Pin = Xamarin.Forms.Maps.Pin;
 
 namespace TraceApp.Views
 {
-    [FlowSequenceInfo(typeof(FindGeoPositionViewModel), typeof(GeoPositionView), FlowKey.ArrivalManualUrl)]
+    [FlowSequenceInfo(typeof(FindGeoPositionViewModel), typeof(FindGeoPositionView), FlowKey.ArrivalManualUrl)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FindGeoPositionView : TypedContentPageBase<FindGeoPositionViewModel>
     {
