@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using TraceApp.Abstract;
 using TraceApp.Business;
@@ -35,7 +36,7 @@ namespace TraceApp.ViewModels
             {
                 // Skips the change notification when the same reference is set again, so bound
                 // views do not refresh for nothing.
-                if (object.Equals((object)this._welding, (object)value))
+                if (object.Equals(this._welding, value))
                     return;
                 this._welding = value;
                 this.OnPropertyChanged("Welding");
@@ -50,7 +51,7 @@ namespace TraceApp.ViewModels
             }
             private set
             {
-                if (object.Equals((object)this._forcedToEndCommand, (object)value))
+                if (object.Equals(this._forcedToEndCommand, value))
                     return;
                 this._forcedToEndCommand = value;
                 this.OnPropertyChanged("ForcedToEndCommand");
@@ -65,7 +66,7 @@ namespace TraceApp.ViewModels
             }
             private set
             {
-                if (object.Equals((object)this._launchMscanCommand, (object)value))
+                if (object.Equals(this._launchMscanCommand, value))
                     return;
                 this._launchMscanCommand = value;
                 this.OnPropertyChanged("LaunchMscanCommand");
@@ -102,27 +103,26 @@ namespace TraceApp.ViewModels
             this.NavigationService.RemoveViewModelHistory<WeldingButtFusionViewModel>();
             // SingleOrDefault throws if more than one weld for this scan is IN_PROGRESS; with
             // none, the screen stays without a Welding item.
-            this._weldingInprogress = System.Linq.Enumerable.SingleOrDefault<Connection>(
-                (IEnumerable<Connection>)await this.WeldingService.GetWeldindListAsync(this.ScanProperty.Id), (Func<Connection, bool>)(x => x.Status == WeldingStatus.IN_PROGRESS));
+            this._weldingInprogress = (await this.WeldingService.GetWeldindListAsync(this.ScanProperty.Id))
+                .SingleOrDefault(x => x.Status == WeldingStatus.IN_PROGRESS);
             if (this._weldingInprogress == null)
                 return;
-            WeldingItem weldingItem1 = new WeldingItem();
-            WeldingItem weldingItem2 = weldingItem1;
-            string num;
+            WeldingItem weldingItem = new WeldingItem();
+            string userName;
             // UserId is nullable; a weld without a user shows an empty name rather than failing.
-            if ((this._weldingInprogress?.UserId.HasValue).GetValueOrDefault())
+            if (this._weldingInprogress.UserId.HasValue)
             {
-                num = await this.GetUserName(this._weldingInprogress.UserId.Value);
+                userName = await this.GetUserName(this._weldingInprogress.UserId.Value);
             }
             else
             {
-                num = string.Empty;
+                userName = string.Empty;
             }
 
-            weldingItem2.UserName = num;
-            weldingItem1.Satus = this._weldingInprogress.Status;
-            weldingItem1.CreatedDate = this._weldingInprogress.Created;
-            this.Welding = weldingItem1;
+            weldingItem.UserName = userName;
+            weldingItem.Satus = this._weldingInprogress.Status;
+            weldingItem.CreatedDate = this._weldingInprogress.Created;
+            this.Welding = weldingItem;
         }
 
         /// <summary>
@@ -134,8 +134,8 @@ namespace TraceApp.ViewModels
             if (this._weldingInprogress == null)
                 return;
             User user = this.UiService.GetProperty<User>("UserProperty");
-            await this.WeldingService.UpdatdeWeldingStatusAsync(this._weldingInprogress.Ref, WeldingStatus.ENDED, new int?(user.UserId));
-            await this.NavigationService.NavigateAsync<WeldingViewModel>(null, new bool?(), true);
+            await this.WeldingService.UpdatdeWeldingStatusAsync(this._weldingInprogress.Ref, WeldingStatus.ENDED, user.UserId);
+            await this.NavigationService.NavigateAsync<WeldingViewModel>(null, null, true);
         }
 
         private Task LaunchMscanCommandHandler()

@@ -38,7 +38,7 @@ namespace TraceApp.ViewModels
       }
       private set
       {
-        if (object.Equals((object) this._goToScanFusionBarcodeCommand, (object) value))
+        if (object.Equals(this._goToScanFusionBarcodeCommand, value))
           return;
         this._goToScanFusionBarcodeCommand = value;
         this.OnPropertyChanged("GoToScanFusionBarcodeCommand");
@@ -77,17 +77,16 @@ namespace TraceApp.ViewModels
     public override async Task OnNavigatingTo(NavigationParameters parameters)
     {
       await base.OnNavigatingTo(parameters);
-      NavigationParameters navigationParameters = parameters;
       // Launches only on a fresh navigation or when parameters are null-safe checked; returning
       // back to this page does not start a second weld.
-      if ((navigationParameters != null ? (navigationParameters.NavigationMode == NavigationMode.New ? 1 : 0) : 0) == 0)
+      if (parameters?.NavigationMode != NavigationMode.New)
         return;
       await this.LaunchCommandHandler();
     }
 
     private Task CancelCommandHandler()
     {
-      return this.NavigationService.GoBackAsync(null, new bool?(), true, 1);
+      return this.NavigationService.GoBackAsync(null, null, true, 1);
     }
 
     private async Task LaunchCommandHandler()
@@ -127,10 +126,10 @@ namespace TraceApp.ViewModels
         // The file is shared before the weld is stored; if storing fails, the file is already out
         // and no in-progress weld exists.
         await this._appLinkService.ShareFileAsync(filename, fileContent);
-      await this.WeldingService.AddWeldingAsync(this.ScanProperty.Id, welderRef, senderUser.UserId, certificateId, WeldingStatus.IN_PROGRESS, fileContent, createdDate, new int?(senderUser.UserId), deviceId);
+      await this.WeldingService.AddWeldingAsync(this.ScanProperty.Id, welderRef, senderUser.UserId, certificateId, WeldingStatus.IN_PROGRESS, fileContent, createdDate, senderUser.UserId, deviceId);
       // Navigation happens before launching the app, so the in-progress screen is already showing
       // when the user comes back.
-      await this.NavigationService.NavigateAsync<WeldingButtFusionInProgressViewModel>(null, new bool?(), true);
+      await this.NavigationService.NavigateAsync<WeldingButtFusionInProgressViewModel>(null, null, true);
 
         // WELDINGCNC tells the companion app to weld, and File names the shared job file it should
         // open.
@@ -144,7 +143,7 @@ namespace TraceApp.ViewModels
 
     private Task GoToScanFusionBarcodeCommandHandler()
     {
-      return this.NavigationService.NavigateAsync<ScanFusionBarcodeViewModel>(null, new bool?(), true);
+      return this.NavigationService.NavigateAsync<ScanFusionBarcodeViewModel>(null, null, true);
     }
   }
 }

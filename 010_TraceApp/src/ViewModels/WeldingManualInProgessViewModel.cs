@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using TraceApp.Abstract;
 using TraceApp.Business;
@@ -33,7 +34,7 @@ namespace TraceApp.ViewModels
       }
       set
       {
-        if (object.Equals((object) this._welding, (object) value))
+        if (object.Equals(this._welding, value))
           return;
         this._welding = value;
         this.OnPropertyChanged(nameof (Welding));
@@ -48,7 +49,7 @@ namespace TraceApp.ViewModels
       }
       private set
       {
-        if (object.Equals((object) this._invalidCommand, (object) value))
+        if (object.Equals(this._invalidCommand, value))
           return;
         this._invalidCommand = value;
         this.OnPropertyChanged(nameof (InvalidCommand));
@@ -63,7 +64,7 @@ namespace TraceApp.ViewModels
       }
       private set
       {
-        if (object.Equals((object) this._failedCommand, (object) value))
+        if (object.Equals(this._failedCommand, value))
           return;
         this._failedCommand = value;
         this.OnPropertyChanged(nameof (FailedCommand));
@@ -78,7 +79,7 @@ namespace TraceApp.ViewModels
       }
       private set
       {
-        if (object.Equals((object) this._successCommand, (object) value))
+        if (object.Equals(this._successCommand, value))
           return;
         this._successCommand = value;
         this.OnPropertyChanged(nameof (SuccessCommand));
@@ -139,12 +140,12 @@ namespace TraceApp.ViewModels
         // screen.
         if (connection == null)
           return;
-        await this.WeldingService.UpdatdeWeldingStatusAsync(connection.Ref, status, new int?(returnedUser.UserId));
-        await this.NavigationService.NavigateAsync<WeldingViewModel>(null, new bool?(), true);
+        await this.WeldingService.UpdatdeWeldingStatusAsync(connection.Ref, status, returnedUser.UserId);
+        await this.NavigationService.NavigateAsync<WeldingViewModel>(null, null, true);
       }
       catch (Exception ex)
       {
-        Console.WriteLine((object) ex);
+        Console.WriteLine(ex);
       }
     }
 
@@ -156,28 +157,27 @@ namespace TraceApp.ViewModels
       if (parameters.NavigationMode != NavigationMode.New)
         return;
       // SingleOrDefault throws if more than one weld for this scan is PROTOCOLED.
-      this._weldingInprogress = System.Linq.Enumerable.SingleOrDefault<Connection>(
-        (IEnumerable<Connection>) await this.WeldingService.GetWeldindListAsync(this.ScanProperty.Id), (Func<Connection, bool>) (x => x.Status == TraceApp.Model.WeldingStatus.PROTOCOLED));
+      this._weldingInprogress = (await this.WeldingService.GetWeldindListAsync(this.ScanProperty.Id))
+        .SingleOrDefault(x => x.Status == TraceApp.Model.WeldingStatus.PROTOCOLED);
       if (this._weldingInprogress == null)
         return;
-      WeldingItem weldingItem1 = new WeldingItem();
-      WeldingItem weldingItem2 = weldingItem1;
-      string num;
+      WeldingItem weldingItem = new WeldingItem();
+      string userName;
       if (this._weldingInprogress.UserId.HasValue)
       {
         // The await resumes on the captured context, so the following assignments and the
         // Welding change notification stay on the UI thread.
-        num = await this.GetUserName(this._weldingInprogress.UserId.Value);
+        userName = await this.GetUserName(this._weldingInprogress.UserId.Value);
       }
       else
       {
-        num = string.Empty;
+        userName = string.Empty;
       }
 
-      weldingItem2.UserName = num;
-      weldingItem1.Satus = this._weldingInprogress.Status;
-      weldingItem1.CreatedDate = this._weldingInprogress.Created;
-      this.Welding = weldingItem1;
+      weldingItem.UserName = userName;
+      weldingItem.Satus = this._weldingInprogress.Status;
+      weldingItem.CreatedDate = this._weldingInprogress.Created;
+      this.Welding = weldingItem;
     }
   }
 }
