@@ -118,10 +118,10 @@ namespace TraceApp.Tests.Jobs
         }
 
         /// <summary>
-        /// A 2400x1800 camera JPEG, red in its top-left corner, whose EXIF says the camera was turned
-        /// left (8: the picture is shown turned a quarter counter-clockwise).
+        /// A 2400x1800 camera JPEG, red in its top-left corner, whose EXIF says by default the camera
+        /// was turned left (8: the picture is shown turned a quarter counter-clockwise).
         /// </summary>
-        private void CameraPhoto()
+        private void CameraPhoto(int orientation = 8)
         {
             using (var bitmap = new SKBitmap(2400, 1800))
             using (var canvas = new SKCanvas(bitmap))
@@ -132,7 +132,7 @@ namespace TraceApp.Tests.Jobs
                 {
                     var path = Session.WriteDeviceFile("photo.jpg", data.ToArray());
                     var jpeg = ImageFile.FromFile(path);
-                    jpeg.Properties.Add(ExifTag.Orientation, (Orientation)8);
+                    jpeg.Properties.Add(ExifTag.Orientation, (Orientation)orientation);
                     jpeg.SaveAsync(path).Wait();
                 }
             }
@@ -236,8 +236,15 @@ namespace TraceApp.Tests.Jobs
             step = await PageAsync<QualityCheckStepViewModel>(x => x.StepPicture != null);
             step.PictureClickedCommand.Execute(null);
             var picture = await PageAsync<PictureViewModel>(x => x.StepPicture != null);
+            CameraPhoto(7);
             picture.TakePictureCommand.Execute(null);
             await UntilAsync(async () => !(await pictures.GetPictureStep(1, B02)).Sent);
+            // Mirrored and turned right (7), the retake is straightened whole: the red corner stays top left.
+            using (var saved = SKBitmap.Decode(Path.Combine(Pictures, B02 + "_picture_1.jpg")))
+            {
+                Assert.Equal((1440, 1920), (saved.Width, saved.Height));
+                Assert.True(saved.GetPixel(20, 20).Red > 200 && saved.GetPixel(20, 400).Blue > 80 && saved.GetPixel(1420, 20).Red < 50);
+            }
             picture.GoBackCommand.Execute(null);
             step = await PageAsync<QualityCheckStepViewModel>(x => x.StatusTxt == AppResources.quality_check_updated);
             step.SyncStepCommand.Execute(null);
