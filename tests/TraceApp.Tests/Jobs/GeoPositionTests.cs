@@ -198,6 +198,20 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
+        public async Task PhoneMeasurementWithoutAFixInTimeGoesBackToTheGeoPositionOnce()
+        {
+            // The GPS is on but gets no fix.
+            _session.WriteDeviceFile("gps.txt", "");
+            var (_, geo) = await OpenGeoPositionAsync();
+            geo.FittingCommand.Execute(null);
+            var page = await _session.WaitUntilAsync(() => _session.ShownPage as GpsMeasurementView);
+            // Its 20 s timeout goes back before its navigation is over.
+            await _session.WaitUntilAsync(() => page, x => AppSession.FirstNavigationOver(x), TimeSpan.FromSeconds(40));
+            await _session.WaitForPageAsync<GeoPositionViewModel>(x => _session.ShellNavigationOver());
+            Assert.Empty(Toasts);
+        }
+
+        [Fact]
         public async Task GnssReceiverNeedsBluetoothPermissionAPairedReceiverAndItsData()
         {
             _session.WriteDeviceFile("gps.txt", "47.6951;8.6348;402.5;4\n");
