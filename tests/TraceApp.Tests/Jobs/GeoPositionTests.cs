@@ -157,6 +157,17 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
+        public async Task GnssReceiverIsListedAndChosenWithThePhonesLocationOff()
+        {
+            _session.WriteDeviceFile("bluetooth.txt", "GS18 T 3471\n");
+            var (_, geo) = await OpenGeoPositionAsync();
+            geo.SelectedSource = geo.SourceItems.Single(x => x.Source == GpsMeasurementType.GnssRtk);
+            await _session.WaitUntilAsync(() => geo.NmeaDevice, x => geo.IsPreciseGeoPosition);
+            Assert.Equal(new[] { "GS18 T 3471" }, geo.NmeaDevices.Select(x => x.DisplayName));
+            Assert.Empty(Toasts);
+        }
+
+        [Fact]
         public async Task ManualPositionIsTappedOnTheMapWithoutGpsAndFindingItNeedsTheGps()
         {
             var (id, geo) = await OpenGeoPositionAsync();
