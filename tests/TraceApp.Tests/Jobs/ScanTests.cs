@@ -375,6 +375,30 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal(new[] { (1, Traceability("ITEM9")), (2, other) }, saved.Select(x => (x.Rank, x.Ref)));
         }
 
+        [Fact]
+        public async Task J7LinkedProductsRemovedAndLinkedInTurnCanAllBeRemoved()
+        {
+            await OpenScannerAsync();
+            Scan(BarcodeFormat.QR_CODE, AssetQr());
+            (await JobDataAsync()).LinkProductCommand.Execute(null);
+            var links = await PageAsync<LinkProductViewModel>(x => x.ProductList.Count == 1);
+            await LinkAsync(links, BarcodeFormat.EAN_13, "7611520000017", true);
+            await LinkAsync(links, BarcodeFormat.DATA_MATRIX, Traceability("ITEM9"), true);
+            links.DeleteLinkProductCommand.Execute(links.ProductList[0]);
+            await Session.AnswerAsync(AppResources.yes);
+            await Session.WaitUntilAsync(() => links, x => x.ProductList.Count == 2);
+            await LinkAsync(links, BarcodeFormat.QR_CODE, AssetQr(), false);
+
+            // Each removal keeps the other saved links with their rows, down to none.
+            foreach (var count in new[] { 2, 1 })
+            {
+                links.DeleteLinkProductCommand.Execute(links.ProductList[0]);
+                await Session.AnswerAsync(AppResources.yes);
+                await Session.WaitUntilAsync(() => links, x => x.ProductList.Count == count);
+            }
+            Assert.Empty(await Session.Resolve<ILinkedProductService>().GetLinkProductFromScanIdAsync(CurrentScan.Id));
+        }
+
         // Scans a code on ScanLinkedView; codes other than a QR are handed back through Next.
         private async Task LinkAsync(LinkProductViewModel links, BarcodeFormat format, string text, bool next)
         {
