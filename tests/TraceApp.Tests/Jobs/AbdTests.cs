@@ -24,7 +24,7 @@ using Xunit;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// J15 as-built drawings: the list, a new drawing handed to the drawing app and back, its points,
+    /// As-built drawings: the list, a new drawing handed to the drawing app and back, its points,
     /// the server's drawings searched and retrieved.
     /// </summary>
     [Collection(AppDataFolder.Name)]

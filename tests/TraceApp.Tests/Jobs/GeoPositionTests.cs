@@ -25,7 +25,7 @@ using Xunit;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// J9 geo-position: WorkView's geo-position button, the position sources, finding it again.
+    /// Geo-position: WorkView's geo-position button, the position sources, finding it again.
     /// </summary>
     [Collection(AppDataFolder.Name)]
     public class GeoPositionTests : IClassFixture<AppSession>
@@ -279,7 +279,7 @@ namespace TraceApp.Tests.Jobs
     }
 
     /// <summary>
-    /// J9 under a licence without the GNSS-RTK feature.
+    /// Geo-position under a licence without the GNSS-RTK feature.
     /// </summary>
     [Collection(AppDataFolder.Name)]
     public class GeoPositionLicenceTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// J19 help: the icon guide, the online manual in the browser, the stored quality-check lists
+    /// Help: the icon guide, the online manual in the browser, the stored quality-check lists
     /// with their steps' reference photos.
     /// </summary>
     [Collection(AppDataFolder.Name)]

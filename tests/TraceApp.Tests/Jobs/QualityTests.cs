@@ -27,9 +27,10 @@ using Xunit;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J10, J11, J14 and J17 from the start, signed in, against the test server and Azurite. The
-    /// seeded assets are fetched as the worksharing screen does and opened from Welcome's list; the
-    /// photo camera takes device/photo.jpg, which the tests make with SkiaSharp and an EXIF orientation.
+    /// Quality checks, comments, documents and sync from the start, signed in, against the test server
+    /// and Azurite. The seeded assets are fetched as the worksharing screen does and opened from
+    /// Welcome's list; the photo camera takes device/photo.jpg, which the tests make with SkiaSharp and
+    /// an EXIF orientation.
     /// </summary>
     [Collection(Business.AppDataFolder.Name)]
     public class QualityTests : IClassFixture<AppSession>
@@ -151,7 +152,7 @@ namespace TraceApp.Tests.Jobs
             (await AppSession.Server.StateAsync())[list].Where(x => (string)x["Ids"] == id).ToList();
 
         [Fact]
-        public async Task J10AStepPhotoIsTakenUprightSyncedAndUploadedAndTheReferencePhotoShown()
+        public async Task AStepPhotoIsTakenUprightSyncedAndUploadedAndTheReferencePhotoShown()
         {
             // The morning sync brings the reference photos from their links.
             await PullToSyncAsync();
@@ -198,7 +199,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J10TheListOfAPhotographedAssetIsFixedAndOnlyNewOrRetakenPhotosAreSentAgain()
+        public async Task TheListOfAPhotographedAssetIsFixedAndOnlyNewOrRetakenPhotosAreSentAgain()
         {
             (await OpenAssetAsync(B02)).GotoQualityCheckCommand.Execute(null);
             var qc = await PageAsync<QualityCheckViewModel>(x => x.QcStepItems.Count == 3 && x.StatusImg != null);
@@ -253,7 +254,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J11ACommentWithFrequencyDatesMailAndPhotoIsSentAndKept()
+        public async Task ACommentWithFrequencyDatesMailAndPhotoIsSentAndKept()
         {
             var work = await OpenAssetAsync(A01);
             work.GotoCommentsCommand.Execute(null);
@@ -287,7 +288,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J11ACommentWithABadMailAnEndBeforeItsStartOrAOnceDateNotAheadIsRefused()
+        public async Task ACommentWithABadMailAnEndBeforeItsStartOrAOnceDateNotAheadIsRefused()
         {
             (await OpenAssetAsync(B02)).GotoCommentsCommand.Execute(null);
             var comment = await PageAsync<NotificationViewModel>(x => x.CurrentNotification != null && x.Frequencies.Count == 5);
@@ -310,7 +311,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14TheAssetsDocumentsAreListedAndOneOpensInTheBrowser()
+        public async Task TheAssetsDocumentsAreListedAndOneOpensInTheBrowser()
         {
             (await OpenAssetAsync(A01)).GoToAssetDocsCommand.Execute(null);
             var documents = await PageAsync<AssetDocViewModel>(x => x.ListAssetDoc != null);
@@ -322,7 +323,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17TheSyncSendsWhatIsPendingAndRefreshesTheReferenceData()
+        public async Task TheSyncSendsWhatIsPendingAndRefreshesTheReferenceData()
         {
             await OpenAssetAsync(B02);
             await Session.Resolve<IGenericDataService>().AddGenericDataAsync(42, "device-1", B02, GenericType.SketchItemNumber, "SI-17");
@@ -332,7 +333,7 @@ namespace TraceApp.Tests.Jobs
             await pictures.AddOrUpdatePictureAsync(new Picture { ScanId = B02, Rank = 3, AuthorId = 42, UserId = 42, DeviceId = "device-1", Date = DateTime.UtcNow });
             var licence = (await Session.Resolve<ILoginService>().GetSelectedLoginDataAsync()).LicenceId;
             await Session.Resolve<ITorqueService>().SaveTorqueAsync(new Torque { AssetId = B02, LicenceId = licence, Type = "flange", TorqueTarget = 35, Measurements = new List<Measurement>() });
-            var drawing = new Data { DataId = Guid.NewGuid().ToString(), Name = "J17 branch", Status = AbdStatus.NoSynced, LastModificationTime = DateTime.UtcNow };
+            var drawing = new Data { DataId = Guid.NewGuid().ToString(), Name = "Sync branch", Status = AbdStatus.NoSynced, LastModificationTime = DateTime.UtcNow };
             await Session.Resolve<IABDService>().SaveABD(drawing);
             var before = DateTime.UtcNow;
 
@@ -345,7 +346,7 @@ namespace TraceApp.Tests.Jobs
             Assert.False(await Session.Resolve<IScanService>().HasUnsyncedDataAsync(B02));
             var state = await AppSession.Server.StateAsync();
             Assert.Equal(35, (double)state["Torques"].Single(x => (string)x["asset_id"] == B02)["torque_target"]);
-            Assert.Equal("J17 branch", (string)state["Sketches"].Single(x => (string)x["DataId"] == drawing.DataId)["Name"]);
+            Assert.Equal("Sync branch", (string)state["Sketches"].Single(x => (string)x["DataId"] == drawing.DataId)["Name"]);
             Assert.True((await Session.Resolve<ITorqueService>().GetTorqueAsync(B02)).Synced);
             Assert.True((await pictures.GetPictureStep(3, B02)).Sent);
             Assert.Equal(File.ReadAllBytes(photo), await BlobAsync(Session.Resolve<IUploadService>(), B02 + "_picture_3.jpg"));
@@ -354,7 +355,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17ASyncWithoutNetworkSaysSoAndOneThatFailsOffersARetry()
+        public async Task ASyncWithoutNetworkSaysSoAndOneThatFailsOffersARetry()
         {
             var synced = Session.Resolve<IUiService>().GetProperty<DateTime?>(UiProperty.SyncDate);
             await HomeAsync();

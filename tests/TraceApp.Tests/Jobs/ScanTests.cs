@@ -22,8 +22,9 @@ using ZXing.Net.Mobile.Forms;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J3-J7 from the start, signed in: the camera stand-in shows barcode images the tests
-    /// write with ZXing.Net into device/camera/, and the shown scanner view decodes them at once.
+    /// Asset list, scanner, product without QR, guided flow and job data from the start, signed in:
+    /// the camera stand-in shows barcode images the tests write with ZXing.Net into device/camera/, and
+    /// the shown scanner view decodes them at once.
     /// </summary>
     [Collection(Business.AppDataFolder.Name)]
     public abstract class ScanJobTest
@@ -153,7 +154,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J4ScanCollectsTheCodesThenRecordsANewAssetAndStartsTheFlow()
+        public async Task ScanCollectsTheCodesThenRecordsANewAssetAndStartsTheFlow()
         {
             var scan = await OpenScannerAsync();
             Scan(BarcodeFormat.EAN_13, "7611520000017");
@@ -175,7 +176,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J4WebsitesOpenInTheBrowserAndAProductLinkLoadsItsAsset()
+        public async Task WebsitesOpenInTheBrowserAndAProductLinkLoadsItsAsset()
         {
             var scan = await OpenScannerAsync();
             Scan(BarcodeFormat.QR_CODE, "https://www.example.com/fittings");
@@ -194,7 +195,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J4InvalidCodesAreRefusedAndTheSameAssetClosesTheScanner()
+        public async Task InvalidCodesAreRefusedAndTheSameAssetClosesTheScanner()
         {
             var scan = await OpenScannerAsync();
             // qr-ut.com is on the blacklist: not a website but an asset code, here one without id.
@@ -216,7 +217,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J4TheAssetScannedBecomesCurrentAfterOneOpenedFromTheList()
+        public async Task TheAssetScannedBecomesCurrentAfterOneOpenedFromTheList()
         {
             await OpenScannerAsync();
             Scan(BarcodeFormat.QR_CODE, AssetQr());
@@ -234,7 +235,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J4AnAssetOfTheServerOpensAndOneOfAnotherCrewIsRefused()
+        public async Task AnAssetOfTheServerOpensAndOneOfAnotherCrewIsRefused()
         {
             await OpenScannerAsync();
             Scan(BarcodeFormat.QR_CODE, AssetQr("GF000000000000B02", "753911108"));
@@ -260,7 +261,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J3TheListShowsModulesPagesOpensRefreshesAndClears()
+        public async Task TheListShowsModulesPagesOpensRefreshesAndClears()
         {
             // Sixteen assets recorded on this device, one placed, one with a linked product.
             var ids = Enumerable.Range(0, 16).Select(x => "GF" + Guid.NewGuid().ToString("N").Substring(0, 15).ToUpperInvariant()).ToList();
@@ -330,7 +331,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J7JobFromTheServerAndItsQrThenLinkedProductsRankedAndSaved()
+        public async Task JobFromTheServerAndItsQrThenLinkedProductsRankedAndSaved()
         {
             await OpenScannerAsync();
             var other = AssetQr();
@@ -376,7 +377,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J7LinkedProductsRemovedAndLinkedInTurnCanAllBeRemoved()
+        public async Task LinkedProductsRemovedAndLinkedInTurnCanAllBeRemoved()
         {
             await OpenScannerAsync();
             Scan(BarcodeFormat.QR_CODE, AssetQr());
@@ -424,7 +425,7 @@ namespace TraceApp.Tests.Jobs
         }
 
         [Fact]
-        public async Task J5AProductWithoutQrGetsAVirtualQrFromTheServerAndItsInfoEdited()
+        public async Task AProductWithoutQrGetsAVirtualQrFromTheServerAndItsInfoEdited()
         {
             // Nothing scanned: the manual input asks for the codes one by one.
             (await OpenScannerAsync()).NoQrCommand.Execute(null);
@@ -501,7 +502,7 @@ namespace TraceApp.Tests.Jobs
         public Task DisposeAsync() => Session.DisposeAsync();
 
         [Fact]
-        public async Task J6TheFlowLeadsToTheRequiredStepAndWorkViewShowsTheModulesAllowed()
+        public async Task TheFlowLeadsToTheRequiredStepAndWorkViewShowsTheModulesAllowed()
         {
             // A new asset: the guided flow opens the first required step of the server's sequence.
             await OpenScannerAsync();

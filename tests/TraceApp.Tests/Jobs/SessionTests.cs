@@ -20,7 +20,7 @@ using Xunit;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// J1 sign in: EntryPointView's Login through the browser stand-in, the server's choices, Next.
+    /// Sign in: EntryPointView's Login through the browser stand-in, the server's choices, Next.
     /// </summary>
     [Collection(AppDataFolder.Name)]
     public class SignInJobTests
@@ -132,7 +132,7 @@ namespace TraceApp.Tests.Jobs
     }
 
     /// <summary>
-    /// J2 session start: DownloadWaiterViewModel's checks and downloads, then Welcome.
+    /// Session start: DownloadWaiterViewModel's checks and downloads, then Welcome.
     /// </summary>
     [Collection(AppDataFolder.Name)]
     public class SessionStartJobTests : IClassFixture<AppSession>
@@ -171,7 +171,7 @@ namespace TraceApp.Tests.Jobs
     }
 
     /// <summary>
-    /// J2's error paths, in a session of their own: they refuse every session's tokens.
+    /// The session start's error paths, in a session of their own: they refuse every session's tokens.
     /// </summary>
     [Collection(AppDataFolder.Name)]
     public class SessionStartErrorJobTests
@@ -222,7 +222,7 @@ namespace TraceApp.Tests.Jobs
     }
 
     /// <summary>
-    /// J18 settings: language and full reset, from the flyout's Settings.
+    /// Settings: language and full reset, from the flyout's Settings.
     /// </summary>
     [Collection(AppDataFolder.Name)]
     public class SettingsJobTests
@@ -294,7 +294,7 @@ namespace TraceApp.Tests.Jobs
     }
 
     /// <summary>
-    /// J20 user info, from the flyout's user header; J21 logout, from the flyout.
+    /// User info, from the flyout's user header; logout, from the flyout.
     /// </summary>
     [Collection(AppDataFolder.Name)]
     public class UserJobTests

@@ -16,7 +16,7 @@ using Xunit;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// J12 torque of bolted joints and J13 NDT reference, from WorkView of an asset opened from
+    /// Torque of bolted joints and NDT reference, from WorkView of an asset opened from
     /// Welcome's list, against the test server.
     /// </summary>
     [Collection(AppDataFolder.Name)]

@@ -19,7 +19,7 @@ using ZXing.Net.Mobile.Forms;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// J8 from the start, signed in: an asset recorded through the app's scan service opens WorkView,
+    /// Welding from the start, signed in: an asset recorded through the app's scan service opens WorkView,
     /// whose welding button leads to the three kinds of welding. The welding app is a package of the
     /// device stand-in; its protocol comes back as a link Android hands to MainActivity.
     /// </summary>

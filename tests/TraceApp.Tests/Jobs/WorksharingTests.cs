@@ -14,7 +14,7 @@ using Xunit;
 namespace TraceApp.Tests.Jobs
 {
     /// <summary>
-    /// J16 worksharing: the server's filters, a search paged by the selection page, the chosen assets
+    /// Worksharing: the server's filters, a search paged by the selection page, the chosen assets
     /// fetched into the asset list.
     /// </summary>
     [Collection(AppDataFolder.Name)]
