@@ -8,7 +8,7 @@ cd "$(dirname "$0")"
 app_home="${APP_HOME:-$HOME}"
 [ -x .tools/node_modules/.bin/azurite-blob ] || npm install --prefix .tools --no-audit --no-fund azurite@3.37.0
 log=$(mktemp)
-for project in 011_TraceAppDroid/TraceApp.Droid stubs/AndroidHost/AndroidHost stubs/TraceServer/TraceServer; do
+for project in TraceApp.Droid/TraceApp.Droid stubs/AndroidHost/AndroidHost stubs/TraceServer/TraceServer; do
     dotnet build "$project.csproj" -nologo -v q > "$log" || { grep -E "error|Error" "$log"; exit 1; }
 done
 mkdir -p "$app_home/Documents" .azurite
@@ -17,4 +17,4 @@ trap 'kill $(jobs -p) 2>/dev/null' EXIT
 dotnet stubs/TraceServer/bin/Debug/net10.0/TraceServer.dll --urls http://127.0.0.1:5080 >/dev/null &
 until curl -s -o /dev/null http://127.0.0.1:5080/api/v1; do sleep 0.5; done
 HOME="$app_home" TRACEAPP_OAUTH_HOST=http://127.0.0.1:5080 dotnet stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll \
-    "$PWD/011_TraceAppDroid/bin/Debug/net10.0/TraceApp.Droid.dll" "$@"
+    "$PWD/TraceApp.Droid/bin/Debug/net10.0/TraceApp.Droid.dll" "$@"

@@ -1,6 +1,7 @@
 // Stand-in for the Play Core library (Xamarin.Google.Android.Play.Core, not served): the split-install
-// session state and status, tasks, requests, options, listeners and asset-pack types that 002, 003 and 011
-// name. No Play Store is on this device, so nothing produces a session state by itself.
+// session state and status, tasks, requests, options, listeners and asset-pack types that
+// Dranelia.AndroidNativeBinding, Dranelia.AndroidGooglePlayCore and TraceApp.Droid name. No Play Store is on
+// this device, so nothing produces a session state by itself.
 using System.Collections.Generic;
 using Android.Runtime;
 using Java.Interop;

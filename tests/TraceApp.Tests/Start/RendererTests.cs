@@ -13,7 +13,7 @@ using Xunit;
 namespace TraceApp.Tests.Start
 {
     /// <summary>
-    /// A map renderer of 011 on the Maps stand-ins, its info window inflated from the app's layout
+    /// A map renderer of TraceApp.Droid on the Maps stand-ins, its info window inflated from the app's layout
     /// resource through the ids aapt made.
     /// </summary>
     [Collection(Business.AppDataFolder.Name)]

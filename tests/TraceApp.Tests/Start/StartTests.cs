@@ -81,7 +81,7 @@ namespace TraceApp.Tests.Start
             Assert.Same(App.CurrentApp, app);
             Assert.IsType<ShellWelcome>(app.MainPage);
             Assert.Contains("[NAV] Page appear: TraceApp.Views.EntryPointView", _started.Log);
-            // ILanguageService asked Localize, which asked DroidInstallModules (002's binding) for the languages.
+            // ILanguageService asked Localize, which asked DroidInstallModules (Dranelia.AndroidNativeBinding's binding) for the languages.
             Assert.Contains("Need to be installed languages: ", _started.Log);
             var page = Assert.IsType<EntryPointView>(MainActivity.Current.ShownPage);
             var model = Assert.IsType<EntryPointViewModel>(page.Model);

@@ -43,8 +43,8 @@ namespace TraceApp.Model
     }
 
     /// <summary>
-    /// The names 012 gives GenericType values when it reads them as GenericData kinds. The kind
-    /// that holds the scan id in its text is the scanned QR text, stored as WP.
+    /// The names TraceApp.Business gives GenericType values when it reads them as GenericData kinds.
+    /// The kind that holds the scan id in its text is the scanned QR text, stored as WP.
     /// </summary>
     public static class GenericDataType
     {

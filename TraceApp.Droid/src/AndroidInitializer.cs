@@ -12,9 +12,10 @@ using TraceApp.Utils;
 namespace TraceApp.Droid
 {
     /// <summary>
-    /// Registers the Android services of 011 and 005 in the App's container. IUriHandler stays App's
-    /// UriHandlerXamarin, which opens links through the launcher: 005's UriHandlerAndroid reads a whole
-    /// link as a package id, so it can open neither store nor app links.
+    /// Registers the Android services of TraceApp.Droid and TorviTra.Android in the App's container.
+    /// IUriHandler stays App's UriHandlerXamarin, which opens links through the launcher:
+    /// TorviTra.Android's UriHandlerAndroid reads a whole link as a package id, so it can open neither
+    /// store nor app links.
     /// </summary>
     public class AndroidInitializer : IPlatformInitializer
     {
