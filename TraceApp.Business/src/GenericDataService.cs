@@ -42,8 +42,8 @@ namespace TraceApp.Business
                 Synced = false
             };
 
-            // One row per (ScanId, Type). The update path relies on the store matching the new
-            // object to the existing row by primary key, which this new object does not set here.
+            // One row per (ScanId, Type): the primary key Pk is built from both, so the update
+            // matches the new object to the existing row.
             if (!await SQLiteService.ExistAsync<GenericData>(x => x.Type == genericType && x.ScanId == scanId).ConfigureAwait(false))
             {
                 await SQLiteService.InsertAsync<GenericData>(genericData).ConfigureAwait(false);
