@@ -462,14 +462,12 @@ namespace TraceApp.ViewModels
 
         /// <summary>
         /// Turns off beeping, the compass feed, the Bluetooth feed and the wake lock. It also nulls
-        /// the position command and the audio service. After this, anything that calls the audio
-        /// service, such as FillGPSIndicator or StopBeeping, throws NullReferenceException. Because it
-        /// is called from both Back and OnNavigatedFrom, a second call reaches the audio service after
-        /// it has been nulled.
+        /// the position command and the audio service, so a second call (Back, then OnNavigatedFrom)
+        /// or a fix that arrives after leaving plays no beep.
         /// </summary>
         private void Stop()
         {
-            _audioService.Stop();
+            _audioService?.Stop();
             Compass.ReadingChanged -= Compass_ReadingChanged;
 
             if (_bluetoothLeicaService != null)
@@ -664,7 +662,7 @@ namespace TraceApp.ViewModels
             {
                 IndicatorColor = (Color)Application.Current.Resources["dark_red"];
                 this.GuideText = AppResources.find_text_guide;
-                _audioService.Stop();
+                _audioService?.Stop();
             }
             else if (Distance < this.FindParameters.D1 && Distance > this.FindParameters.D2)
             {
@@ -672,13 +670,13 @@ namespace TraceApp.ViewModels
                 this.GuideText = AppResources.find_text_guide;
                 // The beep argument shrinks as the worker gets closer (1000, 500, 300, 0), so
                 // beeps come faster near the target.
-                _audioService.PlayBeep(1000);
+                _audioService?.PlayBeep(1000);
             }
             else if (Distance < this.FindParameters.D2 && Distance > this.FindParameters.D3)
             {
                 IndicatorColor = (Color)Application.Current.Resources["dark_blue"];
                 this.GuideText = AppResources.find_text_guide;
-                _audioService.PlayBeep(500);
+                _audioService?.PlayBeep(500);
 
 
             }
@@ -686,20 +684,20 @@ namespace TraceApp.ViewModels
             {
                 IndicatorColor = (Color)Application.Current.Resources["yellow"];
                 this.GuideText = AppResources.find_text_guide;
-                _audioService.PlayBeep(300);
+                _audioService?.PlayBeep(300);
             }
             else if (Distance < 0.04)
             {
                 // Near
                 IndicatorColor = (Color)Application.Current.Resources["dark_green"];
-                _audioService.PlayBeep(0);
+                _audioService?.PlayBeep(0);
             }
             else
             {
                 // Far
                 IndicatorColor = (Color)Application.Current.Resources["dark_red"];
                 this.GuideText = AppResources.find_text_guide;
-                _audioService.Stop();
+                _audioService?.Stop();
             }
         }
 
@@ -928,7 +926,7 @@ namespace TraceApp.ViewModels
 
         public void StopBeeping()
         {
-            _audioService.Stop();
+            _audioService?.Stop();
         }
 
         private void ManageWarning()

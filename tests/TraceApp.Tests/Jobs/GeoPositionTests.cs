@@ -111,6 +111,9 @@ namespace TraceApp.Tests.Jobs
             Assert.Equal("#702FA0", find.Pins.Single(x => x.Label == FindGeoPositionViewModel.TARGET_LABEL).IconColor);
             find.BackCommand.Execute(null);
             await _session.WaitForPageAsync<GeoPositionViewModel>();
+            // Back stops the beeps, and the page's leaving stops them again without failing.
+            await _session.WaitUntilAsync(() => _session.Log.Contains("Page disappear: TraceApp.Views.FindGeoPositionView") ? _session : null);
+            Assert.DoesNotContain("NullReferenceException", _session.Log);
 
             // Welcome's pull-to-refresh syncs: the tracking carries the position.
             await _session.Resolve<INavigationService>().NavigateAsync<WelcomeViewModel>();
