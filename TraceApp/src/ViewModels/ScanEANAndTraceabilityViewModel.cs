@@ -97,14 +97,14 @@ namespace TraceApp.ViewModels
                 case BarcodeFormat.DATA_MATRIX:
                     try
                     {
-                        // The traceability value is stored before decoding, so a code that then
-                        // fails to decode stays stored even though an invalid warning is shown.
+                        // The traceability value is stored only once it decodes, so a code that
+                        // fails keeps the earlier value.
                         var type = CommonService.GetDecoderType(result.Text);
-                        _traceability = new ScanCallBackModel(type, result.Text);
                         // Blocks on the async decode only to test that the code decodes; the
                         // decoded value is discarded and a failure lands in the catch blocks
                         // below.
                         _ = _decoderFactory.CreateForType(type, 1).DecodeWholeAsync(result.Text).Result;
+                        _traceability = new ScanCallBackModel(type, result.Text);
 
                         ShowToast(AppResources.TRACEABILITY, AppResources.ok);
                         IsAnalyzing = true;

@@ -435,7 +435,12 @@ namespace TraceApp.Tests.Jobs
             Scan(BarcodeFormat.EAN_13, "5901234123457");
             unavailable = await PageAsync<ScanUnavailableViewModel>(x => x.EAN == "5901234123457");
             unavailable.GetTraceabilityCommand.Execute(null);
-            await PageAsync<ScanEANAndTraceabilityViewModel>(x => x.IsScanning && x.IsAnalyzing);
+            var traceability = await PageAsync<ScanEANAndTraceabilityViewModel>(x => x.IsScanning && x.IsAnalyzing);
+            // A label read only in part is refused and the screen waits for a whole one.
+            Scan(BarcodeFormat.CODE_128, "~01-2]0]GF]03");
+            Assert.Equal(AppResources.traceability_invalid, (await Session.AnswerAsync()).Message);
+            await Session.WaitUntilAsync(() => traceability, x => x.IsAnalyzing);
+            Assert.Same(traceability, ((ContentPageBase)Session.ShownPage).Model);
             Scan(BarcodeFormat.CODE_128, Traceability("ITEM9"));
             unavailable = await PageAsync<ScanUnavailableViewModel>(x => x.Traceability == Traceability("ITEM9"));
             unavailable.ArtRef = "PX-77";
