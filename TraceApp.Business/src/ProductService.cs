@@ -748,10 +748,7 @@ namespace TraceApp.Business
         {
             var credential = await this._accountStoreService.GetCredential().ConfigureAwait(false);
             var selectedLoginData = await this.LoginService.GetSelectedLoginDataAsync().ConfigureAwait(false);
-            // Unlike the other requests, this one reuses the shared request builder without
-            // calling CreateNewInstance, so any state left on it by an earlier call is carried
-            // into this one.
-            var responseItems = await this._restHttpRequest.SetServiceBaseUri(new Uri(selectedLoginData.Region.tracking_url))
+            var responseItems = await this._restHttpRequest.CreateNewInstance().SetServiceBaseUri(new Uri(selectedLoginData.Region.tracking_url))
                                                       .SetOperationUri(GenericProduct.GetProducts(selectedLoginData.LicenceId.ToString(), selectedLoginData.InstallerId.ToString(), offset, limit, since))
                                                       .AddHeader("Accept", "application/json")
                                                       .AddAuthorizationHeader(credential.TokenValue)
@@ -861,8 +858,7 @@ namespace TraceApp.Business
             {
                 throw new ArgumentNullException("artRef or EAN should be filled");
             }
-            // This also reuses the shared request builder without CreateNewInstance.
-            var products = await this._restHttpRequest.SetServiceBaseUri(new Uri(selectedLoginData.Region.tracking_url))
+            var products = await this._restHttpRequest.CreateNewInstance().SetServiceBaseUri(new Uri(selectedLoginData.Region.tracking_url))
                                                       .SetOperationUri(GenericProduct.GetProducts(selectedLoginData.LicenceId.ToString(), selectedLoginData.InstallerId.ToString(), 0, null, since))
                                                       .AddHeader("Accept", "application/json")
                                                       .AddAuthorizationHeader(credential.TokenValue)
