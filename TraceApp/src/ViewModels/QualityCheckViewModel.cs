@@ -440,7 +440,7 @@ namespace TraceApp.ViewModels
             {
                 try
                 {
-                    bool refreshStepsOK = false;
+                    bool refreshStepsOK = true;
                     bool refreshQCOK = false;
                     ScanProperty scan = UiService.GetProperty<ScanProperty>("ScanProperty");
                     // Two chained steps: first map the scan to its real id and send tracking data,
@@ -476,8 +476,7 @@ namespace TraceApp.ViewModels
                                             Picture = item
                                         };
                                         // Only the outcome of the last photo sent is kept. With no
-                                        // unsent photos it stays false, so the upload and status
-                                        // reload below are skipped.
+                                        // unsent photos it stays true, as nothing was left to sync.
                                         refreshStepsOK = await _qualityCheckService.SyncStepQa(qcStep, scan.Id);
                                     }
 

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using BRIRETO.TT.ABD.Common.DTO.Data;
 using ExifLibrary;
@@ -226,11 +228,22 @@ namespace TraceApp.Tests.Jobs
             var pictures = Session.Resolve<IPicturesService>();
             foreach (var pass in new[] { 1, 2 })
             {
+                if (pass == 2)
+                {
+                    // Approved on the server meanwhile: the refresh with every photo sent shows it.
+                    var patch = new HttpRequestMessage(HttpMethod.Patch, AppSession.Server.Url + "/api/v1/licences/10/installers/101/trackings")
+                    {
+                        Content = new StringContent(new JObject { ["Id"] = B02, ["Quality"] = new JObject { ["Status"] = (int)QualityCheckStatus.Approved } }.ToString(), Encoding.UTF8, "application/json")
+                    };
+                    patch.Headers.TryAddWithoutValidation("Authorization", (await Session.Resolve<IAccountStoreService>().GetCredential()).TokenValue);
+                    (await AppSession.Server.Http.SendAsync(patch)).EnsureSuccessStatusCode();
+                }
                 qc.RefreshCommand.Execute(null);
                 await Session.WaitUntilAsync(() => qc.IsLoading ? null : qc);
                 Assert.True((await pictures.GetPictureStep(1, B02)).Sent);
                 Assert.Single(await ServerListAsync("QcSteps", B02));
             }
+            await Session.WaitUntilAsync(() => qc, x => x.StatusTxt == AppResources.quality_check_approved);
 
             // Taken again from the photo's own screen, the sent photo is marked updated and sent again.
             TapStep(0);
