@@ -567,9 +567,7 @@ namespace TraceApp.ViewModels
                                     );
                 try
                 {
-                    // ConfigureAwait(false) means the alerts and the IsLoading reset after this
-                    // may run off the UI thread.
-                    await _principalWorkflow.ExecuteStep().ConfigureAwait(false);
+                    await _principalWorkflow.ExecuteStep();
 
                 }
                 catch (NoNetWorkException nne)
@@ -642,9 +640,7 @@ namespace TraceApp.ViewModels
                 {
                     var stepData = new StepDataModel();
 
-                    // ConfigureAwait(false) lets the rest of the loop run off the UI thread, and
-                    // the QcStepItems write below then changes a bound property from that thread.
-                    var stepPicture = await _picturesModelService.GetPictureStep(item.Rank, scan.Id).ConfigureAwait(false);
+                    var stepPicture = await _picturesModelService.GetPictureStep(item.Rank, scan.Id);
 
 
                     stepData.PictureUrl = await GetPictureSource(stepPicture, item);
@@ -681,7 +677,7 @@ namespace TraceApp.ViewModels
                     {
                         var stepData = new StepDataModel();
 
-                        var stepPicture = await _picturesModelService.GetPictureStep(item.Rank, scan.Id).ConfigureAwait(false);
+                        var stepPicture = await _picturesModelService.GetPictureStep(item.Rank, scan.Id);
 
 
                         stepData.PictureUrl = await GetPictureSource(stepPicture, item);
