@@ -400,31 +400,25 @@ namespace TraceApp.ViewModels
             // example, page 2 skips 30 rows and takes the next 15, so all the lookups cover the
             // same slice as the product list.
             var allProducts = (await _scanService.GetProductListAsync(
-                    _pageProductList * 15, 15)
-                .ConfigureAwait(false)).ToList();
+                    _pageProductList * 15, 15)).ToList();
             var scanBadgeTask = await _scanService.GetAllScanJobDataBadgeAsync(
-                _pageProductList * 15, 15).ConfigureAwait(false);
+                _pageProductList * 15, 15);
             var syncTask = await _scanService.GetAllNotsyncDataAsync(
-                _pageProductList * 15, 15).ConfigureAwait(false);
-            var weldingTask = (await WeldingService.GetAllWeldingAsync(_pageProductList * 15, 15).ConfigureAwait(false)).ToList();
+                _pageProductList * 15, 15);
+            var weldingTask = (await WeldingService.GetAllWeldingAsync(_pageProductList * 15, 15)).ToList();
             var geolocationTask = await _geoLocationService
-                .GetAllGeolocationAsync(_pageProductList * 15, 15)
-                .ConfigureAwait(false);
+                .GetAllGeolocationAsync(_pageProductList * 15, 15);
             
             await _qualityCheckService
-                .GetAllQualities(_pageProductList * 15, 15)
-                .ConfigureAwait(false); //this call appear useless
+                .GetAllQualities(_pageProductList * 15, 15); //this call appear useless
             
-            await _settingService.GetPermissionsAsync().ConfigureAwait(false);
+            await _settingService.GetPermissionsAsync();
             var pictureCount = await _picturesService
-                .GetAllPictures(_pageProductList * 15, 15)
-                .ConfigureAwait(false);
+                .GetAllPictures(_pageProductList * 15, 15);
             var notifications = await _notificationService
-                .GetAllNotifications(_pageProductList * 15, 15)
-                .ConfigureAwait(false);
+                .GetAllNotifications(_pageProductList * 15, 15);
             var torques = (await _torqueService
-                .GetAllTorqueStatus(_pageProductList * 15, 15)
-                .ConfigureAwait(false)).ToList();
+                .GetAllTorqueStatus(_pageProductList * 15, 15)).ToList();
 
             if (allProducts.Any())
             {
