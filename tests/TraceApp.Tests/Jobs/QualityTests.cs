@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using BRIRETO.TT.ABD.Common.DTO.Data;
 using ExifLibrary;
@@ -231,12 +229,8 @@ namespace TraceApp.Tests.Jobs
                 if (pass == 2)
                 {
                     // Approved on the server meanwhile: the refresh with every photo sent shows it.
-                    var patch = new HttpRequestMessage(HttpMethod.Patch, AppSession.Server.Url + "/api/v1/licences/10/installers/101/trackings")
-                    {
-                        Content = new StringContent(new JObject { ["Id"] = B02, ["Quality"] = new JObject { ["Status"] = (int)QualityCheckStatus.Approved } }.ToString(), Encoding.UTF8, "application/json")
-                    };
-                    patch.Headers.TryAddWithoutValidation("Authorization", (await Session.Resolve<IAccountStoreService>().GetCredential()).TokenValue);
-                    (await AppSession.Server.Http.SendAsync(patch)).EnsureSuccessStatusCode();
+                    await AppSession.Server.PatchTrackingsAsync((await Session.Resolve<IAccountStoreService>().GetCredential()).TokenValue,
+                        new JObject { ["Id"] = B02, ["Quality"] = new JObject { ["Status"] = (int)QualityCheckStatus.Approved } });
                 }
                 qc.RefreshCommand.Execute(null);
                 await Session.WaitUntilAsync(() => qc.IsLoading ? null : qc);

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TraceApp.Business;
@@ -35,9 +33,7 @@ namespace TraceApp.Tests.Jobs
                     ["Traceability"] = new JObject { ["BatchNumber"] = batch },
                     ["Data"] = new JArray(new JObject { ["Type"] = "SketchItemNumber", ["Value"] = i.ToString(), ["Date"] = "2024-06-01T08:00:00Z", ["UserId"] = 43, ["DeviceId"] = "device-south-1" })
                 }));
-                var patch = new HttpRequestMessage(HttpMethod.Patch, AppSession.Server.Url + "/api/v1/licences/10/installers/101/trackings") { Content = new StringContent(trackings.ToString(), Encoding.UTF8, "application/json") };
-                patch.Headers.TryAddWithoutValidation("Authorization", (await session.Resolve<IAccountStoreService>().GetCredential()).TokenValue);
-                (await AppSession.Server.Http.SendAsync(patch)).EnsureSuccessStatusCode();
+                await AppSession.Server.PatchTrackingsAsync((await session.Resolve<IAccountStoreService>().GetCredential()).TokenValue, trackings);
 
                 welcome.FilterAssetsCommand.Execute(null);
                 var filter = await session.WaitForPageAsync<WorksharingFilterAssetViewModel>(x => !x.IsLoading);

@@ -89,6 +89,16 @@ namespace TraceApp.Tests.Server
         /// </summary>
         public async Task ExpireTokensAsync() => (await Http.PostAsync(Url + "/test/expire-tokens", null)).EnsureSuccessStatusCode();
 
+        /// <summary>
+        /// Sends trackings as another device does, with the given access token.
+        /// </summary>
+        public async Task PatchTrackingsAsync(string token, JToken trackings)
+        {
+            var patch = new HttpRequestMessage(HttpMethod.Patch, Url + "/api/v1/licences/10/installers/101/trackings") { Content = new StringContent(trackings.ToString(), Encoding.UTF8, "application/json") };
+            patch.Headers.TryAddWithoutValidation("Authorization", token);
+            (await Http.SendAsync(patch)).EnsureSuccessStatusCode();
+        }
+
         private static string Metadata(string key) =>
             Path.GetFullPath(typeof(TraceServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(x => x.Key == key).Value);
 
